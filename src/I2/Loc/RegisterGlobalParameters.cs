@@ -1,0 +1,29 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace I2.Loc
+{
+	public class RegisterGlobalParameters : MonoBehaviour, ILocalizationParamsManager
+	{
+		public virtual void OnEnable()
+		{
+			// The Contains check prevents double registration. Adding relocalizes everything so
+			// the parameters apply at once.
+			if (!LocalizationManager.ParamManagers.Contains (this))
+			{
+				LocalizationManager.ParamManagers.Add( this );
+				LocalizationManager.LocalizeAll( true );
+			}
+		}
+		
+		public virtual void OnDisable()
+		{
+			LocalizationManager.ParamManagers.Remove( this );
+		}
+		
+		public virtual string GetParameterValue(string ParamName)
+		{
+			return null;
+		}
+	}
+}
