@@ -20,7 +20,7 @@ public class ParticleTarget : MonoBehaviour
 	int activations=0;
 	public UnityEngine.Events.UnityEvent OnReachCallback;
 	
-	public GameManager.AudioID audioID = GameManager.AudioID.Empty;
+	public GameManager.AudioID audioID = GameManager.AudioID.NONE;
 
 	int lastPFXCount;
 
@@ -95,7 +95,7 @@ public class ParticleTarget : MonoBehaviour
 			{
 
 				// Sound plays at most 10 times, once per newly reached particle index.
-				if( audioID != GameManager.AudioID.Empty && activations <= i && activations < 10 )
+				if( audioID != GameManager.AudioID.NONE && activations <= i && activations < 10 )
 				{
 					GameManager.PlayAudio( audioID );
 					++activations;

@@ -34,7 +34,7 @@ public class TranslationTarget : MonoBehaviour {
 		if (unParent){
 			transform.parent = null;
 		}
-		if (initialAudio != GameManager.AudioID.None){
+		if (initialAudio != GameManager.AudioID.NONE){
 			GameManager.PlayAudio(initialAudio);
 		}
 	}

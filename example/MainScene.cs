@@ -1,0 +1,605 @@
+// Builds the game's scenes in code, as the editor scenes would hold them: plain objects carrying the
+// game's own components and the references the scripts read. No art: textures, meshes and clips are
+// blank placeholders with names and lengths. Prefabs are made with Engine.Prefab (outside the scene
+// until Instantiate copies them). UnityEvent listeners that a scene would hold are wired here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+public static class MainScene
+{
+	// ---------- small builders ----------
+
+	public static GameObject Obj(string name, Transform parent = null, bool active = true)
+	{
+		var g = new GameObject(name);
+		if (parent != null) g.transform.SetParent(parent, false);
+		if (!active) g.SetActive(false);
+		return g;
+	}
+
+	public static GameObject UI(string name, Transform parent, bool active = true)
+	{
+		var g = new GameObject(name, typeof(RectTransform));
+		if (parent != null) g.transform.SetParent(parent, false);
+		if (!active) g.SetActive(false);
+		return g;
+	}
+
+	public static T Add<T>(GameObject g) where T : Component { return g.AddComponent<T>(); }
+
+	public static Text Label(string name, Transform parent, string text = "", bool active = true)
+	{
+		var t = UI(name, parent, active).AddComponent<Text>();
+		t.text = text;
+		return t;
+	}
+
+	public static AdvText AdvLabel(string name, Transform parent, string text = "", bool active = true)
+	{
+		var t = Label(name, parent, text, active);
+		return t.gameObject.AddComponent<AdvText>();
+	}
+
+	public static Button ButtonOn(string name, Transform parent, UnityAction onClick, bool active = true)
+	{
+		var b = UI(name, parent, active).AddComponent<Button>();
+		if (onClick != null) b.onClick.AddListener(onClick);
+		return b;
+	}
+
+	public static Toggle ToggleOn(string name, Transform parent, bool isOn, UnityAction<bool> onChange = null)
+	{
+		var t = UI(name, parent).AddComponent<Toggle>();
+		t.isOn = isOn;
+		if (onChange != null) t.onValueChanged.AddListener(onChange);
+		return t;
+	}
+
+	public static AnimationClip Clip(string name, float length, WrapMode wrap = WrapMode.Once)
+	{
+		return new AnimationClip { name = name, length = length, wrapMode = wrap };
+	}
+
+	// A legacy Animation holding blank clips of these names.
+	public static Animation Anim(GameObject g, params string[] clips)
+	{
+		var a = g.GetComponent<Animation>() ?? g.AddComponent<Animation>();
+		foreach (var c in clips.Distinct())
+			if (a[c] == null) a.AddClip(Clip(c, c.Contains("Idle") || c.Contains("Walk") || c.Contains("Running") || c.Contains("Flapping") ? 1f : 0.5f,
+				c.Contains("Idle") || c.Contains("Walk") || c.Contains("Running") || c.Contains("Flapping") ? WrapMode.Loop : WrapMode.Once), c);
+		return a;
+	}
+
+	public static Animator Animator(GameObject g, params string[] states)
+	{
+		var a = g.GetComponent<Animator>() ?? g.AddComponent<Animator>();
+		foreach (var s in states) a.AddState(s, Clip(s, 0.5f));
+		return a;
+	}
+
+	public static Material Mat(string name, Color color)
+	{
+		var m = new Material(Shader.Find("Standard")) { name = name };
+		m.color = color;
+		return m;
+	}
+
+	static Texture2D Tex(string name, int w = 4, int h = 4) { return new Texture2D(w, h) { name = name }; }
+
+	static AudioClip Sound(string name) { return AudioClip.Create(name, 4410, 1, 44100, false); }
+
+	public static T Renderer<T>(GameObject g, Material m) where T : Renderer
+	{
+		var r = g.AddComponent<T>();
+		r.sharedMaterial = m;
+		return r;
+	}
+
+	static ParticleSystem Particles(string name, Transform parent, bool active = true)
+	{
+		return Obj(name, parent, active).AddComponent<ParticleSystem>();
+	}
+
+	// ---------- the loading screen (first scene) ----------
+
+	public static void BuildLoadingScene()
+	{
+		var loader = Obj("LoadingScreen");
+		var animator = loader.AddComponent<Animator>();
+		var intro = Clip("LoadingScreenIntro", 1f);
+		intro.AddEvent(new AnimationEvent { functionName = "AnimationFinished", intParameter = 1, time = 0.5f });
+		intro.AddEvent(new AnimationEvent { functionName = "AnimationFinished", intParameter = 2, time = 1f });
+		var end = Clip("LoadingScreenEnd", 0.6f);
+		end.AddEvent(new AnimationEvent { functionName = "AnimationFinished", intParameter = 3, time = 0.6f });
+		animator.AddState("LoadingScreenIntro", intro);
+		animator.AddState("LoadingScreenEnd", end);
+		animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+		loader.AddComponent<SceneLoader>();
+		loader.AddComponent<DontDestroyOnLoad>();
+		var cam = Obj("LoaderCamera", loader.transform).AddComponent<Camera>();
+		cam.orthographic = true;
+	}
+
+	// ---------- the Main scene ----------
+
+	public static UIManager ui;
+
+	public static void Build()
+	{
+		// Camera and its follow target.
+		var camTarget = Obj("CameraTarget");
+		camTarget.transform.position = new Vector3(0f, 3f, -12f);
+		var follow = camTarget.AddComponent<TranslationTargetSimple>();
+		var camObj = Obj("Main Camera");
+		camObj.tag = "MainCamera";
+		camObj.transform.position = new Vector3(0f, 3f, -12f);
+		camObj.AddComponent<Camera>();
+		var cine = camObj.AddComponent<CinematicCamera>();
+		cine.target = camTarget.transform;
+		cine.enabled = false;
+
+		var input = Obj("InputHandler").AddComponent<InputHandler>();
+
+		var gm = BuildGameManager();
+		var chars = BuildCharacters();
+
+		// Scene roots the UI manager points at.
+		var enviroNode = Obj("EnviroNode").transform;
+		var currentCharNode = Obj("CurrentCharNode").transform;
+		currentCharNode.position = new Vector3(-2f, 1f, 0f);
+		var gameRoot = Obj("GameRoot", null, false);
+		var introRoot = Obj("IntroRoot", null, false);
+
+		var canvasObj = UI("Canvas", null);
+		((RectTransform)canvasObj.transform).sizeDelta = new Vector2(1080f, 1920f);
+		canvasObj.AddComponent<Canvas>();
+		ui = canvasObj.AddComponent<UIManager>();
+		canvasObj.AddComponent<EveryplayThumbnailManager>();
+		var canvas = canvasObj.transform;
+		ui.mainCamera = cine;
+		ui.gameRoot = gameRoot;
+		ui.introRoot = introRoot;
+		ui.enviroNode = enviroNode;
+		ui.currentCharNode = currentCharNode;
+		ui.playerChars = chars;
+		ui.accessories = new List<GameObject> { Hat("Hat0"), Hat("Hat1") };
+		ui.tempCharSwaps = Enumerable.Range(0, chars.Count).ToList();
+		ui.splatTarget = Obj("SplatTarget", camObj.transform).transform;
+		ui.closeCallStrings = new[] { "Close call!", "Phew!" };
+
+		// Main menu.
+		var startUI = UI("StartUI", canvas);
+		ui.startUI = startUI;
+		ButtonOn("PlayButton", startUI.transform, () => ui.StartGame(false));
+		ButtonOn("TutorialButton", startUI.transform, ui.StartTutorial);
+		ui.charSelectButton = ButtonOn("CharSelectButton", startUI.transform, ui.ShowCharSelect, false).gameObject;
+		ButtonOn("SettingsButton", startUI.transform, ui.ShowSettingsMenu);
+		ButtonOn("LeaderboardButton", startUI.transform, ui.ShowLeaderboard);
+		ButtonOn("AchievementsButton", startUI.transform, ui.ShowAchievements);
+		ButtonOn("GoogleLoginButton", startUI.transform, ui.GooglePlayLogin);
+		var bestPanel = UI("BestPanel", startUI.transform);
+		ui.highScoreMainMenu = Label("Best", bestPanel.transform);
+		ui.topRoundMainMenu = Label("TopRound", bestPanel.transform);
+		ui.coinText = AdvLabel("Candy", canvas, "0");
+
+		// In-game UI.
+		var gameUI = UI("GameUI", canvas, false);
+		ui.gameUI = gameUI;
+		var scorePanel = UI("ScorePanel", gameUI.transform, false);
+		ui.scoreText = new[] { AdvLabel("Score", scorePanel.transform) };
+		ui.sessionCoinText = AdvLabel("SessionCandy", gameUI.transform, "0");
+		var distance = Label("Distance", gameUI.transform);
+		distance.gameObject.AddComponent<DistanceUI>();
+		ui.comboText = AdvLabel("ComboText", gameUI.transform);
+		var roundPanel = UI("RoundPanel", gameUI.transform, false);
+		ui.roundNumberText = AdvLabel("RoundNumber", roundPanel.transform);
+		ui.roundProgressUI = UI("RoundProgress", gameUI.transform).AddComponent<Image>();
+		ui.newRoundAnim = Anim(UI("NewRound", gameUI.transform), "RoundStarUI", "RoundStarUI-Default", "RoundComplete");
+		ui.newRoundText = Label("Text", ui.newRoundAnim.transform);
+		ui.lastRoundText = Label("LastRound", gameUI.transform);
+		ui.checkpointUI = UI("Checkpoint", gameUI.transform, false);
+		ui.fireworks = Particles("Fireworks", gameUI.transform, false);
+		ui.levelProgress = ProgressBarUI("LevelProgress", gameUI.transform, 10f);
+		ui.inflationMeter = ProgressBarUI("InflationMeter", gameUI.transform, 1f);
+		ui.gameScoreUI = Animator(UI("GameScoreUI", gameUI.transform), "ScoreInit");
+		ui.pauseButton = ToggleOn("PauseButton", gameUI.transform, true, on => { if (!on && Time.timeScale > 0f) ui.Pause(); else if (on && Time.timeScale == 0f) ui.Resume(); });
+		ui.pauseButton.gameObject.SetActive(false);
+		ui.tapUI = (RectTransform)UI("TapUI", canvas, false).transform;
+		Animator(ui.tapUI.gameObject, "TapUI", "SwipeUI-Right", "SwipeThenTap2");
+		ui.tapUI.gameObject.AddComponent<CanvasGroup>();
+		ui.cutSceneBars = UI("CutSceneBars", canvas, false);
+		ui.timeText = Label("Time", gameUI.transform);
+
+		// Close call (a world-space sign).
+		var closeCall = Obj("CloseCall", null, false);
+		ui.closeCallUI = Anim(closeCall, "Anim");
+		closeCall.AddComponent<TextMesh>();
+		Particles("Sparks", closeCall.transform);
+
+		// Combo counter.
+		ui.comboEffect = BuildComboEffect(camObj.transform);
+
+		// Pause menu.
+		ui.pauseMenu = UI("PauseMenu", canvas, false);
+		ButtonOn("ResumeButton", ui.pauseMenu.transform, ui.Resume);
+		ButtonOn("RestartButton", ui.pauseMenu.transform, ui.Restart);
+
+		// Hero banners.
+		ui.maleHeroAppearUI = UI("MaleHeroAppear", canvas, false);
+		ui.femaleHeroAppearUI = UI("FemaleHeroAppear", canvas, false);
+
+		// Game over and continue screens.
+		ui.gameOverUI = BuildGameOverScreen(canvas);
+		ui.continueUI = BuildContinueScreen(canvas);
+
+		// Settings.
+		ui.settingsUI = BuildSettings(canvas);
+
+		// Character select.
+		ui.charSelectUI = BuildCharSelect(canvas);
+
+		// Gender select and intro.
+		ui.genderSelectScreen = BuildGenderSelect(canvas, chars);
+		BuildIntro(introRoot, camObj.transform);
+
+		// Quest panel.
+		ui.questUI = BuildQuest(canvas);
+
+		// Goodie bag.
+		ui.goodieBagNode = UI("GoodieBagNode", canvas).transform;
+		ui.goodieBagPrefab = BuildGoodieBag();
+
+		ui.replayThumbnail = UI("Image", UI("Thumbnail", UI("ReplayPanel", ui.gameOverUI.transform, false).transform).transform).AddComponent<RawImage>();
+		((RectTransform)ui.replayThumbnail.transform).sizeDelta = new Vector2(200f, 100f);
+
+		// Ads and store.
+		ui.advert = BuildAdvert(canvas);
+		Obj("Purchaser").AddComponent<IAP.Purchaser>();
+
+		// The run: level, waves, spawners and the tutorial on the game root.
+		BuildGameRoot(gameRoot, gm);
+
+		follow.target = currentCharNode;
+	}
+
+	static ProgressBar ProgressBarUI(string name, Transform parent, float max)
+	{
+		var back = UI(name, parent);
+		((RectTransform)back.transform).sizeDelta = new Vector2(400f, 40f);
+		var fill = UI("Fill", back.transform);
+		((RectTransform)fill.transform).sizeDelta = new Vector2(400f, 40f);
+		fill.AddComponent<Image>();
+		var bar = fill.AddComponent<ProgressBar>();
+		bar.maxValue = max;
+		return bar;
+	}
+
+	static GameObject Hat(string name)
+	{
+		var h = Engine.Prefab(name);
+		Renderer<MeshRenderer>(h, Mat(name, Color.white));
+		return h;
+	}
+
+	// ---------- game manager and audio ----------
+
+	static GameManager BuildGameManager()
+	{
+		var g = Obj("GameManager");
+		g.AddComponent<AudioSource>();
+		var gm = g.AddComponent<GameManager>();
+		gm.mainAudioMixer = new AudioMixer { name = "MainMixer" };
+		foreach (var v in new[] { "Master", "Music", "Ambient", "SFX", "UI", "VoiceOver" }) gm.mainAudioMixer.SetFloat(v, 0f);
+		foreach (GameManager.AudioID id in Enum.GetValues(typeof(GameManager.AudioID)))
+		{
+			if (id == GameManager.AudioID.NONE) continue;
+			var d = new GameManager.AudioClipData { id = id, clips = new List<AudioClip> { Sound(id.ToString()) } };
+			if (id == GameManager.AudioID.uiCandyTick) d.queueTime = 0.05f;
+			if (id == GameManager.AudioID.voPatronEjected) d.chance = 0.5f;
+			gm.audioClips.Add(d);
+		}
+		var defaultTheme = new GameManager.CastleTheme();
+		defaultTheme.castleMaterials.Add(Mat("CastleRed", new Color(1f, 0f, 0f)));
+		defaultTheme.castleMaterials.Add(Mat("CastleYellow", new Color(1f, 0.92f, 0.016f)));
+		var desertTheme = new GameManager.CastleTheme();
+		desertTheme.castleMaterials.Add(Mat("DesertRed", new Color(0.8f, 0.4f, 0.2f)));
+		desertTheme.castleMaterials.Add(Mat("DesertYellow", new Color(0.9f, 0.8f, 0.5f)));
+		gm.themes.Add(defaultTheme);
+		gm.themes.Add(desertTheme);
+		castleMaterials = defaultTheme.castleMaterials;
+		return gm;
+	}
+	static List<Material> castleMaterials;
+
+	// ---------- characters ----------
+
+	static readonly string[] playerClips = {
+		"Char-Base", "BaseIdlePose", "BaseCharSelect", "BaseIdleAnimation", "Land1", "Shock1", "Splat1", "Death",
+		"metarig|SplatIntoScreen", "Slam1", "Jump1", "Jump2", "DoubleJumpLeft", "DoubleJumpRight", "Hit1", "Attack1",
+		"SlamJump", "SlamJumpLeft", "sideSlamRight", "metarig|FlyKicktoStanceLeft", "metarig|FlyKicktoStanceRight",
+		"metarig|Walk", "metarig|CrawlOntoCastle", "metarig|Lunge", "metarig|PrepareToCharge", "Fly" };
+
+	// A character: Player on the root, a pivot with the body (skinned mesh, animation) and head nodes.
+	public static GameObject Character(string name, bool isPlayer, Color color)
+	{
+		var root = Engine.Prefab(name);
+		var rb = root.AddComponent<Rigidbody>();
+		rb.isKinematic = true;
+		var p = root.AddComponent<Player>();
+		p.isPlayer = isPlayer;
+		var pivot = Obj("Pivot", root.transform);
+		var body = Obj("Body", pivot.transform);
+		var head = Obj("Head", body.transform);
+		head.transform.localPosition = new Vector3(0f, 1.2f, 0f);
+		var mesh = Renderer<SkinnedMeshRenderer>(body, Mat(name + "Skin", color));
+		mesh.sharedMesh = new Mesh { name = name + "Mesh" };
+		p.pivotNode = pivot.transform;
+		p.bodyNode = body.transform;
+		p.headNode = head.transform;
+		p.mainPhysicsNode = body.transform;
+		p.mesh = mesh;
+		p.renderers = new List<Renderer> { mesh };
+		p.anim = Anim(body, playerClips);
+		p.slamAnimations = new List<string> { "Slam1" };
+		p.jumpAnims = new List<string> { "Jump1" };
+		p.jumpAnims2 = new List<string> { "Jump2" };
+		p.doubleJumpLeftAnims = new List<string> { "DoubleJumpLeft" };
+		p.doubleJumpRightAnims = new List<string> { "DoubleJumpRight" };
+		p.hitAnimation = "Hit1";
+		p.attackAnimations = new[] { "Attack1" };
+		p.slamJumpAnim = "SlamJump";
+		p.slamJumpAnimLeft = "SlamJumpLeft";
+		p.deathTexture = Tex(name + "Dead");
+		var col = body.AddComponent<BoxCollider>();
+		col.size = new Vector3(0.8f, 1.6f, 0.8f);
+		col.center = new Vector3(0f, 0.8f, 0f);
+		if (isPlayer) body.AddComponent<PlayerCollider>().player = p;
+		return root;
+	}
+
+	static List<UIManager.CharData> BuildCharacters()
+	{
+		var list = new List<UIManager.CharData>();
+		string[] names = { "Jack", "Cactus", "Ninja" };
+		Color[] colors = { new Color(0f, 0f, 1f), new Color(0f, 1f, 0f), Color.black };
+		var environment = BuildEnvironment("Environment");
+		for (int i = 0; i < names.Length; i++)
+		{
+			var c = Character(names[i], true, colors[i]);
+			var p = c.GetComponent<Player>();
+			p.killEffect = Effect(names[i] + "KillEffect");
+			p.slamHitEffects = new[] { Effect("SlamHit") };
+			p.failSounds = new List<AudioClip> { Sound("Fail") };
+			list.Add(new UIManager.CharData {
+				prefab = c, rarity = i, hat = 0, maleName = names[i], femaleName = names[i] == "Jack" ? "Jill" : names[i],
+				killEffect = p.killEffect, environment = environment,
+				maleMesh = p.mesh.sharedMesh, femaleMesh = new Mesh { name = names[i] + "FemaleMesh" },
+			});
+		}
+		return list;
+	}
+
+	// A plain effect prefab that removes itself.
+	public static GameObject Effect(string name)
+	{
+		var e = Engine.Prefab(name);
+		e.AddComponent<ParticleSystem>();
+		e.AddComponent<Destroyer>();
+		return e;
+	}
+
+	// ---------- environment: the bouncy castle ----------
+
+	static GameObject BuildEnvironment(string name)
+	{
+		var env = Engine.Prefab(name);
+		var castleObj = Obj("BouncyCastle", env.transform);
+		var castle = castleObj.AddComponent<BouncyCastle>();
+		castle.groundHeight = 0f;
+		castle.widthLimit = new Vector2(-6f, 6f);
+		castle.blockedWidthLimit = new Vector2(-6f, 6f);
+		castle.renderers = new List<Renderer>();
+		var ground = Obj("Ground", castleObj.transform);
+		var bg = ground.AddComponent<BouncyGround>();
+		Renderer<MeshRenderer>(ground, castleMaterials[0]);
+		castle.renderers.Add(ground.GetComponent<Renderer>());
+		castle.groundNodes = new List<Transform>();
+		for (int i = 0; i < 9; i++)
+		{
+			var n = Obj("GroundNode" + i, ground.transform).transform;
+			n.localPosition = new Vector3(-8f + 2f * i, 0f, 0f);
+			castle.groundNodes.Add(n);
+			bg.nodes.Add(n);
+		}
+		castle.leftWallNodes = Nodes(castleObj.transform, "LeftWall", new Vector3(-8f, 2f, 0f));
+		castle.rightWallNodes = Nodes(castleObj.transform, "RightWall", new Vector3(8f, 2f, 0f));
+		castle.leftPillarNodes = Nodes(castleObj.transform, "LeftPillar", new Vector3(-8f, 4f, 0f));
+		castle.rightPillarNodes = Nodes(castleObj.transform, "RightPillar", new Vector3(8f, 4f, 0f));
+		castle.scaleNodes = Nodes(castleObj.transform, "ScaleNode", new Vector3(-8f, 0f, 1f), new Vector3(8f, 0f, 1f));
+		castle.scaleNodes2 = Nodes(castleObj.transform, "ScaleNodeB", new Vector3(-8f, 4f, 1f), new Vector3(8f, 4f, 1f));
+		castle.bouncePFX = Particles("BouncePFX", castleObj.transform);
+		castle.bounceStarEffect = Effect("BounceStar");
+		return env;
+	}
+
+	static List<Transform> Nodes(Transform parent, string name, params Vector3[] positions)
+	{
+		var list = new List<Transform>();
+		for (int i = 0; i < positions.Length; i++)
+		{
+			var n = Obj(name + i, parent).transform;
+			n.localPosition = positions[i];
+			list.Add(n);
+		}
+		return list;
+	}
+
+	// ---------- UI screens ----------
+
+	static ComboEffect BuildComboEffect(Transform camera)
+	{
+		var g = Obj("ComboEffect", camera);
+		var combo = g.AddComponent<ComboEffect>();
+		var count = Obj("Count", g.transform);
+		combo.countText = count.AddComponent<TextMesh>();
+		Anim(count, "ComboCounter");
+		return combo;
+	}
+
+	static GameObject BuildGameOverScreen(Transform canvas)
+	{
+		var g = UI("GameOverUI", canvas, false);
+		Animator(g, "GameOver");
+		UI("SessionCoins", g.transform);
+		ui.gameOverScore = Label("Score", g.transform);
+		ui.gameOverScore.gameObject.AddComponent<AdvText>();
+		ui.gameOverScore.gameObject.AddComponent<DistanceUI>();
+		ui.gameOverHighScore = Label("Best", g.transform);
+		ui.gameOverTopRound = Label("TopRound", g.transform);
+		ui.gameOverNewTopScore = UI("NewBest", g.transform, false);
+		var screen = g.AddComponent<GameOverScreen>();
+		screen.candyText = Label("CandyText", g.transform);
+		ButtonOn("PlayButton", g.transform, () => UIManager.HideGameOverScreen());
+		return g;
+	}
+
+	static GameObject BuildContinueScreen(Transform canvas)
+	{
+		var g = UI("ContinueUI", canvas, false);
+		Animator(g, "ContinueScreen");
+		var screen = g.AddComponent<ContinueScreen>();
+		screen.countdownText = AdvLabel("Countdown", g.transform, "5");
+		return g;
+	}
+
+	static GameObject BuildSettings(Transform canvas)
+	{
+		var g = UI("SettingsUI", canvas, false);
+		var s = g.AddComponent<SettingsScreen>();
+		s.soundToggle = ToggleOn("SoundToggle", g.transform, true);
+		s.musicToggle = ToggleOn("MusicToggle", g.transform, true);
+		s.notificationsToggle = ToggleOn("NotificationsToggle", g.transform, true);
+		s.socialLoginText = Label("SocialLoginText", g.transform);
+		ButtonOn("ResetButton", g.transform, () => ui.ResetPlayerPrefs());
+		ButtonOn("ReportBugButton", g.transform, () => ui.ReportBug());
+		return g;
+	}
+
+	static CanvasGroup BuildCharSelect(Transform canvas)
+	{
+		var g = UI("CharSelectUI", canvas, false);
+		var group = g.AddComponent<CanvasGroup>();
+		group.alpha = 0f;
+		var cs = g.AddComponent<CharacterSelection>();
+		cs.charListNode = Obj("CharList", g.transform).transform;
+		cs.hatListNode = Obj("HatList", g.transform).transform;
+		cs.focusedObjectNode = Obj("Focused", g.transform).transform;
+		cs.charNameText = Label("CharName", g.transform);
+		cs.levelText = Label("Level", g.transform);
+		cs.priceText = UI("Price", g.transform);
+		Label("Text", cs.priceText.transform);
+		cs.doneButton = ButtonOn("DoneButton", g.transform, null);
+		cs.hatButton = ButtonOn("HatButton", g.transform, null);
+		cs.maleToggle = ToggleOn("MaleToggle", g.transform, true);
+		cs.femaleToggle = ToggleOn("FemaleToggle", g.transform, false);
+		cs.shadow = Engine.Prefab("CharShadow");
+		cs.unlockPFX = Effect("UnlockPFX");
+		return group;
+	}
+
+	static GameObject BuildGenderSelect(Transform canvas, List<UIManager.CharData> chars)
+	{
+		var g = UI("GenderSelectScreen", canvas, false);
+		var s = g.AddComponent<GenderSelectScreen>();
+		s.ribbonAnimator = Animator(UI("Ribbon", g.transform), "RibbonEnd");
+		s.characters = new Transform[3];
+		s.characterAnim = new Animation[3];
+		var exit = Anim(g, "ExitGenderSelectM", "ExitGenderSelectF", "ExitGenderSelectC");
+		foreach (var clip in new[] { "ExitGenderSelectM", "ExitGenderSelectF", "ExitGenderSelectC" })
+			exit[clip].clip.AddEvent(new AnimationEvent { functionName = "EndAnimation", time = 0.5f });
+		string[] names = { "Char M", "Char F", "Char C" };
+		string[] buttons = { "MaleButton", "FemaleButton", "CactusButton" };
+		for (int i = 0; i < 3; i++)
+		{
+			int gender = i;
+			ButtonOn(buttons[i], g.transform, () => s.SelectGender(gender));
+			var c = Obj(names[i], g.transform);
+			s.characters[i] = c.transform;
+			s.characterAnim[i] = Anim(c, "Selected", "Idle");
+		}
+		s.selectedCharacterNode = Obj("SelectedCharacter", g.transform).transform;
+		return g;
+	}
+
+	static void BuildIntro(GameObject introRoot, Transform camera)
+	{
+		var intro = introRoot.AddComponent<IntroAnimation2>();
+		intro.cameraTransform = camera;
+		intro.cameraStartTransform = Obj("CameraStart", introRoot.transform).transform;
+		intro.cameraStartTransform.position = camera.position + new Vector3(0f, 2f, -6f);
+		intro.cameraMoveSpeed = 4f;
+		intro.introTapUI = UI("IntroTapUI", introRoot.transform, false);
+		Animator(introRoot, "Intro_WorldsLongest_Jack", "Intro_WorldsLongest_Jill", "Intro_WorldsLongest_Cactus");
+	}
+
+	static Quest BuildQuest(Transform canvas)
+	{
+		var g = UI("Quest", canvas, false);
+		Anim(g, "Quest", "QuestSlideIn", "QuestProgress", "QuestComplete");
+		UI("Backing", g.transform, false);
+		var q = g.AddComponent<Quest>();
+		q.text = Label("QuestText", g.transform);
+		q.countText = AdvLabel("QuestCount", g.transform);
+		q.progressBar = ProgressBarUI("QuestProgress", g.transform, 100f);
+		return q;
+	}
+
+	static GameObject BuildGoodieBag()
+	{
+		var g = Engine.Prefab("GoodieBag");
+		g.AddComponent<ShakerMaker>();
+		return g;
+	}
+
+	static Advert BuildAdvert(Transform canvas)
+	{
+		var g = UI("Advert", canvas, false);
+		g.AddComponent<Image>();
+		return g.AddComponent<Advert>();
+	}
+
+	// ---------- the run ----------
+
+	static void BuildGameRoot(GameObject gameRoot, GameManager gm)
+	{
+		var tutorial = gameRoot.AddComponent<Tutorial>();
+		tutorial.enabled = false;
+		var levelObj = Obj("LevelGenerator", gameRoot.transform);
+		var level = levelObj.AddComponent<LevelGenerator>();
+		var tier = new LevelGenerator.LevelTier();
+		tier.segments.Add(Segment("Segment", 20f));
+		level.tiers.Add(tier);
+		level.blankSegment = Segment("Blank", 20f).gameObject;
+		level.tutorialSegment1 = Segment("Tutorial1", 20f);
+		level.tutorialSegment2 = Segment("Tutorial2", 20f);
+		level.tutorialSegments = new List<LevelSegment> { Segment("TutorialA", 20f) };
+		level.rewardSegments = new List<LevelSegment> { Segment("Reward", 20f) };
+		tutorial.segmentSpawner = level;
+	}
+
+	public static LevelSegment Segment(string name, float length)
+	{
+		var g = Engine.Prefab(name);
+		var box = g.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(length, 1f, 1f);
+		box.center = new Vector3(length * 0.5f, -5f, 0f);
+		var seg = g.AddComponent<LevelSegment>();
+		return seg;
+	}
+}
