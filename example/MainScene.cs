@@ -265,6 +265,50 @@ public static class MainScene
 		BuildGameRoot(gameRoot, gm);
 
 		follow.target = currentCharNode;
+
+		// Each part of the game adds its objects in its own method below.
+		BuildRunPart(gameRoot);
+		BuildHazardsPart(gameRoot);
+		BuildRoundsPart(gameRoot, gm);
+		BuildTutorialAndQuestsPart(gameRoot);
+		BuildGameOverPart(canvas);
+		BuildMenusPart(canvas);
+		BuildVisualsPart(canvas);
+	}
+
+	// ---------- jobs 3-6, 26, 27: the run ----------
+	static void BuildRunPart(GameObject gameRoot)
+	{
+	}
+
+	// ---------- jobs 7, 10, 11, 13: danger blocks, hazards, balloons, deflation ----------
+	static void BuildHazardsPart(GameObject gameRoot)
+	{
+	}
+
+	// ---------- jobs 8, 9, 12: rounds, spawners and walkers, boss ----------
+	static void BuildRoundsPart(GameObject gameRoot, GameManager gm)
+	{
+	}
+
+	// ---------- jobs 14, 15: tutorial and quests ----------
+	static void BuildTutorialAndQuestsPart(GameObject gameRoot)
+	{
+	}
+
+	// ---------- jobs 16-19: game over, continue, candy, goodie bag ----------
+	static void BuildGameOverPart(Transform canvas)
+	{
+	}
+
+	// ---------- jobs 1, 2, 20-25: boot, first launch, characters, settings, language, replays, social, pause ----------
+	static void BuildMenusPart(Transform canvas)
+	{
+	}
+
+	// ---------- job 28: visual behaviours and helpers ----------
+	static void BuildVisualsPart(Transform canvas)
+	{
 	}
 
 	static ProgressBar ProgressBarUI(string name, Transform parent, float max)
@@ -373,7 +417,7 @@ public static class MainScene
 			var c = Character(names[i], true, colors[i]);
 			var p = c.GetComponent<Player>();
 			p.killEffect = Effect(names[i] + "KillEffect");
-			p.slamHitEffects = new[] { Effect("SlamHit") };
+			p.slamHitEffects = new[] { Effect("SlamHit"), Effect("BigSlamHit") };
 			p.failSounds = new List<AudioClip> { Sound("Fail") };
 			list.Add(new UIManager.CharData {
 				prefab = c, rarity = i, hat = 0, maleName = names[i], femaleName = names[i] == "Jack" ? "Jill" : names[i],
