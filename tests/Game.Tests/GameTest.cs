@@ -10,7 +10,6 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
 	protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-	static readonly string startDir = Directory.GetCurrentDirectory();
 
 	protected void Boot(Action<string> prepare = null)
 	{
@@ -25,7 +24,7 @@ public abstract class GameTest : IDisposable
 	public void Dispose()
 	{
 		Engine.ThrowScriptErrors = false;
-		Directory.SetCurrentDirectory(startDir);
-		try { Directory.Delete(dataDir, true); } catch (IOException) { }
+		// The folder stays: the game's Logger keeps the log path of the first run of the process.
+		Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 	}
 }

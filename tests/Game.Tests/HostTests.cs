@@ -1,0 +1,46 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The example host as a player uses it: menu, a run, game over, play again.
+public class HostTests : GameTest
+{
+	[Fact]
+	public void MenuRunGameOverAndReplayKeepTheBest()
+	{
+		Boot(dir => File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "shownIntro=1\ndoneTutorial=1\n"));
+		Assert.StartsWith("screen: menu", Host.Show());
+
+		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
+		Host.Wait(1f);
+		Host.Tap(600f, 500f);
+		Host.Wait(2f);
+		Assert.NotNull(Player.mainPlayer);
+		float x = Player.mainPlayer.transform.position.x;
+
+		UIManager.GameOver("Killed");
+		Host.Wait(2f);
+		int distance = (int)(x - UIManager.main.referenceDistance);
+		Assert.True(UIManager.main.gameOverUI.activeSelf);
+		Assert.InRange(UIManager.lastScore, distance, distance + 3);
+		Assert.Equal(UIManager.lastScore, PlayerPrefs.GetInt("highScore"));
+		Assert.Contains("Best: " + UIManager.lastScore, Host.Show());
+
+		Assert.True(Host.Press("Canvas/GameOverUI/PlayButton"));
+		Host.Wait(1f);
+		Assert.False(UIManager.isGameOver);
+		Assert.Equal(UIManager.lastScore + "<size=24>m</size>", UIManager.main.highScoreMainMenu.text);
+	}
+
+	[Fact]
+	public void UnknownCommandsAreReportedAndTheRunGoesOn()
+	{
+		Boot();
+		var output = new StringWriter();
+		Assert.True(Host.Command("fly 1 2", output));
+		Assert.True(Host.Command("press Canvas/Nowhere", output));
+		Assert.False(Host.Command("quit", output));
+		Assert.Contains("error: unknown command fly", output.ToString());
+		Assert.Contains("error: no active button or toggle at Canvas/Nowhere", output.ToString());
+	}
+}
