@@ -304,6 +304,80 @@ public static class MainScene
 	// ---------- jobs 1, 2, 20-25: boot, first launch, characters, settings, language, replays, social, pause ----------
 	static void BuildMenusPart(Transform canvas)
 	{
+		// Character select: its buttons and toggles, the buy button on the price, a locked hat (Ninja's own).
+		var cs = ui.charSelectUI.GetComponent<CharacterSelection>();
+		cs.doneButton.onClick.AddListener(() => cs.Hide(true));
+		cs.hatButton.onClick.AddListener(cs.EnableHatMode);
+		cs.maleToggle.onValueChanged.AddListener(cs.SetGender);
+		cs.femaleToggle.onValueChanged.AddListener(cs.SetGender);
+		cs.priceText.AddComponent<Button>().onClick.AddListener(cs.UnlockSelectedCharacter);
+		cs.featureAnimations = new[] { "BaseIdleAnimation" };
+		ui.accessories.Add(Hat("Hat2"));
+		ui.playerChars[2].hat = 2;
+
+		// Settings: toggles saved by the screen, slow-mo saved by PlayerPrefActivated, back (Escape), language.
+		var settingsUI = ui.settingsUI.transform;
+		var settings = settingsUI.GetComponent<SettingsScreen>();
+		settings.soundToggle.onValueChanged.AddListener(v => settings.SoundMuted = v);
+		settings.musicToggle.onValueChanged.AddListener(v => settings.MusicMuted = v);
+		settings.notificationsToggle.onValueChanged.AddListener(v => settings.NotificationsDisabled = v);
+		settings.socialLoginText.text = "Log In";
+		var slowMo = ToggleOn("SlowMoToggle", settingsUI, false);
+		var slowMoPref = slowMo.gameObject.AddComponent<PlayerPrefActivated>();
+		slowMoPref.prefName = "slowMoMode";
+		slowMoPref.type = PlayerPrefActivated.ActivationType.ToggleIsOn;
+		slowMo.onValueChanged.AddListener(slowMoPref.RememberActivateion);
+		BackOn(ButtonOn("BackButton", settingsUI, () => ui.settingsUI.SetActive(false)).gameObject);
+		Localized(Label("Title", settingsUI, "Settings"));
+
+		// Language screen: a button per language of the table, a language dropdown, one SetLanguage button.
+		var languageUI = UI("LanguageUI", canvas, false);
+		ButtonOn("LanguageButton", settingsUI, () => languageUI.SetActive(true));
+		Localized(Label("Title", languageUI.transform, "Language"));
+		languageUI.AddComponent<I2.Loc.AutoChangeCultureInfo>();
+		var buttonPrefab = Engine.Prefab("LanguageButton");
+		Label("Text", buttonPrefab.transform);
+		buttonPrefab.AddComponent<Button>().onClick.AddListener(buttonPrefab.AddComponent<LanguageButton>().ChangeLanguage);
+		UI("Languages", languageUI.transform).AddComponent<LanguageScreen>().languageButtonPrefab = buttonPrefab;
+		var languages = UI("LanguageDropdown", languageUI.transform).AddComponent<Dropdown>();
+		languages.captionText = Label("Label", languages.transform);
+		languages.gameObject.AddComponent<I2.Loc.SetLanguageDropdown>();
+		var english = UI("EnglishButton", languageUI.transform).AddComponent<I2.Loc.SetLanguage>();
+		english._Language = "English";
+		english.gameObject.AddComponent<Button>().onClick.AddListener(english.ApplyLanguage);
+		var terms = UI("MenuDropdown", languageUI.transform).AddComponent<Dropdown>();
+		terms.captionText = Label("Label", terms.transform);
+		terms.gameObject.AddComponent<I2.Loc.LocalizeDropdown>()._Terms = new List<string> { "Play", "Settings" };
+
+		// Localized menu texts: the play label and a greeting with its player parameter; global parameters.
+		Localized(Label("Text", ui.startUI.transform.Find("PlayButton"), "Play"));
+		var welcome = Localized(Label("Welcome", ui.startUI.transform, "Welcome"));
+		welcome.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>().SetParameterValue("PLAYER", "Player", false);
+		canvas.gameObject.AddComponent<I2.Loc.RegisterGlobalParameters>();
+
+		// Replays on the game-over screen: play the last one, share by tapping the thumbnail.
+		var replayPanel = ui.replayThumbnail.transform.parent.parent;
+		ButtonOn("PlayReplayButton", replayPanel, ui.PlayLastReplay);
+		replayPanel.Find("Thumbnail").gameObject.AddComponent<Button>().onClick.AddListener(ui.ShareReplay);
+
+		// The advert's window for a video that never loads.
+		ui.advert.internetRequiredWindow = UI("InternetRequired", ui.advert.transform, false);
+	}
+
+	static Text Localized(Text label)
+	{
+		label.gameObject.AddComponent<I2.Loc.Localize>();
+		return label;
+	}
+
+	// The back key presses this button (BackButton fires its PointerUp entries).
+	static void BackOn(GameObject button)
+	{
+		var trigger = button.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+		var entry = new UnityEngine.EventSystems.EventTrigger.Entry();
+		entry.callback.AddListener(e => button.GetComponent<Button>().onClick.Invoke());
+		trigger.triggers.Add(entry);
+		button.AddComponent<BackButton>();
 	}
 
 	// ---------- job 28: visual behaviours and helpers ----------

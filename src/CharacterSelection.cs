@@ -144,7 +144,7 @@ public class CharacterSelection : MonoBehaviour {
 
 				charObject.transform.SetLayer (5);
 				if(selectedObject == characters[i]){
-					name = charObject.gameObject.name;
+					string name = charObject.gameObject.name;
 					if (playerGender == CharacterSelection.Gender.Female && !string.IsNullOrEmpty (UIManager.PlayerChars [i].femaleName)) {
 						name = UIManager.PlayerChars [i].femaleName;
 					} else if (playerGender == CharacterSelection.Gender.Male && !string.IsNullOrEmpty (UIManager.PlayerChars [i].maleName)) {
@@ -385,6 +385,7 @@ public class CharacterSelection : MonoBehaviour {
 	public void Show(){		
 		hiding = false;
 		lastCharID = charID;
+		lastGender = playerGender;
 		lastFeatureAnimationTime = Time.time;
 	}
 
@@ -526,6 +527,14 @@ public class CharacterSelection : MonoBehaviour {
 		}
 	}
 
+	public static void UnlockHat(int i){
+		PlayerPrefs.SetInt ("hat" + i, 1);
+		if (!hatUnlocks.Contains (i)) {
+			hatUnlocks.Add (i);
+		}
+		ResetShader (hats [i]);
+	}
+
 	public static void ShowUnlockFX(int id){
 		UnlockCharEffects (id, main.characters [id]);
 		main.TriggerActiveCharEffects (main.characters [id]);
@@ -547,7 +556,7 @@ public class CharacterSelection : MonoBehaviour {
 			IAP.Purchaser.BuyProductID (UIManager.PlayerChars [charID].Name);
 			UIManager.SendPurchaseStats (UIManager.PlayerChars [charID].Name);
 		} else {
-			int hatIndex = charHats [charID];
+			int hatIndex = (int)Mathf.Clamp ((-scrollPos + spacing * .5f) / spacing, 0, UIManager.Accessories.Count - 1);
 			if (hatIndex > 0) {
 				IAP.Purchaser.BuyProductID ("hat" + hatIndex);
 			}

@@ -44,6 +44,8 @@ namespace IAP
 
 				builder.AddProduct(productID, ProductType.NonConsumable);
 			}
+			for (int i = 1; i < UIManager.main.accessories.Count; i++)
+				builder.AddProduct("hat" + i, ProductType.NonConsumable);
 
 
 			UnityPurchasing.Initialize (this, builder);
@@ -159,6 +161,14 @@ namespace IAP
 					// Return a flag indicating whether this product has completely been received, or if the application needs 
 					// to be reminded of this purchase at next app launch. Use PurchaseProcessingResult.Pending when still 
 					// saving purchased products to the cloud, and when that save is delayed. 
+					return PurchaseProcessingResult.Complete;
+				}
+			}
+			for (int i = 1; i < UIManager.main.accessories.Count; ++i)
+			{
+				if (String.Equals(args.purchasedProduct.definition.id, "hat" + i, StringComparison.Ordinal))
+				{
+					CharacterSelection.UnlockHat(i);
 					return PurchaseProcessingResult.Complete;
 				}
 			}
