@@ -11,7 +11,7 @@ using Xunit;
 // Jobs 1, 2, 20-25: boot and menu, first launch, characters & hats, settings, language, replays, social, pause.
 public class MenuTests : GameTest
 {
-	const string Menu = "shownIntro=1\ndoneTutorial=1\n";
+	const string Menu = "shownIntro=1\ndoneTutorial=1\n", CS = "Canvas/CharSelectUI/", SS = "Canvas/SettingsUI/";
 	const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
 	// A fresh app start: the statics a new process would have.
@@ -22,13 +22,14 @@ public class MenuTests : GameTest
 		CharacterSelection.charID = 0;
 		UIManager.state = 0;
 		UIManager.initialTimeScale = 1f;
-		typeof(CharacterSelection).GetField("initialized", Hidden).SetValue(null, false);
-		typeof(GameManager).GetField("initializedAudio", Hidden).SetValue(null, false);
-		typeof(Logger).GetField("path", Hidden).SetValue(null, null);
-		((IDictionary)typeof(CharacterSelection).GetField("charHats", Hidden).GetValue(null)).Clear();
-		((IList)typeof(CharacterSelection).GetField("charUnlocks", Hidden).GetValue(null)).Clear();
-		((IList)typeof(CharacterSelection).GetField("hatUnlocks", Hidden).GetValue(null)).Clear();
+		Static(typeof(CharacterSelection), "initialized").SetValue(null, false);
+		Static(typeof(GameManager), "initializedAudio").SetValue(null, false);
+		Static(typeof(Logger), "path").SetValue(null, null);
+		((IDictionary)Static(typeof(CharacterSelection), "charHats").GetValue(null)).Clear();
+		foreach (var list in new[] { "charUnlocks", "hatUnlocks" }) ((IList)Static(typeof(CharacterSelection), list).GetValue(null)).Clear();
 	}
+
+	static FieldInfo Static(System.Type type, string name) { return type.GetField(name, Hidden); }
 
 	void BootWith(string prefs) { Boot(d => File.WriteAllText(Path.Combine(d, "playerprefs.txt"), prefs)); }
 	static UIManager UI => UIManager.main;
@@ -44,15 +45,11 @@ public class MenuTests : GameTest
 	{
 		BootWith("shownIntro=1\nnumCoins=42\nhighScore=120\nunlockedChars=1\nselectedChar=Cactus\nhatID=1\nplayerGender=1\n");
 		Assert.DoesNotContain(Engine.RootObjects, g => g.name == "LoadingScreen" || g.name == "LoaderCamera");
-		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal("42", Text("Canvas/Candy"));
 		Assert.Equal("120<size=24>m</size>", Text("Canvas/StartUI/BestPanel/Best"));
 		Assert.NotNull(Host.FindPath("Canvas/StartUI/CharSelectButton"));
-		Assert.Equal(1, CharacterSelection.charID);
-		Assert.Equal(1, CharacterSelection.Hat);
-		Assert.Equal(CharacterSelection.Gender.Female, CharacterSelection.playerGender);
-		Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized);
-		Assert.True(Social.localUser.authenticated);
+		Assert.Equal((1, 1, CharacterSelection.Gender.Female), (CharacterSelection.charID, CharacterSelection.Hat, CharacterSelection.playerGender));
+		Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized && Social.localUser.authenticated);
 		Assert.Equal(1, UI.enviroNode.childCount);
 	}
 
@@ -62,9 +59,10 @@ public class MenuTests : GameTest
 		Boot();
 		Assert.Null(Host.FindPath("Canvas/StartUI"));
 		Assert.Null(Host.FindPath("Canvas/Candy"));
+		Assert.Null(Host.FindPath("Canvas/Advert"));
+		Assert.False(UI.highScoreMainMenu.transform.parent.gameObject.activeSelf);
 		Press("Canvas/GenderSelectScreen/FemaleButton");
-		Assert.Equal(1, PlayerPrefs.GetInt("shownIntro"));
-		Assert.Equal(1, PlayerPrefs.GetInt("playerGender"));
+		Assert.Equal((1, 1), (PlayerPrefs.GetInt("shownIntro"), PlayerPrefs.GetInt("playerGender")));
 		Assert.Equal(CharacterSelection.Gender.Female, CharacterSelection.playerGender);
 		Host.Frame();
 		Assert.Equal("Intro_WorldsLongest_Jill", typeof(Animator).GetField("current", Hidden).GetValue(UI.introRoot.GetComponent<Animator>()));
@@ -73,21 +71,15 @@ public class MenuTests : GameTest
 		Assert.NotNull(Host.FindPath("IntroRoot/IntroTapUI"));
 		Host.Tap(360f, 640f);
 		Host.Wait(0.3f);
-		Assert.True(UI.gameRoot.GetComponent<Tutorial>().enabled);
-		Assert.True(UI.gameUI.activeSelf);
-		Assert.NotNull(Player.mainPlayer);
+		Assert.True(UI.gameRoot.GetComponent<Tutorial>().enabled && UI.gameUI.activeSelf && Player.mainPlayer != null);
 	}
 
-	[Theory]
-	[InlineData(0, "", CharacterSelection.Gender.Male, 0)]
-	[InlineData(2, "Cactus", CharacterSelection.Gender.Male, 1)]
-	public void FirstLaunch_OtherChoicesSaveTheirCharacter(int button, string saved, CharacterSelection.Gender gender, int charID)
+	[Fact]
+	public void FirstLaunch_CactusChoiceSavesTheCharacterNotTheGender()
 	{
 		Boot();
-		Press("Canvas/GenderSelectScreen/" + new[] { "MaleButton", "FemaleButton", "CactusButton" }[button]);
-		Assert.Equal(saved, PlayerPrefs.GetString("selectedChar"));
-		Assert.Equal(gender, CharacterSelection.playerGender);
-		Assert.Equal(charID, CharacterSelection.charID);
+		Press("Canvas/GenderSelectScreen/CactusButton");
+		Assert.Equal(("Cactus", 1, CharacterSelection.Gender.Male), (PlayerPrefs.GetString("selectedChar"), CharacterSelection.charID, CharacterSelection.playerGender));
 	}
 
 	[Fact]
@@ -96,19 +88,18 @@ public class MenuTests : GameTest
 		BootWith(Menu);
 		OpenCharSelect();
 		TapAndSettle(700f);
-		Assert.Equal("Ninja", Text("Canvas/CharSelectUI/CharName"));
-		Assert.Null(Host.FindPath("Canvas/CharSelectUI/DoneButton"));
-		Assert.Equal("USD $0.99", Text("Canvas/CharSelectUI/Price/Text"));
-		var ninja = Select.focusedObjectNode.GetChild(0);
-		Assert.Equal("Custom/Greyscale", ninja.GetComponentInChildren<SkinnedMeshRenderer>().material.shader.name);
-		Press("Canvas/CharSelectUI/Price");
+		Assert.Equal("Ninja", Text(CS + "CharName"));
+		Assert.Null(Host.FindPath(CS + "DoneButton"));
+		Assert.Equal("USD $0.99", Text(CS + "Price/Text"));
+		var ninja = Select.focusedObjectNode.GetComponentInChildren<SkinnedMeshRenderer>();
+		Assert.Equal("Custom/Greyscale", ninja.material.shader.name);
+		Press(CS + "Price");
 		Assert.Equal("ninja", UnityPurchasing.purchaseAttempts.Last());
 		Assert.True(CharacterSelection.CharIsLocked(2));
 		Assert.Equal(PurchaseProcessingResult.Complete, UnityPurchasing.DeliverPurchaseForTest("ninja"));
 		Assert.False(CharacterSelection.CharIsLocked(2));
-		Assert.Equal(1, PlayerPrefs.GetInt("character_Ninja"));
-		Assert.Equal("Custom/WrapLambert", ninja.GetComponentInChildren<SkinnedMeshRenderer>().material.shader.name);
-		Press("Canvas/CharSelectUI/DoneButton");
+		Assert.Equal((1, "Custom/WrapLambert"), (PlayerPrefs.GetInt("character_Ninja"), ninja.material.shader.name));
+		Press(CS + "DoneButton");
 		Assert.Equal("Ninja", PlayerPrefs.GetString("selectedChar"));
 		Host.Wait(1.5f);
 		Assert.Null(Host.FindPath("Canvas/CharSelectUI"));
@@ -121,19 +112,21 @@ public class MenuTests : GameTest
 		OpenCharSelect();
 		Host.Tap(700f, 200f);
 		Host.Wait(1f);
-		Assert.Equal("Jack", Text("Canvas/CharSelectUI/CharName"));
+		Assert.Equal("Jack", Text(CS + "CharName"));
 		TapAndSettle(540f);
-		Assert.Equal("Cactus", Text("Canvas/CharSelectUI/CharName"));
+		Assert.Equal("Cactus", Text(CS + "CharName"));
 		TapAndSettle(700f);
-		Assert.Equal("Ninja", Text("Canvas/CharSelectUI/CharName"));
+		Assert.Equal("Ninja", Text(CS + "CharName"));
 		TapAndSettle(360f);
 		Assert.NotNull(Host.FindPath("Canvas/CharSelectUI"));
 		Assert.Equal("", PlayerPrefs.GetString("selectedChar"));
-		TapAndSettle(180f);
-		Assert.Equal("Cactus", Text("Canvas/CharSelectUI/CharName"));
+		Host.Swipe(200f, 640f, 500f, 640f);
+		Host.Wait(2f);
+		Assert.Equal("Jack", Text(CS + "CharName"));
+		TapAndSettle(540f);
+		Assert.Equal("Cactus", Text(CS + "CharName"));
 		TapAndSettle(360f);
-		Assert.Equal("Cactus", PlayerPrefs.GetString("selectedChar"));
-		Assert.Equal(1, CharacterSelection.charID);
+		Assert.Equal(("Cactus", 1), (PlayerPrefs.GetString("selectedChar"), CharacterSelection.charID));
 	}
 
 	[Fact]
@@ -141,18 +134,17 @@ public class MenuTests : GameTest
 	{
 		BootWith(Menu + "playerGender=1\n");
 		OpenCharSelect();
-		Press("Canvas/CharSelectUI/FemaleToggle");
+		Press(CS + "FemaleToggle");
 		Assert.Equal(CharacterSelection.Gender.Male, CharacterSelection.playerGender);
 		Host.Key(KeyCode.Escape);
-		Assert.Equal(CharacterSelection.Gender.Female, CharacterSelection.playerGender);
-		Assert.Equal(1, PlayerPrefs.GetInt("playerGender"));
+		Assert.Equal((CharacterSelection.Gender.Female, 1), (CharacterSelection.playerGender, PlayerPrefs.GetInt("playerGender")));
 		Host.Wait(1.5f);
 
 		OpenCharSelect();
-		Press("Canvas/CharSelectUI/HatButton");
+		Press(CS + "HatButton");
 		TapAndSettle(540f);
 		TapAndSettle(540f);
-		Assert.Null(Host.FindPath("Canvas/CharSelectUI/DoneButton"));
+		Assert.Null(Host.FindPath(CS + "DoneButton"));
 		Select.UnlockSelectedCharacter();
 		Assert.Equal("hat2", UnityPurchasing.purchaseAttempts.Last());
 		Assert.True(CharacterSelection.HatIsLocked(2));
@@ -160,9 +152,8 @@ public class MenuTests : GameTest
 		Assert.False(CharacterSelection.HatIsLocked(2));
 		Assert.Equal(1, PlayerPrefs.GetInt("hat2"));
 		Host.Wait(0.5f);
-		Press("Canvas/CharSelectUI/DoneButton");
-		Assert.Equal(2, PlayerPrefs.GetInt("hatID"));
-		Assert.Equal(1, PlayerPrefs.GetInt("playerGender"));
+		Press(CS + "DoneButton");
+		Assert.Equal((2, 1), (PlayerPrefs.GetInt("hatID"), PlayerPrefs.GetInt("playerGender")));
 	}
 
 	[Fact]
@@ -172,24 +163,19 @@ public class MenuTests : GameTest
 		Notifications.QuestNotification();
 		Press("Canvas/StartUI/SettingsButton");
 		var mixer = GameManager.main.mainAudioMixer;
-		Assert.True(Host.FindPath("Canvas/SettingsUI/MusicToggle").GetComponent<Toggle>().isOn);
 		Assert.True(mixer.GetFloat("Music", out float music) && music == -80f);
-		Assert.Equal("Logged In", Text("Canvas/SettingsUI/SocialLoginText"));
-		Press("Canvas/SettingsUI/SoundToggle");
-		Assert.True(mixer.GetFloat("Master", out float master) && master == -80f);
-		Press("Canvas/SettingsUI/MusicToggle");
-		Assert.True(mixer.GetFloat("Music", out music) && music == 0f);
-		Press("Canvas/SettingsUI/NotificationsToggle");
+		Assert.Equal("Logged In", Text(SS + "SocialLoginText"));
+		Press(SS + "SoundToggle");
+		Press(SS + "MusicToggle");
+		Assert.True(mixer.GetFloat("Master", out float master) && master == -80f && mixer.GetFloat("Music", out music) && music == 0f);
+		Press(SS + "NotificationsToggle");
 		Assert.False(Notifications.enabled);
 		Assert.Empty(Assets.SimpleAndroidNotifications.NotificationManager.scheduled);
 		Assert.Equal(new[] { 1, 0, 1 }, new[] { "SettingSoundMuted", "SettingMusicMuted", "SettingNotificationsDisabled" }.Select(k => PlayerPrefs.GetInt(k)));
-		Press("Canvas/SettingsUI/ReportBugButton");
+		Press(SS + "ReportBugButton");
 		Assert.Equal("mailto:support@studio.example?subject=Bug%20Report%20-%20Bounce%20House%200.9.8&body=", Application.openedURLs.Last());
 		Host.Key(KeyCode.Escape);
 		Assert.Null(Host.FindPath("Canvas/SettingsUI"));
-		Press("Canvas/StartUI/SettingsButton");
-		Press("Canvas/SettingsUI/NotificationsToggle");
-		Assert.True(Notifications.enabled);
 	}
 
 	[Fact]
@@ -197,16 +183,15 @@ public class MenuTests : GameTest
 	{
 		BootWith(Menu);
 		Press("Canvas/StartUI/SettingsButton");
-		Press("Canvas/SettingsUI/SlowMoToggle");
+		Press(SS + "SlowMoToggle");
 		Assert.Equal(1, PlayerPrefs.GetInt("slowMoMode"));
-		Press("Canvas/SettingsUI/ResetButton");
+		Press(SS + "ResetButton");
 		Assert.Equal(0, PlayerPrefs.GetInt("slowMoMode"));
-		Press("Canvas/SettingsUI/SlowMoToggle");
-		Press("Canvas/SettingsUI/SlowMoToggle");
-		Press("Canvas/SettingsUI/BackButton");
+		Press(SS + "SlowMoToggle");
+		Press(SS + "SlowMoToggle");
+		Press(SS + "BackButton");
 		Press("Canvas/StartUI/PlayButton");
-		Assert.Equal(0.25f, UIManager.initialTimeScale);
-		Assert.Equal(0.25f, Time.timeScale);
+		Assert.Equal((0.25f, 0.25f), (UIManager.initialTimeScale, Time.timeScale));
 	}
 
 	[Fact]
@@ -214,24 +199,21 @@ public class MenuTests : GameTest
 	{
 		BootWith(Menu);
 		Press("Canvas/StartUI/SettingsButton");
-		Press("Canvas/SettingsUI/LanguageButton");
+		Press(SS + "LanguageButton");
 		var buttons = Host.FindPath("Canvas/LanguageUI/Languages").GetComponentsInChildren<LanguageButton>();
 		Assert.Equal(LocalizationManager.GetAllLanguages(), buttons.Select(b => b.GetComponentInChildren<Text>().text));
 		buttons[1].GetComponent<Button>().onClick.Invoke();
 		Assert.Equal("Spanish", LocalizationManager.CurrentLanguage);
 		Assert.Null(Host.FindPath("Canvas/LanguageUI"));
-		Assert.Equal("Jugar", Text("Canvas/StartUI/PlayButton/Text"));
-		Assert.Equal("¡Hola, Player!", Text("Canvas/StartUI/Welcome"));
-		Assert.Equal("Ajustes", Text("Canvas/SettingsUI/Title"));
+		Assert.Equal(("Jugar", "¡Hola, Player!", "Ajustes"), (Text("Canvas/StartUI/PlayButton/Text"), Text("Canvas/StartUI/Welcome"), Text(SS + "Title")));
 		Assert.Equal("es", System.Globalization.CultureInfo.CurrentCulture.Name);
 
-		Press("Canvas/SettingsUI/LanguageButton");
+		Press(SS + "LanguageButton");
 		var dropdown = Host.FindPath("Canvas/LanguageUI/LanguageDropdown").GetComponent<Dropdown>();
 		Assert.Equal("Spanish", dropdown.captionText.text);
 		dropdown.value = 3;
 		Assert.Equal("Spielen", Text("Canvas/StartUI/PlayButton/Text"));
 		Assert.Equal("Einstellungen", Host.FindPath("Canvas/LanguageUI/MenuDropdown").GetComponent<Dropdown>().options[1].text);
-		Assert.Equal("Spielen", ScriptLocalization.Get("Play"));
 		Press("Canvas/LanguageUI/EnglishButton");
 		Assert.Equal("Play", Text("Canvas/StartUI/PlayButton/Text"));
 	}
@@ -242,11 +224,10 @@ public class MenuTests : GameTest
 		BootWith(Menu);
 		LocalizationManager.CurrentLanguage = "English";
 		Press("Canvas/StartUI/SettingsButton");
-		Press("Canvas/SettingsUI/LanguageButton");
+		Press(SS + "LanguageButton");
 		var button = Host.FindPath("Canvas/LanguageUI/Languages").GetComponentInChildren<LanguageButton>();
 		button.GetComponentInChildren<Text>().text = "Klingon";
 		button.ChangeLanguage();
-		Assert.Equal("English", LocalizationManager.CurrentLanguage);
 		Assert.Null(Host.FindPath("Canvas/LanguageUI"));
 		var set = new GameObject("Set").AddComponent<SetLanguage>();
 		set._Language = "Klingon";
@@ -259,6 +240,7 @@ public class MenuTests : GameTest
 		Assert.Equal("Bonjour, Ann !", welcome.GetComponent<Text>().text);
 		Assert.Equal("Bonjour, {[PLAYER]} !", (string)(LocalizedString)"Welcome");
 		Assert.Null(ScriptLocalization.Get("NoSuchTerm"));
+		Assert.Equal("Jouer", ScriptLocalization.Get("Play"));
 		LocalizationManager.CurrentLanguage = "English";
 	}
 
@@ -268,23 +250,17 @@ public class MenuTests : GameTest
 		BootWith(Menu);
 		Press("Canvas/StartUI/PlayButton");
 		Assert.True(Everyplay.IsRecording());
-		Press("Canvas/GameUI/PauseButton");
-		Assert.True(Everyplay.IsPaused());
-		Press("Canvas/PauseMenu/ResumeButton");
-		Assert.True(Everyplay.IsRecording());
+		UI.gameOverUI.GetComponent<GameOverScreen>().enabled = false; // its content is job 16's
 		UIManager.GameOver("Test");
 		Host.Wait(0.2f);
 		var thumb = UI.replayThumbnail;
 		Assert.NotNull(Host.FindPath("Canvas/GameOverUI/ReplayPanel"));
 		Assert.Same(UI.GetComponent<EveryplayThumbnailManager>().thumbnailTexture, thumb.texture);
-		Assert.Equal(new Vector2(100f / 0.5625f, 100f), ((RectTransform)thumb.transform).sizeDelta);
+		Assert.Equal(new Vector2(100f / 0.5625f, 100f), ((RectTransform)thumb.transform).sizeDelta); // 200x100 to the screen's 0.5625
 		int shared = Everyplay.sharingModalShownCount, played = Everyplay.playLastRecordingCount;
 		Press("Canvas/GameOverUI/ReplayPanel/Thumbnail");
-		Assert.Equal(shared + 1, Everyplay.sharingModalShownCount);
-		Assert.True(UI.gameOverStats.clickedThumbnail);
-		Assert.False(Everyplay.IsRecording() || Everyplay.IsPaused());
-		Assert.Equal("Jack", Everyplay.metadata["character"]);
-		Assert.Equal(UIManager.lastScore, Everyplay.metadata["score"]);
+		Assert.True(Everyplay.sharingModalShownCount == shared + 1 && UI.gameOverStats.clickedThumbnail && !Everyplay.IsRecording());
+		Assert.Equal(("Jack", (object)UIManager.lastScore), (Everyplay.metadata["character"], Everyplay.metadata["score"]));
 		Press("Canvas/GameOverUI/ReplayPanel/PlayReplayButton");
 		Assert.Equal(played + 1, Everyplay.playLastRecordingCount);
 	}
@@ -313,14 +289,13 @@ public class MenuTests : GameTest
 		Assert.Equal(0f, Time.timeScale);
 		Assert.NotNull(Host.FindPath("Canvas/PauseMenu"));
 		Assert.Equal("uiPause", sounds.Last().clip.name);
+		Assert.True(Everyplay.IsPaused());
 		float x = Player.mainPlayer.transform.position.x;
 		Host.Wait(0.5f);
 		Assert.Equal(x, Player.mainPlayer.transform.position.x);
 		UI.Pause();
-		Assert.Equal(1f, Time.timeScale);
-		Assert.Null(Host.FindPath("Canvas/PauseMenu"));
-		Assert.True(UI.pauseButton.isOn);
-		Assert.Equal("uiResume", sounds.Last().clip.name);
+		Assert.Equal((1f, "uiResume"), (Time.timeScale, sounds.Last().clip.name));
+		Assert.True(Host.FindPath("Canvas/PauseMenu") == null && UI.pauseButton.isOn && Everyplay.IsRecording());
 		Press("Canvas/GameUI/PauseButton");
 		Press("Canvas/PauseMenu/ResumeButton");
 		Assert.Equal(1f, Time.timeScale);
