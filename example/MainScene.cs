@@ -299,6 +299,117 @@ public static class MainScene
 	// ---------- jobs 16-19: game over, continue, candy, goodie bag ----------
 	static void BuildGameOverPart(Transform canvas)
 	{
+		// Game-over screen: goodie-bag slide-in, daily gift, double-candy offer, quest bonus, challenge timer, candy rain.
+		var g = ui.gameOverUI;
+		var screen = g.GetComponent<GameOverScreen>();
+		screen.thumbnailImage = UI("Screenshot", g.transform).AddComponent<RawImage>();
+		screen.shakerMakerButton = ButtonOn("GoodieBagButton", g.transform, ui.ShowGoodieBagScreen, false).gameObject;
+		screen.goodieBagNodes = new[] { UI("GoodieBagReady", g.transform) };
+		var bagProgress = UI("GoodieBagProgress", g.transform);
+		screen.goodieBagProgressNodes = new[] { bagProgress };
+		screen.goodieBagProgress = ProgressUpdater(bagProgress.transform, ShakerMaker.cost);
+		var gift = ButtonOn("DailyGiftButton", g.transform, null, false);
+		var dailyGift = gift.gameObject.AddComponent<DailyGift>();
+		gift.onClick.AddListener(dailyGift.GiveReward);
+		dailyGift.rewardObject = CandyRewardObj("GiftReward", g.transform, new Vector2(10, 30), false);
+		screen.dailyGiftButton = gift.gameObject;
+		screen.doubleCandySubUI = UI("DoubleCandy", g.transform);
+		screen.doubleCandyText = Label("DoubleCandyText", screen.doubleCandySubUI.transform);
+		ButtonOn("WatchAdButton", screen.doubleCandySubUI.transform, screen.DoubleEarnedCoins);
+		ButtonOn("NoThanksButton", screen.doubleCandySubUI.transform, screen.CloseDoubleCandyScreen);
+		screen.questProgressSubUI = UI("QuestBonus", g.transform);
+		screen.questText = Label("QuestText", screen.questProgressSubUI.transform);
+		screen.questProgress = ProgressUpdater(screen.questProgressSubUI.transform, 100f);
+		screen.doubleCandyButton = UI("ChallengeTimer", g.transform, false);
+		screen.questTimerText = Label("Text", screen.doubleCandyButton.transform);
+		screen.sessionCandyText = AdvLabel("SessionCandyText", g.transform);
+		screen.sessionCandyPFX = new[] { CandyFlow("SessionCandyPFX", g.transform, 1, false), CandyFlow("SessionCandyPFX2", g.transform, 1) };
+		screen.doubleCandyPFX = new[] { CandyFlow("DoubleCandyPFX", g.transform, 1), CandyFlow("DoubleCandyPFX2", g.transform, 1) };
+		ui.advert.internetRequiredWindow = UI("InternetRequired", ui.advert.transform, false);
+
+		// Continue screen: watch an ad, pay 50 candy, tap to skip time, or decline.
+		var cont = ui.continueUI.GetComponent<ContinueScreen>();
+		cont.continueButton = ButtonOn("WatchAdButton", ui.continueUI.transform, cont.WatchAd);
+		cont.payButton = ButtonOn("PayButton", ui.continueUI.transform, cont.PayCoins);
+		ButtonOn("SkipButton", ui.continueUI.transform, cont.SkipTime);
+		ButtonOn("NoThanksButton", ui.continueUI.transform, cont.Close);
+
+		// Goodie bag: feed candy into the machine, burst the pinata, select, open again or share the prize.
+		var bag = ui.goodieBagPrefab;
+		bag.AddComponent<CanvasGroup>().alpha = 0f;
+		var sm = bag.GetComponent<ShakerMaker>();
+		sm.shakerMakerAnim = Anim(UI("Machine", bag.transform), "FeedCandy");
+		sm.candyPFX = CandyFlow("FeedPFX", bag.transform, -ShakerMaker.cost / sm.feedAmt, false, sm.shakerMakerAnim.transform);
+		sm.feedButton = ButtonOn("FeedButton", bag.transform, sm.Feed).gameObject;
+		UI("Icon", sm.feedButton.transform);
+		sm.slideInAnimator = Animator(UI("SlideIn", bag.transform), "SlideIn", "SlideOut");
+		sm.pinata = UI("Pinata", bag.transform, false);
+		Anim(sm.pinata);
+		var qte = sm.pinata.AddComponent<QuicktimeEvent>();
+		qte.qtTarget = sm.pinata.transform;
+		qte.scaleTime = false;
+		qte.cameraMotion = false;
+		qte.destructionFX = new[] { RewardPrefab() };
+		var tapPinata = sm.pinata.AddComponent<Button>();
+		tapPinata.onClick.AddListener(qte.DoTap);
+		sm.selectedCharNode = UI("SelectedChar", bag.transform).transform;
+		ButtonOn("NewCharButton", sm.selectedCharNode, sm.SelectNewChar);
+		sm.unlockText = AdvLabel("UnlockText", bag.transform, "", false);
+		sm.againButton = ButtonOn("AgainButton", bag.transform, sm.OpenNewGoodieBag, false).gameObject;
+		sm.shareButton = ButtonOn("ShareButton", bag.transform, sm.ShareScreenshot, false).gameObject;
+		sm.backButton = ButtonOn("BackButton", bag.transform, sm.Hide).gameObject;
+	}
+
+	// A bar animated by a ProgressBarUpdater with its count label.
+	static ProgressBarUpdater ProgressUpdater(Transform parent, float max)
+	{
+		var bar = ProgressBarUI("Bar", parent, max);
+		var up = bar.transform.parent.gameObject.AddComponent<ProgressBarUpdater>();
+		up.progressBar = bar;
+		up.countText = Label("Count", parent);
+		return up;
+	}
+
+	// Candy particles that fly to a target (the candy counter unless given) and add amt candy each on arrival.
+	static ParticleSystem CandyFlow(string name, Transform parent, int amt, bool active = true, Transform target = null)
+	{
+		var ps = Particles(name, parent, active);
+		ps.playOnAwake = false;
+		ps.loop = false;
+		ps.emissionRate = 0f;
+		ps.startSpeed = 2f;
+		var pt = ps.gameObject.AddComponent<ParticleTarget>();
+		pt.target = target ?? ui.coinText.transform;
+		pt.blendDelay = 0.2f;
+		pt.blendSpeed = 1.5f;
+		pt.destructionDistance = 0.5f;
+		var add = ps.gameObject.AddComponent<AddCoins>();
+		add.amt = amt;
+		pt.OnReachCallback.AddListener(add.AddCoin);
+		return ps;
+	}
+
+	// A candy reward: candy flying to the counter and a "+N" label.
+	static GameObject CandyRewardObj(string name, Transform parent, Vector2 range, bool active)
+	{
+		var r = parent == null ? Engine.Prefab(name) : UI(name, parent, active);
+		var reward = r.AddComponent<CandyReward>();
+		reward.candyRange = range;
+		reward.pfx = new List<ParticleSystem> { CandyFlow("CandyPFX", r.transform, 1) };
+		reward.text = AdvLabel("Text", r.transform);
+		return r;
+	}
+
+	// What the pinata drops: a random character, or candy when it is a duplicate.
+	static GameObject RewardPrefab()
+	{
+		var r = Engine.Prefab("CharReward");
+		r.AddComponent<AudioSource>();
+		var reward = r.AddComponent<RandomObjectReward>();
+		reward.newCharAudio = Sound("NewChar");
+		reward.duplicateAudio = Sound("Duplicate");
+		reward.duplicateReward = CandyRewardObj("DuplicateReward", null, new Vector2(20, 40), true);
+		return r;
 	}
 
 	// ---------- jobs 1, 2, 20-25: boot, first launch, characters, settings, language, replays, social, pause ----------
@@ -582,7 +693,7 @@ public static class MainScene
 		ui.gameOverNewTopScore = UI("NewBest", g.transform, false);
 		var screen = g.AddComponent<GameOverScreen>();
 		screen.candyText = Label("CandyText", g.transform);
-		ButtonOn("PlayButton", g.transform, () => UIManager.HideGameOverScreen());
+		ButtonOn("PlayButton", g.transform, screen.PlayPressed);
 		return g;
 	}
 

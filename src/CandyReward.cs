@@ -28,11 +28,11 @@ public class CandyReward : MonoBehaviour
 								float numDays = (float)(System.DateTime.Now - new System.DateTime(2000,1,1) ).TotalMinutes;
 
 								// With no stored gift time, the first gift is fixed at 25 and the
-								// stored time moves 1435 minutes ahead.
+								// stored time moves 1435 minutes back.
 								if( PlayerPrefs.GetFloat("lastGift", 0) <= 0 )
 								{
 									candyRange = new Vector2(25,25);
-									numDays += 1435;
+									numDays -= 1435;
 								}
 
 								PlayerPrefs.SetFloat("lastGift", numDays);

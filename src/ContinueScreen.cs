@@ -62,7 +62,9 @@ public class ContinueScreen : MonoBehaviour {
         // Checks the coins again, since they may have changed after Start. It needs more than 50
         // coins, so exactly 50 is not enough.
         if (UIManager.Coins > 50) {
+            UIManager.candyCountLocked = false;
             UIManager.AddCoin(-50, true);
+            UIManager.candyCountLocked = true;
             UIManager.HideContinueScreen();
             Player.mainPlayer.Revive();
             UIManager.SendContinueStats(1);
@@ -85,7 +87,7 @@ public class ContinueScreen : MonoBehaviour {
     }
 
     public void Close() {
-        UIManager.ShowGameOver(1.4f);
+        UIManager.ShowGameOver(0f);
         gameObject.SetActive(false);
     }
 

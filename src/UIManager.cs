@@ -746,8 +746,8 @@ public class UIManager : MonoBehaviour {
 			// scale is held at its initial value.
 			if ( gameOverTime < 1.25f ) {
 				// The score is finalized and the game over screen built once, on the first frame
-				// the screen is still inactive.
-				if ( gameOverUI && !gameOverUI.activeSelf ) {
+				// the screen is still inactive and no continue screen is open.
+				if ( gameOverUI && !gameOverUI.activeSelf && !continueUI.activeSelf ) {
 					FinalizeScore();
 					DisplayGameOverUI();
 				}
@@ -915,6 +915,10 @@ public class UIManager : MonoBehaviour {
 
 	public static void GameOver( string type ) {
 		ShowGameOver( 0f );
+		if ( main.allowContinue ) {
+			main.allowContinue = false;
+			main.continueUI.SetActive( true );
+		}
 	}
 
 	public static void HideContinueScreen() {
