@@ -323,8 +323,11 @@ public static class MainScene
 		screen.doubleCandyButton = UI("ChallengeTimer", g.transform, false);
 		screen.questTimerText = Label("Text", screen.doubleCandyButton.transform);
 		screen.sessionCandyText = AdvLabel("SessionCandyText", g.transform);
-		screen.sessionCandyPFX = new[] { CandyFlow("SessionCandyPFX", g.transform, 1, false), CandyFlow("SessionCandyPFX2", g.transform, 1) };
-		screen.doubleCandyPFX = new[] { CandyFlow("DoubleCandyPFX", g.transform, 1), CandyFlow("DoubleCandyPFX2", g.transform, 1) };
+		// The big candy is a child of the small, so neither plays (nor is paused by ParticleTarget) before the rain.
+		var rain = CandyFlow("SessionCandyPFX", g.transform, 1, false);
+		screen.sessionCandyPFX = new[] { rain, CandyFlow("BigCandyPFX", rain.transform, 1) };
+		var doubleRain = CandyFlow("DoubleCandyPFX", g.transform, 1, false);
+		screen.doubleCandyPFX = new[] { doubleRain, CandyFlow("BigCandyPFX", doubleRain.transform, 1) };
 		ui.advert.internetRequiredWindow = UI("InternetRequired", ui.advert.transform, false);
 
 		// Continue screen: watch an ad, pay 50 candy, tap to skip time, or decline.
