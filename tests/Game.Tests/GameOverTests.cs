@@ -36,7 +36,8 @@ public class GameOverTests : GameTest
 		Host.Wait(2f);
 	}
 
-	// Ends the run as a kill does, with no continue offered; a tap starts the candy rain.
+	// Ends the run as a kill does, with no continue offered; a tap starts the candy rain (a double-candy
+	// offer, shown when the session beats the average, holds it back and is declined).
 	void Die()
 	{
 		UIManager.main.allowContinue = false;
