@@ -289,6 +289,126 @@ public static class MainScene
 	// ---------- jobs 8, 9, 12: rounds, spawners and walkers, boss ----------
 	static void BuildRoundsPart(GameObject gameRoot, GameManager gm)
 	{
+		// The castle keeper at the menu with its queue of kids; it chases the player once a run starts.
+		ui.castleMaster = BuildCastleMaster();
+
+		// The boss: spawned through gm.bossSpawner when the boss status turns on; bouncing it starts its quicktime event.
+		gm.bossSpawner = Add<Spawner>(Obj("BossSpawner", gameRoot.transform));
+		gm.bossSpawner.transform.position = new Vector3(0f, 1f, 0f);
+		gm.bossSpawner.prefabs = new List<GameObject> { BuildBoss() };
+		gm.bossSpawner.maxEntities = 1;
+		gm.bossSpawner.checkInterval = 1e6f;
+
+		// Kids walk on from both sides in turns; a ball rider may come along from round 2.
+		var ball = Character("BouncyBall", false, Color.white);
+		ball.AddComponent<DangerObject>();
+		ball.AddComponent<BouncyBall>();
+		var kids = new List<GameObject> { Character("Kid", false, new Color(1f, 0.5f, 0f)), Character("Kid2", false, new Color(1f, 1f, 0f)) };
+		var manager = Add<SpawnManager>(Obj("SpawnManager", gameRoot.transform));
+		manager.spawnInterval = 2.5f;
+		manager.preventionSpawner = gm.bossSpawner;
+		manager.spawners = new[] { KidSpawner("KidSpawnerLeft", gameRoot, -9f, kids, ball), KidSpawner("KidSpawnerRight", gameRoot, 9f, kids, ball) };
+
+		// Rounds: waves of draining bombs from four tubes, the round sign, the castle growing, rewards.
+		var waves = Add<WaveSpawner>(Obj("WaveSpawner", gameRoot.transform));
+		waves.generateWaves = true;
+		waves.firstWaveTime = 3f;
+		waves.waves = new List<WaveSpawner.Wave>();
+		var bomb = Character("WaveBomb", false, new Color(1f, 0f, 0f));
+		Obj("Danger", bomb.transform).AddComponent<DangerObject>();
+		Vector3[] at = { new Vector3(-7f, 6f, 0f), new Vector3(7f, 6f, 0f), new Vector3(-7f, 2f, 0f), new Vector3(7f, 2f, 0f) };
+		foreach (var pos in at)
+		{
+			var node = Obj("TubeNode", waves.transform);
+			node.transform.position = pos;
+			var tube = Obj("Tube", node.transform);
+			Anim(tube, "PopIn", "PopOut", "Anim");
+			Particles("Steam", tube.transform);
+			waves.tubes.Add(tube);
+			waves.spawnObjects.Add(bomb);
+			waves.spawnPositons.Add(pos);
+		}
+		var sign = Obj("RoundSign", waves.transform, false);
+		Anim(sign, "Anim");
+		sign.AddComponent<RoundSign>().text = sign.AddComponent<TextMesh>();
+		waves.newWaveEffect = sign;
+		waves.glowEffect = Anim(Obj("TubeGlow", waves.transform, false), "TubeGlow");
+		Obj("DangerText", waves.glowEffect.transform, false);
+		waves.rewards = new List<GameObject> { Effect("RoundReward") };
+		waves.enableObject = new List<GameObject> { null, manager.spawners[1].gameObject };
+		manager.spawners[1].gameObject.SetActive(false);
+	}
+
+	static Spawner KidSpawner(string name, GameObject gameRoot, float x, List<GameObject> kids, GameObject ball)
+	{
+		var s = Add<Spawner>(Obj(name, gameRoot.transform));
+		s.transform.position = new Vector3(x, -0.85f, -5.75f);
+		s.prefabs = new List<GameObject>(kids);
+		s.walkOn = true;
+		s.maxEntities = 3;
+		s.checkInterval = 1e6f;
+		s.attachments = new List<GameObject> { ball };
+		s.attachmentChance = 0.3f;
+		s.rewardObject = Effect("KidReward");
+		s.spawnEffect = Animator(Obj(name + "Effect", s.transform, false), "Anim").gameObject;
+		return s;
+	}
+
+	static GameObject BuildBoss()
+	{
+		var boss = Character("Boss", false, new Color(0.5f, 0f, 0.5f));
+		var p = boss.GetComponent<Player>();
+		p.isBoss = true;
+		p.hp = 5;
+		var body = Anim(p.bodyNode.gameObject);
+		for (int i = 0; i < 10; i++) Anim(body.gameObject, "Armature|PinataSequenceHitLeft.00" + i, "Armature|PinataSequenceHitRight.00" + i);
+		var box = boss.AddComponent<BoxCollider>();
+		box.size = new Vector3(1.6f, 2.4f, 1.6f);
+		box.center = new Vector3(0f, 1.2f, 0f);
+		var qt = boss.AddComponent<QuicktimeEvent>();
+		qt.enabled = false;
+		qt.qtTarget = boss.transform;
+		qt.hp = 5;
+		qt.attackAnimationsLeft = new List<string> { "Attack1" };
+		qt.attackAnimationsRight = new List<string> { "Attack1" };
+		qt.hitEffect = Effect("BossHit");
+		qt.destructionFX = new[] { Effect("BossDestruction") };
+		qt.DestructionCallback.AddListener(UIManager.ToggleBossStatus);
+		return boss;
+	}
+
+	static CastleMaster BuildCastleMaster()
+	{
+		var g = Obj("CastleMaster");
+		g.transform.position = new Vector3(-9f, -0.85f, -5.75f);
+		Anim(g, "Shock", "metarig|WaveKidOnCastle", "RunningLookForwardNet", "StopRunning", "Shout");
+		var cm = g.AddComponent<CastleMaster>();
+		cm.mainRenderer = Renderer<SkinnedMeshRenderer>(Obj("Body", g.transform), Mat("CastleMasterSkin", Color.white));
+		cm.mainRenderer.sharedMesh = new Mesh { name = "CastleMasterMesh" };
+		cm.shoutAnimations.Add("Shout");
+		cm.wallBreakAnim = Anim(Obj("Wall", g.transform), "Break");
+		cm.wallBreakAnim.enabled = false;
+		cm.wallBreakEffect = Effect("WallBreak");
+		cm.wallBreakEffect.SetActive(false);
+		var face = Obj("Face", g.transform);
+		Renderer<MeshRenderer>(face, Mat("CastleMasterFace", Color.white));
+		cm.faceAnimation = Anim(face, "CastleMasterIdleFace", "CastleMasterWaveKidOn");
+		var f = face.AddComponent<Face>();
+		f.textures = new[] { Tex("CastleMasterFaces") };
+		f.animations = new[] { "CastleMasterIdleFace" };
+		cm.chaseObjects.Add(Obj("Net", g.transform, false));
+		// The queue: kids that walk up and wait until the keeper waves them on.
+		var kid = Character("QueueKid", false, new Color(0f, 0.6f, 0.6f));
+		kid.AddComponent<Walker>().jumpOn = false;
+		kid.GetComponent<Walker>().idleAnimations.Add("BaseIdleAnimation");
+		cm.kidQueue = Add<Spawner>(Obj("KidQueue", g.transform));
+		cm.kidQueue.prefabs = new List<GameObject> { kid };
+		cm.kidQueue.requiresPlayer = false;
+		cm.kidQueue.disablePlayer = true;
+		cm.kidQueue.fillOnStart = true;
+		cm.kidQueue.maxEntities = 4;
+		cm.kidQueue.subObject = false;
+		return cm;
 	}
 
 	// ---------- jobs 14, 15: tutorial and quests ----------

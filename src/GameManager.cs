@@ -268,6 +268,7 @@ public class GameManager : MonoBehaviour
 	{
 		if (Player.mainPlayer != null)
 		{
+			main.bossSpawner.Spawn();
 		}
 	}
 }

@@ -343,6 +343,8 @@ public class Player : MonoBehaviour
 				mainPlayer=this;
 				UIManager.EnablePlayer(playerID);
 			}
+			if (isBoss)
+				boss=this;
 			
 			
 			baseScale= pivotNode.localScale;
@@ -492,6 +494,7 @@ public class Player : MonoBehaviour
 			if (isPlayer && p.GetComponent<QuicktimeEvent>()!=null)
 			{
 				p.GetComponent<QuicktimeEvent>().enabled= true;
+				p.GetComponent<QuicktimeEvent>().mainPlayer= this;
 				inQuicktimeEvent= true;
 			}
 			return false;

@@ -65,6 +65,12 @@ public class QuicktimeEvent : MonoBehaviour
         }
 
         startTime = Time.unscaledTime;
+
+        if (mainPlayer != null)
+        {
+            stanceAnim = mainPlayer.transform.position.x > qtTarget.position.x ? rightAnim : leftAnim;
+            mainPlayer.anim.Play(stanceAnim);
+        }
     }
 
     void OnDestroy()
@@ -290,6 +296,7 @@ public class QuicktimeEvent : MonoBehaviour
 
             if (!InputHandler.mouseDown && fullScreenInput && Input.GetMouseButtonDown(0))
             {
+                DoTap();
             }
         }
         else if(scaleTime)
