@@ -28,7 +28,7 @@ public class RoundTests : GameTest
 
 	static Player[] Players(string name) { return Player.all.Where(p => p != null && p.name.StartsWith(name)).ToArray(); }
 
-	static WaveSpawner Waves { get { return Host.FindPath("GameRoot/WaveSpawner").GetComponent<WaveSpawner>(); } }
+	static WaveSpawner Waves { get { return UIManager.main.gameRoot.GetComponentInChildren<WaveSpawner>(true); } }
 
 	[Fact]
 	public void Job8_WavesComeFromTheTubesAndRaiseTheRound()
@@ -98,5 +98,101 @@ public class RoundTests : GameTest
 		Assert.Equal(UIManager.initialTimeScale, Time.timeScale);
 		Assert.False(Player.mainPlayer.inQuicktimeEvent);
 		Assert.Equal(0, Player.mainPlayer.controlSystem);
+	}
+
+	static float TimeOf(System.Func<bool> done) { while (!done()) Host.Frame(); return Time.time; }
+
+	[Fact]
+	public void WaveTiming_NextWaveAfterIntervalPlusLeftoverTime_DesignedRewardWhenLeftoverEnds()
+	{
+		Menu();
+		var wave = new WaveSpawner.Wave { rewardObject = Engine.Prefab("WaveReward") };
+		wave.objects[0].delay = 1f;
+		wave.objects[0].duration = 20f;
+		wave.objects.Add(new WaveSpawner.WaveObject { delay = 1f, duration = 5f });
+		Waves.waves.Add(wave);
+		Host.Press("Canvas/StartUI/PlayButton");
+		float round1 = TimeOf(() => UIManager.RoundNumber == 1);
+		Assert.Equal(1f + 20f + 1f + 5f - 5f, WaveSpawner.CurrentWaveDuration);
+		// Second object at +2; then interval 5 plus what is left of the first one (23.5 - 8.5 = 15).
+		float reward = TimeOf(() => GameObject.Find("WaveReward(Clone)") != null);
+		Assert.Equal(2f + 15f, reward - round1, 0.1f);
+		float round2 = TimeOf(() => UIManager.RoundNumber == 2);
+		Assert.Equal(2f + 5f + 15f, round2 - round1, 0.1f);
+	}
+
+	[Fact]
+	public void Spawners_KeepToTheirLimit_WaitWhileThePreventionSpawnerHasObjects_RewardAFreedSlot()
+	{
+		Menu();
+		var queue = UIManager.main.castleMaster.kidQueue;
+		Assert.Equal(queue.maxEntities, queue.SpawnedObjectCount);
+		Assert.False(queue.Spawn());
+
+		Host.Press("Canvas/StartUI/PlayButton");
+		var manager = UIManager.main.gameRoot.GetComponentInChildren<SpawnManager>();
+		manager.preventionSpawner = queue;
+		Host.Wait(5f);
+		Assert.Empty(Players("Kid"));
+		manager.preventionSpawner = null;
+		Host.Wait(3f);
+		var left = manager.spawners[0];
+		Assert.Equal(1, left.SpawnedObjectCount);
+		left.Spawn(5);
+		Assert.Equal(left.maxEntities, left.SpawnedObjectCount);
+		Object.Destroy(left.spawnedObjects[0]);
+		Host.Frame();
+		Host.Frame();
+		Assert.NotNull(GameObject.Find("KidReward(Clone)"));
+		Assert.Equal(left.maxEntities - 1, left.SpawnedObjectCount);
+	}
+
+	[Fact]
+	public void BossStatus_ExplosionSpawnsOneBossOnARedBarOf5_LifetimeEndsItOnABlueBarOf10()
+	{
+		Run();
+		var bomb = Players("WaveBomb").FirstOrDefault();
+		while ((bomb = Players("WaveBomb").FirstOrDefault()) == null) Host.Frame();
+		bomb.hp = 0.001f;
+		Host.Frame();
+		Host.Frame();
+		Assert.True(UIManager.InBossBattle);
+		Assert.NotNull(Player.boss);
+		var bar = UIManager.main.levelProgress;
+		Assert.Equal(5f, bar.maxValue);
+		Assert.Equal(new Color(0.85f, 0.1f, 0.1f), bar.targetColor);
+		new GameObject("Timer").AddComponent<Lifetime>().progressLevelOnDeath = true;
+		Host.Wait(1.2f);
+		Assert.False(UIManager.InBossBattle);
+		Assert.Equal(10f, bar.maxValue);
+		Assert.Equal(new Color(0.5f, 0.5f, 0.95f), bar.targetColor);
+		UIManager.ToggleBossStatus();
+		Host.Frame();
+		Assert.Single(Players("Boss"));
+	}
+
+	[Fact]
+	public void Quicktime_InvulnerableAtFirst_TapAllAndFullScreenTapsCount_HitAnimations()
+	{
+		Run();
+		UIManager.ToggleBossStatus();
+		Host.Frame();
+		var boss = Player.boss;
+		var qt = boss.GetComponent<QuicktimeEvent>();
+		qt.invulnTime = 0.5f;
+		Player.mainPlayer.BouncePlayer(boss);
+		Host.Frame();
+		Assert.True(QuicktimeEvent.TapAll());
+		Assert.Equal(5, qt.hp);
+		Host.Wait(0.6f);
+		Assert.True(QuicktimeEvent.TapAll());
+		Assert.Equal(4, qt.hp);
+		Assert.True(boss.anim.IsPlaying(qt.hitLeftAnim + 0) || boss.anim.IsPlaying(qt.hitRightAnim + 0));
+		Host.Tap(20f, 20f);
+		Assert.Equal(4, qt.hp);
+		qt.fullScreenInput = true;
+		InputHandler.CancelMousePress(); // the press is taken by the UI, not the game
+		Host.Tap(20f, 20f);
+		Assert.Equal(3, qt.hp);
 	}
 }
