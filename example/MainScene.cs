@@ -306,7 +306,6 @@ public static class MainScene
 		var kids = new List<GameObject> { Character("Kid", false, new Color(1f, 0.5f, 0f)), Character("Kid2", false, new Color(1f, 1f, 0f)) };
 		var manager = Add<SpawnManager>(Obj("SpawnManager", gameRoot.transform));
 		manager.spawnInterval = 2.5f;
-		manager.preventionSpawner = gm.bossSpawner;
 		manager.spawners = new[] { KidSpawner("KidSpawnerLeft", gameRoot, -9f, kids, ball), KidSpawner("KidSpawnerRight", gameRoot, 9f, kids, ball) };
 
 		// Rounds: waves of draining bombs from four tubes, the round sign, the castle growing, rewards.

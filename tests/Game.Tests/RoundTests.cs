@@ -145,6 +145,20 @@ public class RoundTests : GameTest
 		Host.Frame();
 		Assert.NotNull(GameObject.Find("KidReward(Clone)"));
 		Assert.Equal(left.maxEntities - 1, left.SpawnedObjectCount);
+
+		// From round 2 a ball may come along and its kid rides it until the ball is gone.
+		UIManager.SetRoundNumber(2);
+		left.attachmentChance = 1f;
+		left.Spawn();
+		var rider = left.spawnedObjects.Last().GetComponent<Player>();
+		var ball = Players("BouncyBall").Single();
+		Assert.Same(rider.pivotNode, ball.transform.parent);
+		Assert.False(ball.enabled);
+		Assert.Equal(1.85f, rider.bouncePower);
+		Object.Destroy(ball.gameObject);
+		Host.Frame();
+		Assert.Equal(1.4f, rider.bouncePower);
+		Assert.Equal(new[] { "Jump1", "Jump2" }, rider.jumpAnims2);
 	}
 
 	[Fact]
