@@ -165,9 +165,8 @@ public class RoundTests : GameTest
 	public void BossStatus_ExplosionSpawnsOneBossOnARedBarOf5_LifetimeEndsItOnABlueBarOf10()
 	{
 		Run();
-		var bomb = Players("WaveBomb").FirstOrDefault();
-		while ((bomb = Players("WaveBomb").FirstOrDefault()) == null) Host.Frame();
-		bomb.hp = 0.001f;
+		while (Players("WaveBomb").Length == 0) Host.Frame();
+		Players("WaveBomb")[0].hp = 0.001f; // drained: it explodes
 		Host.Frame();
 		Host.Frame();
 		Assert.True(UIManager.InBossBattle);
