@@ -309,6 +309,19 @@ public static class MainScene
 	// ---------- job 28: visual behaviours and helpers ----------
 	static void BuildVisualsPart(Transform canvas)
 	{
+		// Each player character's face: a quad on the head showing one cell of a 4x4 face sheet, with the
+		// expression clips Face picks from and the ones Player plays on the head when shocked or splatted.
+		var faceSheet = Tex("FaceSheet", 256, 256);
+		foreach (var c in ui.playerChars)
+		{
+			var face = Obj("Face", c.prefab.GetComponent<Player>().headNode);
+			Renderer<MeshRenderer>(face, Mat("Face", Color.white));
+			Anim(face, "Blink", "LookAround", "Dead", "Shock1", "Splat1", "Smile");
+			var f = face.AddComponent<Face>();
+			f.textures = new[] { faceSheet };
+			f.animations = new[] { "Blink", "LookAround" };
+			f.deathFaces = new[] { "Dead" };
+		}
 	}
 
 	static ProgressBar ProgressBarUI(string name, Transform parent, float max)
