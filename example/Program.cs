@@ -87,8 +87,8 @@ public static class Host
 		if (g == null) return false;
 		var button = g.GetComponent<Button>();
 		var toggle = g.GetComponent<Toggle>();
-		if (button != null && button.interactable) button.onClick.Invoke();
-		else if (toggle != null && toggle.interactable) toggle.isOn = !toggle.isOn;
+		if (button != null && button.interactable) Engine.QueueUIEvent(button.onClick.Invoke);
+		else if (toggle != null && toggle.interactable) Engine.QueueUIEvent(() => toggle.isOn = !toggle.isOn);
 		else return false;
 		Frame();
 		return true;

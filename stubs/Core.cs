@@ -529,11 +529,16 @@ namespace UnityEngine
 		internal static bool inFixedStep;
 		public static bool InFrame { get; private set; }
 		internal static readonly List<Action> endOfFrame = new List<Action>();
+		// The host's UI clicks run in the next frame's input phase, as the event system delivers them.
+		static readonly List<Action> uiEvents = new List<Action>();
+		public static void QueueUIEvent(Action click) { uiEvents.Add(click); }
 
 		// Drops every object and all engine state (tests start from here).
 		public static void Reset()
 		{
-			roots.Clear(); registered.Clear(); components.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); endOfFrame.Clear();
+			foreach (var g in registered) g.destroyed = true;
+			foreach (var c in components) c.destroyed = true;
+			roots.Clear(); registered.Clear(); components.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); endOfFrame.Clear(); uiEvents.Clear();
 			fixedAccumulator = 0; Time.Reset(); Input.Reset(); Physics.Reset();
 		}
 
@@ -965,6 +970,7 @@ namespace UnityEngine
 			}
 			Time.time = frameStart + Time.scaledDelta;
 			Physics.MouseEvents();
+			foreach (var a in uiEvents.ToArray()) { uiEvents.Remove(a); a(); }
 			RunStarts();
 			Broadcast("Update");
 			foreach (var inv in invokes.Where(i => i.time <= Time.time + 1e-6f).OrderBy(i => i.time).ToList())

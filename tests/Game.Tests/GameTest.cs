@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +14,22 @@ public abstract class GameTest : IDisposable
 {
 	protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
+	// The game's static fields as a new process has them: taken once, before any test ran the game.
+	static readonly List<(FieldInfo field, object value)> initialStatics = typeof(UIManager).Assembly.GetTypes()
+		.Where(t => !t.IsGenericTypeDefinition)
+		.SelectMany(t => { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle); return t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly); })
+		.Where(f => !f.IsLiteral && !f.IsInitOnly)
+		.Select(f => (f, f.GetValue(null))).ToList();
+
+	static void FreshStatics()
+	{
+		foreach (var (field, value) in initialStatics)
+			field.SetValue(null, value == null || value is string || value.GetType().IsValueType || value is Delegate ? value : Activator.CreateInstance(value.GetType(), true));
+	}
+
 	protected void Boot(Action<string> prepare = null)
 	{
+		FreshStatics();
 		Directory.CreateDirectory(dataDir);
 		prepare?.Invoke(dataDir);
 		UnityEngine.Debug.quiet = true;

@@ -19,17 +19,21 @@ public class HostTests : GameTest
 		float x = Player.mainPlayer.transform.position.x;
 
 		UIManager.GameOver("Killed");
+		Host.Wait(1f);
+		Assert.True(Host.Press("Canvas/ContinueUI/NoThanksButton"));
 		Host.Wait(2f);
 		int distance = (int)(x - UIManager.main.referenceDistance);
 		Assert.True(UIManager.main.gameOverUI.activeSelf);
 		Assert.InRange(UIManager.lastScore, distance, distance + 3);
 		Assert.Equal(UIManager.lastScore, PlayerPrefs.GetInt("highScore"));
-		Assert.Contains("Best: " + UIManager.lastScore, Host.Show());
+		Assert.Contains("best: " + UIManager.lastScore, Host.Show());
 
 		Assert.True(Host.Press("Canvas/GameOverUI/PlayButton"));
 		Host.Wait(1f);
-		Assert.False(UIManager.isGameOver);
+		Assert.StartsWith("screen: menu", Host.Show());
 		Assert.Equal(UIManager.lastScore + "<size=24>m</size>", UIManager.main.highScoreMainMenu.text);
+		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
+		Assert.False(UIManager.isGameOver);
 	}
 
 	[Fact]

@@ -250,7 +250,7 @@ public class MenuTests : GameTest
 		BootWith(Menu);
 		Press("Canvas/StartUI/PlayButton");
 		Assert.True(Everyplay.IsRecording());
-		UI.gameOverUI.GetComponent<GameOverScreen>().enabled = false; // its content is job 16's
+		UI.allowContinue = false;
 		UIManager.GameOver("Test");
 		Host.Wait(0.2f);
 		var thumb = UI.replayThumbnail;

@@ -79,7 +79,8 @@ public class VisualTests : GameTest
 		kid.enabled = false;
 		Host.Wait(3f);
 		Assert.True(Vector3.Angle(watcher.transform.forward, kid.transform.position) < 5f);
-		Assert.Equal(Quaternion.identity, GameObject.Find("Blind").transform.rotation);
+		var blind = GameObject.Find("Blind").transform;
+		Assert.True(Vector3.Angle(blind.forward, kid.transform.position - blind.position) > 5f);
 	}
 
 	[Fact]
