@@ -279,6 +279,81 @@ public static class MainScene
 	// ---------- jobs 3-6, 26, 27: the run ----------
 	static void BuildRunPart(GameObject gameRoot)
 	{
+		// The camera keeps its height and distance and follows the player along x.
+		ui.mainCamera.target.GetComponent<TranslationTargetSimple>().axis = new Vector3(1f, 0f, 0f);
+		// Characters bounce on the castle's floor, which starts in front of the bounce depth.
+		ui.playerChars[0].environment.GetComponentInChildren<BouncyCastle>().zStart = -5f;
+		// Dead kids fly at this target beside the view, which shakes as they hit it.
+		var target = Obj("BounceTarget", ui.mainCamera.transform).AddComponent<BounceTarget>();
+		target.transform.localPosition = new Vector3(5f, 1f, 14f);
+		target.anim = Anim(target.gameObject, "Anim");
+		var helmet = Engine.Prefab("KidHelmet");
+		helmet.AddComponent<HelmetEffect>();
+		foreach (var c in ui.playerChars)
+		{
+			var p = c.prefab.GetComponent<Player>();
+			p.bouncePower = 1.5f;
+			p.minimumSpeed = 0.5f;
+			p.bounceEffect = 1;
+			p.kidAttachment = helmet;
+			c.prefab.AddComponent<AudioSource>();
+			p.slamSounds = new List<AudioClip> { Sound("Slam") };
+			p.bounceSounds = new[] { Sound("Bounce") };
+			p.doubleJumpSounds = new[] { Sound("Dodge") };
+			var tap = Obj("TapMarker", c.prefab.transform, false);
+			Particles("TapPFX", tap.transform);
+			p.tapPrefab = tap.transform;
+		}
+		ui.playerChars[0].killEffect.AddComponent<TrailEffect>();
+
+		// Kids: bystanders on the castle that slams knock off.
+		var kid = Character("Kid", false, new Color(1f, 0.5f, 0f));
+		var k = kid.GetComponent<Player>();
+		k.velocity = Vector3.zero;
+		k.killEffect = Effect("KidPop");
+		k.deathSFX = new List<AudioClip> { Sound("KidPop") };
+		var pop = k.killEffect.AddComponent<PlaySound>();
+		pop.sounds.Add(Sound("Pop"));
+		pop.playRandomClipOnStart = true;
+		pop.delay = 0.05f;
+
+		// Each course segment is a stretch of castle floor that spawns kids and a bird and holds a trampoline.
+		var segment = gameRoot.GetComponentInChildren<LevelGenerator>(true).tiers[0].segments[0].transform;
+		var floor = Obj("Floor", segment).AddComponent<BouncyGround>();
+		for (int i = 0; i < 20; i++)
+		{
+			var n = Obj("FloorNode" + i, floor.transform).transform;
+			n.localPosition = new Vector3(i + 0.5f, 0f, -3.5f);
+			floor.nodes.Add(n);
+		}
+		foreach (float x in new[] { 6f, 14f })
+		{
+			var spawner = Obj("KidSpawner", segment).AddComponent<SimpleSpawner>();
+			spawner.transform.localPosition = new Vector3(x, 1f, -3.5f);
+			spawner.spawnObjects.Add(new SimpleSpawner.SimpleSpawnType { prefab = kid, weighting = 1f });
+		}
+		var bird = Obj("Bird", segment);
+		bird.transform.localPosition = new Vector3(10f, 6f, 0f);
+		Anim(bird, "metarig|Idle", "metarig|Flapping");
+		bird.AddComponent<RandomAnimation>().animations = new[] { "metarig|Idle" };
+		bird.AddComponent<Bird>().moveSpeed = 6f;
+		var trampoline = Obj("Trampoline", segment);
+		trampoline.transform.localPosition = new Vector3(18f, 0f, -3.5f);
+		trampoline.AddComponent<BoxCollider>().size = new Vector3(1f, 0.5f, 1f);
+		trampoline.AddComponent<Trampoline>().bouncePower = 3f;
+
+		// Distance markers on the course.
+		var marker = Obj("DistanceMarker", gameRoot.transform);
+		marker.transform.position = new Vector3(106f, 0f, -2f);
+		marker.AddComponent<DistanceMarker>().text = marker.AddComponent<TextMesh>();
+		var best = Obj("BestDistanceMarker", gameRoot.transform).AddComponent<BestDistanceMarker>();
+		best.transform.position = new Vector3(-1000f, 0f, -3.5f);
+		best.text1 = Obj("Text1", best.transform).AddComponent<TextMesh>();
+		best.text2 = Obj("Text2", best.transform).AddComponent<TextMesh>();
+		best.passEffect = Obj("PassEffect", best.transform, false);
+		var trigger = best.gameObject.AddComponent<BoxCollider>();
+		trigger.isTrigger = true;
+		trigger.size = new Vector3(0.5f, 20f, 2f);
 	}
 
 	// ---------- jobs 7, 10, 11, 13: danger blocks, hazards, balloons, deflation ----------
@@ -492,6 +567,14 @@ public static class MainScene
 		var count = Obj("Count", g.transform);
 		combo.countText = count.AddComponent<TextMesh>();
 		Anim(count, "ComboCounter");
+		combo.countText2 = Obj("Count2", g.transform).AddComponent<TextMesh>();
+		combo.tick = Obj("Tick", g.transform, false);
+		// Tiers: 2, 3 and 5 kids in a row pay 1, 2 and 5 candy.
+		foreach (var (n, candy) in new[] { (2, 1), (3, 2), (5, 5) })
+		{
+			var unlock = Particles("Unlock" + n, g.transform, false).gameObject;
+			combo.effects.Add(new ComboEffect.ComboTierElement { effect = Anim(Obj("Combo" + n, g.transform, false), "Combo1").gameObject, unlock = unlock, requiredCount = n, candyEarned = candy });
+		}
 		return combo;
 	}
 

@@ -179,6 +179,11 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
+	private void Update()
+	{
+		Config.Update();
+	}
+
 	public void ToggleSound(bool disable)
 	{
 		if (disable)

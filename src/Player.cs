@@ -1062,6 +1062,7 @@ public class Player : MonoBehaviour
 		
 		if (motionEnabled)
 			UpdateMotion();
+		UpdateSpringing();
 	}
 	void HitBoss(float r=19)
 	{

@@ -41,6 +41,7 @@ public class ScriptedMovement : MonoBehaviour
 
 			if(Time.time - lastShakeTime > 0.05f)
 			{
+				lastShakeTime = Time.time;
 				shakePos = maxBodyShake * Random.Range (-1f, 1f) * localMaxShake; 
 				shakeRotation = Quaternion.Euler (maxBodyRoll * Random.Range (-1f, 1f) * localMaxShake);
 			}

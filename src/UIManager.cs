@@ -1177,6 +1177,9 @@ public class UIManager : MonoBehaviour {
 	
 	int comboInt = 0;
 	public void ClearCombo() {
+		currentCombo = 0f;
+		comboInt = 0;
+		comboEffect.SetCount( 0 );
 	}
 
 	string EscapeURL( string url ) {
@@ -1193,7 +1196,7 @@ public class UIManager : MonoBehaviour {
 	float currentCombo = 0;
 
 	public static void EndCombo() {
-		
+		main.ClearCombo();
 	}
 
 	public void AddCombo() {
@@ -1204,6 +1207,8 @@ public class UIManager : MonoBehaviour {
 
 		if ( (int)currentCombo > comboInt ) {
 			comboInt = (int)currentCombo;
+			int candy = comboEffect.SetCount( comboInt );
+			if ( candy > 0 ) AddCoin( candy );
 		}
 	}
 

@@ -1,0 +1,287 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GooglePlayGames;
+using UnityEngine;
+using Xunit;
+
+// Jobs 3-6, 26, 27: a run from the main menu's Play button (intro and tutorial done).
+public class RunTests : GameTest
+{
+	static UIManager UI { get { return MainScene.ui; } }
+
+	// GameTest keeps the starting folder in a static read on first use: read it before a boot moves the folder.
+	public RunTests() { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameTest).TypeHandle); }
+
+	// A fresh app launch: the game's statics from an earlier boot in this process are dropped.
+	void Launch(string prefs, string config = null)
+	{
+		Player.all.Clear();
+		Player.mainPlayer = null;
+		BouncyGround.allNodes.Clear();
+		typeof(GameManager).GetField("initializedAudio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(Config).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(Logger).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Everyplay.StopRecording();
+		Boot(dir =>
+		{
+			File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), prefs);
+			if (config != null) File.WriteAllText(Path.Combine(dir, "config.txt"), config);
+		});
+	}
+
+	Player StartRun(string prefs = "")
+	{
+		Launch("shownIntro=1\ndoneTutorial=1\n" + prefs);
+		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
+		return Player.mainPlayer;
+	}
+
+	static void WaitUntil(Func<bool> done, float seconds = 10f)
+	{
+		for (int i = 0; i < seconds * 60 && !done(); i++) Host.Frame();
+		Assert.True(done());
+	}
+
+	// Taps the screen where the world point (x, y) on the slam plane (z = -2.7) shows.
+	static void TapAt(float x, float y = 0f)
+	{
+		Vector3 v = Camera.main.WorldToViewportPoint(new Vector3(x, y, -2.7f));
+		Host.Tap(v.x * Screen.width, v.y * Screen.height);
+	}
+
+	static Player Kid()
+	{
+		return Player.all.First(k => !k.isPlayer && !k.dead);
+	}
+
+	static int Played(AudioSource source, string clip)
+	{
+		return source.played.Count(s => s.clip.name == clip);
+	}
+
+	[Fact]
+	public void PlayButtonSpawnsCharacterStartsDiveCameraAndRecording()
+	{
+		var p = StartRun();
+		Assert.Equal("Jack", p.name);
+		Assert.Equal(UI.gameRoot.transform, p.transform.parent);
+		Assert.True(p.slamming);
+		Assert.True(UI.gameUI.activeSelf && !UI.startUI.activeSelf);
+		Assert.True(Everyplay.IsRecording());
+		Host.Wait(4f);
+		Assert.Same(p.transform, UI.mainCamera.target.GetComponent<TranslationTargetSimple>().target);
+		Assert.InRange(Camera.main.transform.position.x - p.transform.position.x, -3f, 3f);
+	}
+
+	[Fact]
+	public void TutorialButtonStartsTheRunAfterADelayWithTheTutorialOn()
+	{
+		Launch("shownIntro=1\n");
+		Host.Press("Canvas/StartUI/TutorialButton");
+		Assert.Null(Player.mainPlayer);
+		Host.Wait(0.2f);
+		Assert.NotNull(Player.mainPlayer);
+		Assert.True(UI.gameRoot.GetComponent<Tutorial>().enabled);
+	}
+
+	[Fact]
+	public void TapSlamsDownWhereTappedDentsAndSpringsTheFloor()
+	{
+		var p = StartRun();
+		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
+		// Kids dent the floor where they bounce too: clear them away.
+		foreach (var k in Player.all.Where(k => !k.isPlayer).ToList()) UnityEngine.Object.Destroy(k.gameObject);
+		Host.Tap(560, 400);
+		Assert.True(p.slamming);
+		Assert.Equal(1, UI.gameOverStats.taps);
+		Assert.Equal(1, UI.gameOverStats.region3Taps);
+		float aimed = p.tapPrefab.position.x;
+		Assert.True(aimed > p.transform.position.x + 1f);
+		WaitUntil(() => p.transform.position.y < 0f);
+		Assert.InRange(p.transform.position.x, aimed - 0.6f, aimed + 0.6f);
+		var nodes = BouncyGround.allNodes.Where(n => Mathf.Abs(n.position.x - aimed) < 1f && n.position.z < -3f).ToList();
+		Assert.NotEmpty(nodes);
+		Host.Wait(0.1f);
+		Assert.All(nodes, n => Assert.True(n.localPosition.z < BouncyGround.defaultNodePositions[n].z - 0.1f));
+		// After the landing the floor springs forward past its rest and settles back.
+		WaitUntil(() => !p.slamming);
+		Host.Wait(0.1f);
+		Assert.All(nodes, n => Assert.True(n.localPosition.z > BouncyGround.defaultNodePositions[n].z + 0.05f));
+		Host.Wait(1f);
+		Assert.All(nodes, n => Assert.Equal(BouncyGround.defaultNodePositions[n].z, n.localPosition.z, 2));
+	}
+
+	[Fact]
+	public void SlamAimNeverGoesBackwardNorSteeperSidewaysThanTheRatio()
+	{
+		var p = StartRun();
+		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
+		TapAt(p.transform.position.x - 4f);
+		Assert.Equal(0f, p.slamDir.x);
+		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
+		TapAt(p.transform.position.x + 30f);
+		Assert.InRange(p.slamDir.x / -p.slamDir.y, 1.39f, 1.41f);
+	}
+
+	[Fact]
+	public void SwipesDodgeSidewaysTwicePerBounce()
+	{
+		var p = StartRun();
+		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
+		for (int i = 0; i < 3; i++) Host.Swipe(200, 800, 500, 800);
+		Assert.Equal(2, UI.gameOverStats.swipes);
+		Assert.False(p.slamming);
+	}
+
+	[Fact]
+	public void SlamLandingKnocksKidsOffForScoreComboAndEffects()
+	{
+		var p = StartRun();
+		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
+		TapAt(p.transform.position.x - 4f);
+		var kids = Player.all.Where(k => !k.isPlayer && !k.dead).Take(2).ToList();
+		foreach (var k in kids) { k.Reset(); k.SetPosition(new Vector3(p.transform.position.x, 0.5f, -3.5f)); }
+		WaitUntil(() => kids.All(k => k.dead));
+		Assert.All(kids, k => Assert.Same(p, k.killer));
+		Assert.Equal(2, UI.sessionBounces);
+		Assert.True(UI.scoreText[0].transform.parent.gameObject.activeSelf);
+		Assert.Equal("2", UI.comboEffect.countText.text);
+		Assert.Equal(1, UI.sessionCoins);
+		Assert.Equal(2, Played(GameManager.main.audioSource, "voPatronPop"));
+		Assert.Contains(UnityEngine.Object.FindObjectOfType<TrailEffect>().transform.parent, kids.Select(k => k.transform));
+		// The kids fly off to the bounce target, shake it and are gone.
+		WaitUntil(() => BounceTarget.target.anim.IsPlaying("Anim") , 5f);
+		WaitUntil(() => !kids[0] && !kids[1], 5f);
+	}
+
+	[Fact]
+	public void ComboPaysEachTierOnceShowsTheCountAndEnds()
+	{
+		StartRun();
+		int[] candy = { 0, 1, 3, 3, 8 };
+		for (int i = 0; i < 5; i++)
+		{
+			UIManager.AddToScore(1);
+			Assert.Equal(candy[i], UI.sessionCoins);
+		}
+		Assert.Equal("5", UI.comboEffect.countText.text);
+		UIManager.EndCombo();
+		Assert.False(UI.comboEffect.countText.gameObject.activeSelf);
+		UIManager.AddToScore(1);
+		UIManager.AddToScore(1);
+		Assert.Equal(9, UI.sessionCoins);
+		Assert.True(UI.comboEffect.countText.gameObject.activeSelf);
+		// Four seconds without a knock-off end the combo too.
+		Host.Wait(4.1f);
+		Assert.False(UI.comboEffect.countText.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void BounceThatHitsNobodyEndsTheCombo()
+	{
+		var p = StartRun();
+		UIManager.AddToScore(1);
+		UIManager.AddToScore(1);
+		Assert.True(UI.comboEffect.countText.gameObject.activeSelf);
+		foreach (var k in Player.all.Where(k => !k.isPlayer)) k.bounceable = false;
+		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
+		TapAt(p.transform.position.x);
+		WaitUntil(() => p.transform.position.y < 0f);
+		Assert.False(UI.comboEffect.countText.gameObject.activeSelf);
+	}
+
+	static int Shown(UnityEngine.UI.Text text)
+	{
+		return int.Parse(text.text.Substring(0, text.text.IndexOf('<')));
+	}
+
+	[Fact]
+	public void CourseGrowsAheadDistanceShowsAndMilestonesUnlock()
+	{
+		var p = StartRun("highScore=50\n");
+		var level = UI.gameRoot.GetComponentInChildren<LevelGenerator>();
+		var distance = GameObject.Find("Canvas").transform.Find("GameUI/Distance").GetComponent<UnityEngine.UI.Text>();
+		Host.Wait(3f);
+		int first = Shown(distance);
+		Assert.InRange(first, (int)p.transform.position.x + 4, (int)p.transform.position.x + 6);
+		Host.Wait(2f);
+		Assert.True(Shown(distance) > first);
+		Assert.True(level.currentSegments.Last().bounds.max.x > p.transform.position.x + 25f);
+		Assert.NotNull(level.currentSegments[0].GetComponentInChildren<Player>());
+		var best = UnityEngine.Object.FindObjectOfType<BestDistanceMarker>();
+		Assert.Equal(56f, best.transform.position.x);
+		WaitUntil(() => p.transform.position.y > 1f);
+		p.SetPosition(new Vector3(55.8f, p.transform.position.y, -3.5f));
+		Host.Wait(0.1f);
+		Assert.True(best.passEffect.activeSelf);
+		var gpgs = PlayGamesPlatform.Instance;
+		gpgs.unlockedAchievements.Clear();
+		WaitUntil(() => p.transform.position.y > 1f);
+		p.SetPosition(new Vector3(300f, p.transform.position.y, -3.5f));
+		Host.Wait(1f);
+		Assert.InRange(Shown(distance), 306, 310);
+		Assert.All(level.currentSegments, s => Assert.True(s.bounds.max.x + 20f > p.transform.position.x));
+		Assert.True(level.currentSegments.Last().bounds.max.x > p.transform.position.x + 25f);
+		Assert.Equal(506f, UnityEngine.Object.FindObjectOfType<DistanceMarker>().transform.position.x);
+		Assert.Contains(SocialManager.achievement_reach_250m, gpgs.unlockedAchievements);
+		Assert.DoesNotContain(SocialManager.achievement_reach_500m, gpgs.unlockedAchievements);
+	}
+
+	[Fact]
+	public void PlayAudioQueuesDelaysRollsChanceAndTakesThePlayersClips()
+	{
+		StartRun();
+		var gm = GameManager.main;
+		var source = gm.audioSource;
+		GameManager.PlayAudio(GameManager.AudioID.uiCandyTick);
+		GameManager.PlayAudio(GameManager.AudioID.uiCandyTick);
+		Assert.Equal(1, Played(source, "uiCandyTick"));
+		Host.Wait(0.1f);
+		Assert.Equal(2, Played(source, "uiCandyTick"));
+		gm.audioClips.First(c => c.id == GameManager.AudioID.uiPause).delay = 0.3f;
+		GameManager.PlayAudio(GameManager.AudioID.uiPause);
+		Host.Wait(0.2f);
+		Assert.Equal(0, Played(source, "uiPause"));
+		Host.Wait(0.2f);
+		Assert.Equal(1, Played(source, "uiPause"));
+		for (int i = 0; i < 200; i++) GameManager.PlayAudio(GameManager.AudioID.voPatronEjected);
+		Assert.InRange(Played(source, "voPatronEjected"), 60, 140);
+		GameManager.PlayAudio(GameManager.AudioID.voPlayerDeath);
+		Assert.Equal(1, Played(source, "Fail"));
+	}
+
+	[Fact]
+	public void KidPopEffectPlaysItsSoundAfterItsDelay()
+	{
+		StartRun();
+		Host.Wait(0.1f);
+		var source = UnityEngine.Object.Instantiate(Kid().killEffect).AddComponent<AudioSource>();
+		Host.Frame();
+		Assert.Empty(source.played);
+		WaitUntil(() => Played(source, "Pop") == 1, 0.2f);
+	}
+
+	[Fact]
+	public void ConfigSetsMixerKeepsDefaultsSavesAndReloadsOnItsHotkey()
+	{
+		Launch("shownIntro=1\n", "# levels\naudio.mixer.SFX=-9\n  # x=1\nhotkeyReloadConfig=Space\nspeed = 2=3\n");
+		float sfx;
+		GameManager.main.mainAudioMixer.GetFloat("SFX", out sfx);
+		Assert.Equal(-9f, sfx);
+		Assert.False(Config.configValues.ContainsKey("# x") || Config.configValues.ContainsKey("# levels"));
+		Assert.Equal("2=3", Config.GetConfigValue("speed", 1).AsString());
+		Assert.Equal(7, Config.GetConfigValue("lives", 7).AsInt());
+		Config.configValues["audio.mixer.SFX"].value = "-3";
+		Config.SaveConfig();
+		string saved = File.ReadAllText(Path.Combine(dataDir, "config.txt"));
+		Assert.Contains("# levels\r\naudio.mixer.SFX=-3\r\n", saved);
+		Assert.DoesNotContain("lives", saved);
+		File.WriteAllText(Path.Combine(dataDir, "config.txt"), "audio.mixer.SFX=-5\nhotkeyReloadConfig=Space\n");
+		Host.Key(KeyCode.R);
+		Assert.Equal(-3f, Config.GetConfigValue("audio.mixer.SFX").AsFloat());
+		Host.Key(KeyCode.Space);
+		Assert.Equal(-5f, Config.GetConfigValue("audio.mixer.SFX").AsFloat());
+	}
+}
