@@ -284,4 +284,25 @@ public class RunTests : GameTest
 		Host.Key(KeyCode.Space);
 		Assert.Equal(-5f, Config.GetConfigValue("audio.mixer.SFX").AsFloat());
 	}
+
+	[Fact]
+	public void ScriptedMovementPicksANewShakeAtMostEvery50ms()
+	{
+		Boot();
+		var walker = new GameObject("Walker").AddComponent<ScriptedMovement>();
+		walker.body = new GameObject("Body").transform;
+		walker.body.SetParent(walker.transform, false);
+		walker.waypoints.Add(new ScriptedMovement.Waypoint { transform = new GameObject("To").transform });
+		walker.waypoints[0].transform.position = new Vector3(100f, 0f, 0f);
+		var shake = typeof(ScriptedMovement).GetField("shakePos", BindingFlags.NonPublic | BindingFlags.Instance);
+		int picks = 0;
+		object last = null;
+		for (int i = 0; i < 30; i++)
+		{
+			Host.Frame();
+			if (!shake.GetValue(walker).Equals(last)) picks++;
+			last = shake.GetValue(walker);
+		}
+		Assert.InRange(picks, 6, 10);
+	}
 }
