@@ -341,6 +341,13 @@ public static class MainScene
 		trampoline.transform.localPosition = new Vector3(18f, 0f, -3.5f);
 		trampoline.AddComponent<BoxCollider>().size = new Vector3(1f, 0.5f, 1f);
 		trampoline.AddComponent<Trampoline>().bouncePower = 3f;
+		var ride = Obj("Ride", segment);
+		ride.transform.localPosition = new Vector3(10f, 0f, -3.5f);
+		ride.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+		ride.AddComponent<SlamEnabledPlayer>();
+		var rider = Character("Rider", false, new Color(1f, 0f, 1f));
+		rider.transform.SetParent(ride.transform, false);
+		rider.GetComponent<Player>().enabled = false;
 
 		// Distance markers on the course.
 		var marker = Obj("DistanceMarker", gameRoot.transform);

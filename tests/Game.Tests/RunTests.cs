@@ -53,7 +53,7 @@ public class RunTests : GameTest
 
 	static Player Kid()
 	{
-		return Player.all.First(k => !k.isPlayer && !k.dead);
+		return Player.all.First(k => !k.isPlayer && !k.dead && k.enabled);
 	}
 
 	static int Played(AudioSource source, string clip)
@@ -136,12 +136,28 @@ public class RunTests : GameTest
 	}
 
 	[Fact]
+	public void TrampolineLaunchesHighAndARideKnocksItsRiderOff()
+	{
+		var p = StartRun();
+		var seg = UI.gameRoot.GetComponentInChildren<LevelGenerator>().currentSegments.Last().transform;
+		WaitUntil(() => !p.slamming && p.velocity.y < 0f && p.transform.position.y > 1f);
+		p.SetPosition(seg.Find("Trampoline").position + new Vector3(0f, 0.3f, 0f));
+		WaitUntil(() => p.velocity.y > 2f);
+		Assert.InRange(p.velocity.y, 3.2f, 3.4f);
+		var rider = seg.Find("Ride").GetComponentInChildren<Player>();
+		Assert.False(rider.enabled);
+		p.SetPosition(rider.transform.position);
+		Host.Wait(0.1f);
+		Assert.True(rider.dead && rider.enabled);
+	}
+
+	[Fact]
 	public void SlamLandingKnocksKidsOffForScoreComboAndEffects()
 	{
 		var p = StartRun();
 		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
 		TapAt(p.transform.position.x - 4f);
-		var kids = Player.all.Where(k => !k.isPlayer && !k.dead).Take(2).ToList();
+		var kids = Player.all.Where(k => !k.isPlayer && !k.dead && k.enabled).Take(2).ToList();
 		foreach (var k in kids) { k.Reset(); k.SetPosition(new Vector3(p.transform.position.x, 0.5f, -3.5f)); }
 		WaitUntil(() => kids.All(k => k.dead));
 		Assert.All(kids, k => Assert.Same(p, k.killer));
