@@ -20,9 +20,8 @@ public class RunTests : GameTest
 		Player.all.Clear();
 		Player.mainPlayer = null;
 		BouncyGround.allNodes.Clear();
-		typeof(GameManager).GetField("initializedAudio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(Config).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(Logger).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (var (type, name, value) in new[] { (typeof(GameManager), "initializedAudio", (object)false), (typeof(Config), "initialized", false), (typeof(Logger), "path", null) })
+			type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
 		Everyplay.StopRecording();
 		Boot(dir =>
 		{
@@ -44,16 +43,11 @@ public class RunTests : GameTest
 		Assert.True(done());
 	}
 
-	// Taps the screen where the world point (x, y) on the slam plane (z = -2.7) shows.
-	static void TapAt(float x, float y = 0f)
+	// Taps the screen where the floor at x shows on the slam plane (z = -2.7).
+	static void TapAt(float x)
 	{
-		Vector3 v = Camera.main.WorldToViewportPoint(new Vector3(x, y, -2.7f));
+		Vector3 v = Camera.main.WorldToViewportPoint(new Vector3(x, 0f, -2.7f));
 		Host.Tap(v.x * Screen.width, v.y * Screen.height);
-	}
-
-	static Player Kid()
-	{
-		return Player.all.First(k => !k.isPlayer && !k.dead && k.enabled);
 	}
 
 	static int Played(AudioSource source, string clip)
@@ -152,13 +146,15 @@ public class RunTests : GameTest
 	}
 
 	[Fact]
-	public void SlamLandingKnocksKidsOffForScoreComboAndEffects()
+	public void SlamLandingKnocksKidsOffForScoreComboEffectsAndScattersBirds()
 	{
 		var p = StartRun();
 		WaitUntil(() => !p.slamming && p.transform.position.y > 4f);
 		TapAt(p.transform.position.x - 4f);
 		var kids = Player.all.Where(k => !k.isPlayer && !k.dead && k.enabled).Take(2).ToList();
 		foreach (var k in kids) { k.Reset(); k.SetPosition(new Vector3(p.transform.position.x, 0.5f, -3.5f)); }
+		var bird = UnityEngine.Object.FindObjectOfType<Bird>().transform;
+		bird.position = new Vector3(p.transform.position.x + 3f, 5f, 0f);
 		WaitUntil(() => kids.All(k => k.dead));
 		Assert.All(kids, k => Assert.Same(p, k.killer));
 		Assert.Equal(2, UI.sessionBounces);
@@ -170,27 +166,24 @@ public class RunTests : GameTest
 		// The kids fly off to the bounce target, shake it and are gone.
 		WaitUntil(() => BounceTarget.target.anim.IsPlaying("Anim") , 5f);
 		WaitUntil(() => !kids[0] && !kids[1], 5f);
+		Assert.True(!bird || bird.position.y > 8f);
 	}
 
 	[Fact]
-	public void ComboPaysEachTierOnceShowsTheCountAndEnds()
+	public void ComboPaysEachTierOnceShowsTheCountAndEndsAfter4s()
 	{
-		StartRun();
-		int[] candy = { 0, 1, 3, 3, 8 };
-		for (int i = 0; i < 5; i++)
+		Launch("doneTutorial=1\n");
+		int[] candy = { 0, 1, 3, 3, 8, 8, 9 };
+		for (int i = 0; i < 7; i++)
 		{
+			if (i == 5) UIManager.EndCombo();
 			UIManager.AddToScore(1);
 			Assert.Equal(candy[i], UI.sessionCoins);
 		}
-		Assert.Equal("5", UI.comboEffect.countText.text);
-		UIManager.EndCombo();
-		Assert.False(UI.comboEffect.countText.gameObject.activeSelf);
-		UIManager.AddToScore(1);
-		UIManager.AddToScore(1);
-		Assert.Equal(9, UI.sessionCoins);
+		Assert.Equal("2", UI.comboEffect.countText.text);
+		Host.Wait(3.9f);
 		Assert.True(UI.comboEffect.countText.gameObject.activeSelf);
-		// Four seconds without a knock-off end the combo too.
-		Host.Wait(4.1f);
+		Host.Wait(0.2f);
 		Assert.False(UI.comboEffect.countText.gameObject.activeSelf);
 	}
 
@@ -246,7 +239,7 @@ public class RunTests : GameTest
 	}
 
 	[Fact]
-	public void PlayAudioQueuesDelaysRollsChanceAndTakesThePlayersClips()
+	public void PlayAudioQueuesDelaysRollsChanceAndPlaySoundWaits()
 	{
 		StartRun();
 		var gm = GameManager.main;
@@ -266,17 +259,11 @@ public class RunTests : GameTest
 		Assert.InRange(Played(source, "voPatronEjected"), 60, 140);
 		GameManager.PlayAudio(GameManager.AudioID.voPlayerDeath);
 		Assert.Equal(1, Played(source, "Fail"));
-	}
-
-	[Fact]
-	public void KidPopEffectPlaysItsSoundAfterItsDelay()
-	{
-		StartRun();
-		Host.Wait(0.1f);
-		var source = UnityEngine.Object.Instantiate(Kid().killEffect).AddComponent<AudioSource>();
+		// A kid's pop effect plays its sound by PlaySound's delayed Invoke.
+		var pop = UnityEngine.Object.Instantiate(Player.all.First(k => !k.isPlayer && k.enabled).killEffect).AddComponent<AudioSource>();
 		Host.Frame();
-		Assert.Empty(source.played);
-		WaitUntil(() => Played(source, "Pop") == 1, 0.2f);
+		Assert.Empty(pop.played);
+		WaitUntil(() => Played(pop, "Pop") == 1, 0.2f);
 	}
 
 	[Fact]
@@ -307,18 +294,9 @@ public class RunTests : GameTest
 		Boot();
 		var walker = new GameObject("Walker").AddComponent<ScriptedMovement>();
 		walker.body = new GameObject("Body").transform;
-		walker.body.SetParent(walker.transform, false);
-		walker.waypoints.Add(new ScriptedMovement.Waypoint { transform = new GameObject("To").transform });
-		walker.waypoints[0].transform.position = new Vector3(100f, 0f, 0f);
+		walker.waypoints.Add(new ScriptedMovement.Waypoint { transform = new GameObject("To").transform, delay = 10f });
 		var shake = typeof(ScriptedMovement).GetField("shakePos", BindingFlags.NonPublic | BindingFlags.Instance);
-		int picks = 0;
-		object last = null;
-		for (int i = 0; i < 30; i++)
-		{
-			Host.Frame();
-			if (!shake.GetValue(walker).Equals(last)) picks++;
-			last = shake.GetValue(walker);
-		}
+		var picks = Enumerable.Range(0, 30).Select(i => { Host.Frame(); return shake.GetValue(walker); }).Distinct().Count();
 		Assert.InRange(picks, 6, 10);
 	}
 }
