@@ -576,8 +576,8 @@ public static class MainScene
 		Anim(count, "ComboCounter");
 		combo.countText2 = Obj("Count2", g.transform).AddComponent<TextMesh>();
 		combo.tick = Obj("Tick", g.transform, false);
-		// Tiers: 2, 3 and 5 kids in a row pay 1, 2 and 5 candy.
-		foreach (var (n, candy) in new[] { (2, 1), (3, 2), (5, 5) })
+		// Tiers: one kid shows the counter; 2, 3 and 5 kids in a row pay 1, 2 and 5 candy.
+		foreach (var (n, candy) in new[] { (1, 0), (2, 1), (3, 2), (5, 5) })
 		{
 			var unlock = Particles("Unlock" + n, g.transform, false).gameObject;
 			combo.effects.Add(new ComboEffect.ComboTierElement { effect = Anim(Obj("Combo" + n, g.transform, false), "Combo1").gameObject, unlock = unlock, requiredCount = n, candyEarned = candy });
