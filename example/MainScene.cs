@@ -296,10 +296,6 @@ public static class MainScene
 			p.minimumSpeed = 0.5f;
 			p.bounceEffect = 1;
 			p.kidAttachment = helmet;
-			c.prefab.AddComponent<AudioSource>();
-			p.slamSounds = new List<AudioClip> { Sound("Slam") };
-			p.bounceSounds = new[] { Sound("Bounce") };
-			p.doubleJumpSounds = new[] { Sound("Dodge") };
 			var tap = Obj("TapMarker", c.prefab.transform, false);
 			Particles("TapPFX", tap.transform);
 			p.tapPrefab = tap.transform;
