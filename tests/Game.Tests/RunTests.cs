@@ -19,6 +19,7 @@ public class RunTests : GameTest
 	{
 		Player.all.Clear();
 		Player.mainPlayer = null;
+		CharacterSelection.charID = 0;
 		BouncyGround.allNodes.Clear();
 		foreach (var (type, name, value) in new[] { (typeof(GameManager), "initializedAudio", (object)false), (typeof(Config), "initialized", false), (typeof(Logger), "path", null) })
 			type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
