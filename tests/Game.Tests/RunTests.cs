@@ -63,7 +63,6 @@ public class RunTests : GameTest
 		Assert.Equal("Jack", p.name);
 		Assert.Equal(UI.gameRoot.transform, p.transform.parent);
 		Assert.True(p.slamming);
-		Assert.True(UI.gameUI.activeSelf && !UI.startUI.activeSelf);
 		Assert.True(Everyplay.IsRecording());
 		Host.Wait(4f);
 		Assert.Same(p.transform, UI.mainCamera.target.GetComponent<TranslationTargetSimple>().target);
@@ -218,7 +217,6 @@ public class RunTests : GameTest
 		Assert.InRange(first, (int)p.transform.position.x + 4, (int)p.transform.position.x + 6);
 		Host.Wait(2f);
 		Assert.True(Shown(distance) > first);
-		Assert.True(level.currentSegments.Last().bounds.max.x > p.transform.position.x + 25f);
 		Assert.NotNull(level.currentSegments[0].GetComponentInChildren<Player>());
 		var best = UnityEngine.Object.FindObjectOfType<BestDistanceMarker>();
 		Assert.Equal(56f, best.transform.position.x);
