@@ -1065,6 +1065,7 @@ public class Player : MonoBehaviour
 		
 		if (motionEnabled)
 			UpdateMotion();
+		UpdateSpringing();
 	}
 	void HitBoss(float r=19)
 	{

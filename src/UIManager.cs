@@ -1181,6 +1181,9 @@ public class UIManager : MonoBehaviour {
 	
 	int comboInt = 0;
 	public void ClearCombo() {
+		currentCombo = 0f;
+		comboInt = 0;
+		comboEffect.SetCount( 0 );
 	}
 
 	string EscapeURL( string url ) {
@@ -1197,7 +1200,7 @@ public class UIManager : MonoBehaviour {
 	float currentCombo = 0;
 
 	public static void EndCombo() {
-		
+		main.ClearCombo();
 	}
 
 	public void AddCombo() {
@@ -1208,6 +1211,8 @@ public class UIManager : MonoBehaviour {
 
 		if ( (int)currentCombo > comboInt ) {
 			comboInt = (int)currentCombo;
+			int candy = comboEffect.SetCount( comboInt );
+			if ( candy > 0 ) AddCoin( candy );
 		}
 	}
 
