@@ -62,8 +62,9 @@ public class RoundTests : GameTest
 		Assert.All(wavedOn, w => Assert.True(w.GetComponent<Player>().enabled));
 
 		Host.Press("Canvas/StartUI/PlayButton");
-		while (Players("Kid").Length == 0) Host.Frame();
-		var kid = Players("Kid").First();
+		var walkers = UIManager.main.gameRoot.GetComponentInChildren<SpawnManager>().spawners;
+		while (walkers.All(s => s.SpawnedObjectCount == 0)) Host.Frame();
+		var kid = walkers.SelectMany(s => s.spawnedObjects).First().GetComponent<Player>();
 		Assert.False(kid.enabled);
 		Assert.True(kid.GetComponent<Walker>().enabled);
 		Host.Wait(2f);
@@ -133,7 +134,7 @@ public class RoundTests : GameTest
 		var manager = UIManager.main.gameRoot.GetComponentInChildren<SpawnManager>();
 		manager.preventionSpawner = queue;
 		Host.Wait(5f);
-		Assert.Empty(Players("Kid"));
+		Assert.All(manager.spawners, s => Assert.Equal(0, s.SpawnedObjectCount));
 		manager.preventionSpawner = null;
 		Host.Wait(3f);
 		var left = manager.spawners[0];

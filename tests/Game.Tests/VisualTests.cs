@@ -55,6 +55,7 @@ public class VisualTests : GameTest
 	public void HeadsAndEyesTurnToTheirTargetsAndTheFaceSwapsWhileHit()
 	{
 		Boot();
+		foreach (var other in Player.all.ToArray()) Object.Destroy(other.gameObject); // the menu's queue kids
 		var kid = Kid("Kid");
 		var head = Drawn("Head", Mat("HeadMat", W));
 		var normal = Skin(head).mainTexture = new Texture2D(4, 4);
