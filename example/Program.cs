@@ -155,7 +155,8 @@ public static class Program
 		string dataDir = Environment.GetEnvironmentVariable("GAME_DATA") ?? "gamedata";
 		for (int i = 0; i + 1 < args.Length; i++) if (args[i] == "--data") dataDir = args[i + 1];
 		Host.Boot(dataDir);
-		Host.Wait(0.1f);
+		// The loading screen plays, then the main menu stands.
+		Host.Wait(2.5f);
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
