@@ -284,6 +284,133 @@ public static class MainScene
 	// ---------- jobs 7, 10, 11, 13: danger blocks, hazards, balloons, deflation ----------
 	static void BuildHazardsPart(GameObject gameRoot)
 	{
+		// The player characters: the root on layer 11 (what a projectile hits) with the drag the
+		// game restores on its body (ReviveFromRagdoll), a close-call trigger zone around the body,
+		// and the bounce sounds a danger-block deflection plays.
+		foreach (var c in ui.playerChars)
+		{
+			var root = c.prefab;
+			root.layer = 11;
+			root.GetComponent<Rigidbody>().drag = 0.1f;
+			var zone = root.AddComponent<BoxCollider>();
+			zone.isTrigger = true;
+			zone.size = new Vector3(3f, 3.5f, 1f);
+			zone.center = new Vector3(0f, 0.8f, 0f);
+			if (!root.GetComponent<AudioSource>()) root.AddComponent<AudioSource>();
+			var p = root.GetComponent<Player>();
+			if (p.bounceSounds.Length == 0) p.bounceSounds = new[] { Sound("Bounce") };
+		}
+		hazardPrefabs.Clear();
+
+		// Job 7: a course piece holding a danger block (under a "Piece" the explosive swap replaces)
+		// and the explosive block it may become past 80 m.
+		var explosive = Engine.Prefab("ExplosiveBlock");
+		var ed = DangerBlock(explosive);
+		ed.explosionEffect = Effect("Explosion");
+		var seg = Segment("DangerSegment", 4f);
+		var block = Obj("Block", Obj("Piece", seg.transform).transform);
+		block.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+		DangerBlock(block).explosivePrefab = explosive;
+		var block2 = Obj("Block2", seg.transform);
+		block2.transform.localPosition = new Vector3(2f, 0.5f, 0f);
+		DangerBlock(block2);
+		var fire = Obj("Fire", seg.transform);
+		fire.transform.localPosition = new Vector3(-3f, 2f, 0f);
+		fire.AddComponent<Fire>();
+		Particles("Flames", fire.transform);
+		hazardPrefabs["DangerSegment"] = seg.gameObject;
+
+		// Job 10: charger, shockwaves (type 1 ground wave, type 0 lunging bull), missile, shooter.
+		var charger = Engine.Prefab("Charger");
+		var ca = charger.AddComponent<ChargerAI>();
+		ca.velocity = new Vector3(6f, 0f, 0f);
+		ca.duration = 0.5f;
+		ca.destroyOnCompletion = false;
+		ca.glow = Renderer<MeshRenderer>(Obj("Glow", charger.transform), Mat("Glow", new Color(1f, 0f, 0f)));
+		hazardPrefabs["Charger"] = charger;
+		for (int t = 0; t < 2; t++)
+		{
+			var wave = Engine.Prefab("Shockwave" + t);
+			var sw = wave.AddComponent<Shockwave>();
+			sw.type = t;
+			sw.velocity = new Vector3(t == 1 ? 8f : 3f, 0f, 0f);
+			sw.duration = 3f;
+			sw.jumpRadius = 4f;
+			sw.tackleNode = Obj("TackleNode", wave.transform).transform;
+			if (t == 0) sw.anim = Anim(wave, "metarig|Lunge", "metarig|PrepareToCharge");
+			hazardPrefabs["Shockwave" + t] = wave;
+		}
+		var missile = Character("Missile", false, new Color(0.5f, 0.5f, 0.5f));
+		missile.AddComponent<Missile>().speed = 6f;
+		missile.GetComponent<Player>().killEffect = Effect("MissileBlast");
+		missile.GetComponent<Player>().enabled = false;
+		DangerBlock(Obj("Warhead", missile.transform)).explosive = true;
+		hazardPrefabs["Missile"] = missile;
+		var shooter = Character("Shooter", false, new Color(0.5f, 0.5f, 0.5f));
+		shooter.GetComponent<Player>().bounceDecay = 0.5f;
+		shooter.GetComponent<Player>().bounceDelay = 1f;
+		var projectile = Engine.Prefab("Projectile");
+		projectile.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 0.4f);
+		projectile.AddComponent<Projectile>();
+		shooter.AddComponent<Shooter>().projectile = projectile;
+		hazardPrefabs["Shooter"] = shooter;
+
+		// Job 11: a balloon baby (popping its balloon sends the baby flying) and a balloon that
+		// pops on touch.
+		var baby = Engine.Prefab("BalloonBaby");
+		Anim(baby, "Float");
+		var pivot = Obj("Baby", baby.transform);
+		var bb = pivot.AddComponent<BalloonBaby>();
+		bb.enabled = false;
+		bb.rootObj = baby;
+		bb.pivotNode = pivot.transform;
+		bb.balloonString = Obj("String", pivot.transform).transform;
+		bb.effect = Effect("Whoosh");
+		var balloon = Obj("Balloon", pivot.transform);
+		balloon.transform.localPosition = new Vector3(0f, 1f, 0f);
+		var target = balloon.AddComponent<SideSlamTarget>();
+		target.destructionEffect = Effect("BalloonPop");
+		target.triggerCallback.AddListener(bb.FlyOff);
+		target.triggerCallback.AddListener(bb.PlayPopSFX);
+		hazardPrefabs["BalloonBaby"] = baby;
+		var popBalloon = Engine.Prefab("PopBalloon");
+		popBalloon.AddComponent<BoxCollider>().isTrigger = true;
+		Anim(popBalloon, "Pop");
+		var at = popBalloon.AddComponent<AnimationTrigger>();
+		at.animationName = "Pop";
+		at.isBalloon = true;
+		at.destroyOnTrigger = true;
+		at.destructionEffect = Effect("BalloonPop");
+		hazardPrefabs["PopBalloon"] = popBalloon;
+
+		// Job 13: a leak in the castle, mended by touching it (its SideSlamTarget calls
+		// OnPlayerBounce), and a kid holding a leak who bounces off when touched.
+		var leak = Engine.Prefab("Leak");
+		var lk = leak.AddComponent<Leak>();
+		lk.deflationRate = 0.25f;
+		lk.onBounceEffect = Effect("LeakPatched");
+		var lt = leak.AddComponent<SideSlamTarget>();
+		lt.destroyOnSideSlam = false;
+		lt.triggerCallback.AddListener(lk.OnPlayerBounce);
+		hazardPrefabs["Leak"] = leak;
+		var leakKid = Character("LeakKid", false, Color.white);
+		var bo = leakKid.AddComponent<BounceOff>();
+		bo.deflationRate = 0.1f;
+		bo.OnBounced.AddListener(bo.Bounce);
+		var kt = leakKid.AddComponent<SideSlamTarget>();
+		kt.destroyOnSideSlam = false;
+		kt.triggerCallback.AddListener(bo.OnPlayerBounce);
+		hazardPrefabs["LeakKid"] = leakKid;
+	}
+
+	// The hazard prefabs of the hazards part by name, as the course and spawners would hold them.
+	public static readonly Dictionary<string, GameObject> hazardPrefabs = new Dictionary<string, GameObject>();
+
+	static DangerObject DangerBlock(GameObject g)
+	{
+		g.AddComponent<BoxCollider>();
+		Renderer<MeshRenderer>(g, castleMaterials[0]);
+		return g.AddComponent<DangerObject>();
 	}
 
 	// ---------- jobs 8, 9, 12: rounds, spawners and walkers, boss ----------

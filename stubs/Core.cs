@@ -530,9 +530,11 @@ namespace UnityEngine
 		public static bool InFrame { get; private set; }
 		internal static readonly List<Action> endOfFrame = new List<Action>();
 
-		// Drops every object and all engine state (tests start from here).
+		// Drops every object and all engine state (tests start from here). The objects are destroyed
+		// first, as quitting does, so scripts' OnDestroy takes them out of the game's static lists.
 		public static void Reset()
 		{
+			foreach (var r in roots.ToArray()) DestroyNow(r);
 			roots.Clear(); registered.Clear(); components.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); endOfFrame.Clear();
 			fixedAccumulator = 0; Time.Reset(); Input.Reset(); Physics.Reset();
 		}
