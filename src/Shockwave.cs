@@ -127,7 +127,7 @@ class Shockwave : MonoBehaviour {
 							jumpVelocity = new Vector3(0f, 12.5f, 0f);
 						}
 						if(jumpTarget != null) {
-							if(Vector3.Distance(transform.position, player.transform.position) < bounceDistance) {
+							if(Vector3.Distance(transform.position, jumpTarget.transform.position) < bounceDistance) {
 								jumpTarget.dead = true;
 								jumpTarget.motionEnabled = false;
 								jumpTarget.Reset();

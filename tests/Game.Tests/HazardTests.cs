@@ -18,6 +18,8 @@ public class HazardTests : GameTest
 		Host.Press("Canvas/StartUI/PlayButton");
 		Host.Wait(0.5f);
 		p = Player.mainPlayer;
+		// The game-over screen belongs to another part of the scene; it is kept from starting here.
+		UIManager.main.gameOverUI.GetComponent<GameOverScreen>().enabled = false;
 	}
 
 	static GameObject Spawn(string name, Vector3 pos)
@@ -80,5 +82,76 @@ public class HazardTests : GameTest
 		Assert.False(rb.isKinematic);
 		Assert.Equal(180f, rb.velocity.magnitude, 1);
 		Assert.Equal("DangerSegment(Clone).ExplosiveBlock(Clone)", Analytics.recordedEvents.Last(e => e.customEventName == "GameOver").eventData["deathObject"]);
+	}
+
+	[Fact]
+	public void ChargerChargesBackAndForthAndKillsWithinReach()
+	{
+		Run();
+		var charger = Spawn("Charger", new Vector3(0f, 0f, 10f));
+		Host.Wait(1.9f);
+		Assert.Equal(0f, charger.transform.position.x);
+		Host.Wait(0.7f);
+		Assert.Equal(-3f, charger.transform.position.x, 0);
+		Host.Wait(1.6f);
+		Assert.True(charger.transform.position.x > -2.5f);
+		Assert.False(p.dead);
+
+		charger.transform.position = p.transform.position;
+		Host.Frame();
+		Assert.True(p.dead && UIManager.isGameOver);
+	}
+
+	[Fact]
+	public void GroundWaveBouncesOnlyGroundedPlayers()
+	{
+		Run();
+		WaitUntil(() => p.transform.position.y > 1.5f);
+		Spawn("Shockwave1", p.transform.position - new Vector3(0.5f, p.transform.position.y, 0f));
+		Host.Wait(0.2f);
+		Assert.False(p.dead);
+		WaitUntil(() => p.transform.position.y < 0.1f);
+		Spawn("Shockwave1", p.transform.position - new Vector3(0.2f, p.transform.position.y, 0f));
+		Host.Wait(0.05f);
+		Assert.True(p.dead && UIManager.isGameOver);
+	}
+
+	[Fact]
+	public void LungingWaveTacklesOnlyTheTargetItReaches()
+	{
+		Run();
+		WaitUntil(() => p.transform.position.y > 2f);
+		var x = p.transform.position.x;
+		var wave = Spawn("Shockwave0", new Vector3(x - 3f, 0f, -3.5f));
+		UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x - 3.5f, 0f, -3.5f), Quaternion.identity);
+		Host.Wait(0.1f);
+		Assert.True(wave.transform.position.y > 0f);
+		Assert.False(p.dead || UIManager.isGameOver);
+
+		WaitUntil(() => p.transform.position.y < 0.1f);
+		wave = Spawn("Shockwave0", p.transform.position - new Vector3(0.8f, p.transform.position.y, 0f));
+		Host.Frame();
+		Assert.True(p.dead && UIManager.isGameOver);
+		Assert.Equal(wave.transform.Find("TackleNode"), p.transform.parent);
+	}
+
+	[Fact]
+	public void MissileDivesAndExplodesAndAShooterProjectileKills()
+	{
+		Run();
+		var missile = Spawn("Missile", new Vector3(0f, 6f, 0f));
+		WaitUntil(() => missile.transform.position.y < 0.25f, 3f);
+		Host.Frame();
+		Assert.NotNull(GameObject.Find("MissileBlast(Clone)"));
+		Host.Frame();
+		Assert.True(missile == null);
+
+		Spawn("Shooter", new Vector3(p.transform.position.x - 4f, 0f, -3.5f));
+		Projectile shot = null;
+		WaitUntil(() => (shot = UnityEngine.Object.FindObjectOfType<Projectile>()) != null, 15f);
+		Assert.False(p.dead);
+		shot.transform.position = p.transform.position + new Vector3(0f, 0.8f, 0f);
+		Host.Frame();
+		Assert.True(p.dead && UIManager.isGameOver);
 	}
 }
