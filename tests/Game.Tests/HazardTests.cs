@@ -27,6 +27,9 @@ public class HazardTests : GameTest
 		return (GameObject)UnityEngine.Object.Instantiate(MainScene.hazardPrefabs[name], pos, Quaternion.identity);
 	}
 
+	// Two frames: at least one fixed step, where contacts are found.
+	static void Touch() { Host.Wait(0.03f); }
+
 	static void WaitUntil(Func<bool> done, float max = 10f)
 	{
 		for (float t = 0f; !done() && t < max; t += Host.FrameTime) Host.Frame();
@@ -70,12 +73,12 @@ public class HazardTests : GameTest
 		Assert.True(exp.explosive);
 
 		far.transform.position = p.transform.position + new Vector3(1.3f, 0.8f, 0f);
-		Host.Frame();
+		Touch();
 		Assert.True(UIManager.main.closeCallUI.gameObject.activeSelf);
 		Assert.False(p.dead);
 
 		far.transform.position = p.transform.position + new Vector3(0f, 0.8f, 0f);
-		Host.Frame();
+		Touch();
 		Assert.True(p.dead && UIManager.isGameOver);
 		Assert.False(UIManager.main.closeCallUI.gameObject.activeSelf);
 		var rb = p.GetComponent<Rigidbody>();
@@ -151,7 +154,77 @@ public class HazardTests : GameTest
 		WaitUntil(() => (shot = UnityEngine.Object.FindObjectOfType<Projectile>()) != null, 15f);
 		Assert.False(p.dead);
 		shot.transform.position = p.transform.position + new Vector3(0f, 0.8f, 0f);
-		Host.Frame();
+		Touch();
 		Assert.True(p.dead && UIManager.isGameOver);
+	}
+
+	[Fact]
+	public void BalloonsPopWhenThePlayerReachesThem()
+	{
+		Run();
+		var steps = PlayGamesPlatform.Instance.achievementSteps;
+		string pop10 = SocialManager.achievement_pop_10_balloons;
+		steps.TryGetValue(pop10, out int before);
+		var away = Spawn("BalloonBaby", new Vector3(0f, 0f, 20f));
+		var baby = Spawn("BalloonBaby", p.transform.position - new Vector3(0f, 1f, 0f));
+		Host.Wait(0.05f);
+		Assert.Contains(away.GetComponentInChildren<SideSlamTarget>(), SideSlamTarget.targets);
+		Assert.Null(baby.transform.Find("Baby/Balloon"));
+		Assert.Equal(before + 1, steps[pop10]);
+		Assert.Contains(GameManager.main.audioSource.played, s => s.clip.name == "sfxPopBalloon");
+		var pivot = baby.transform.Find("Baby");
+		float y = pivot.position.y;
+		Host.Wait(0.5f);
+		Assert.True(pivot.position.y > y + 1f);
+
+		var balloon = Spawn("PopBalloon", p.transform.position + new Vector3(0f, 0.8f, 0f));
+		Touch();
+		Assert.Equal(before + 2, steps[pop10]);
+		Host.Frame();
+		Assert.True(balloon == null);
+	}
+
+	[Fact]
+	public void LeaksDeflateTheCastleUntilTheRunEnds()
+	{
+		Run();
+		Spawn("Leak", new Vector3(-5f, 0f, 10f));
+		Host.Wait(1f);
+		float d = BouncyCastle.main.deflationAmt;
+		Assert.InRange(d, 0.2f, 0.3f);
+		Assert.Equal(1f - d, UIManager.main.inflationMeter.Value, 2);
+		WaitUntil(() => UIManager.isGameOver, 4f);
+		Assert.True(BouncyCastle.main.deflationAmt >= 1f);
+		Assert.False(p.dead);
+		// One game over: its slow motion ends although the castle keeps deflating.
+		Host.Wait(2f);
+		Assert.Equal(UIManager.initialTimeScale, Time.timeScale);
+		Assert.True(BouncyCastle.main.transform.localScale.y < 0.5f);
+	}
+
+	[Fact]
+	public void PatchedLeaksGoAndOnlyThenTheCastleReinflates()
+	{
+		Run();
+		var leak = Spawn("Leak", new Vector3(-5f, 0f, 10f));
+		var kid = Spawn("LeakKid", new Vector3(5f, 0f, 10f));
+		Host.Wait(1f);
+		leak.transform.position = p.transform.position;
+		Host.Frame();
+		Assert.NotNull(GameObject.Find("LeakPatched(Clone)"));
+		Assert.True(leak != null);
+		Host.Wait(0.5f);
+		Assert.True(leak == null);
+		float d = BouncyCastle.main.deflationAmt;
+		Host.Wait(1f);
+		Assert.True(BouncyCastle.main.deflationAmt > d);
+
+		kid.transform.position = p.transform.position;
+		Host.Wait(0.5f);
+		Assert.True(kid == null);
+		Assert.Empty(BounceObject.all);
+		d = BouncyCastle.main.deflationAmt;
+		Host.Wait(1f);
+		Assert.InRange(d - BouncyCastle.main.deflationAmt, 0.03f, 0.04f);
 	}
 }
