@@ -384,7 +384,7 @@ public static class MainScene
 		hazardPrefabs["PopBalloon"] = popBalloon;
 
 		// Job 13: a leak in the castle, mended by touching it (its SideSlamTarget calls
-		// OnPlayerBounce), and a kid holding a leak who bounces off when touched.
+		// OnPlayerBounce), and a kid holding a leak, still until touched, who then bounces off.
 		var leak = Engine.Prefab("Leak");
 		var lk = leak.AddComponent<Leak>();
 		lk.deflationRate = 0.25f;
@@ -394,6 +394,7 @@ public static class MainScene
 		lt.triggerCallback.AddListener(lk.OnPlayerBounce);
 		hazardPrefabs["Leak"] = leak;
 		var leakKid = Character("LeakKid", false, Color.white);
+		leakKid.GetComponent<Player>().enabled = false;
 		var bo = leakKid.AddComponent<BounceOff>();
 		bo.deflationRate = 0.1f;
 		bo.OnBounced.AddListener(bo.Bounce);

@@ -217,9 +217,11 @@ public class HazardTests : GameTest
 		Assert.True(leak == null);
 		float d = BouncyCastle.main.deflationAmt;
 		Host.Wait(1f);
-		Assert.True(BouncyCastle.main.deflationAmt > d);
+		Assert.Equal(0.1f, BouncyCastle.main.deflationAmt - d, 2);
 
 		kid.transform.position = p.transform.position;
+		Host.Frame();
+		Assert.True(kid.GetComponent<Player>().enabled);
 		Host.Wait(0.5f);
 		Assert.True(kid == null);
 		Assert.Empty(BounceObject.all);
