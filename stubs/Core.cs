@@ -533,9 +533,15 @@ namespace UnityEngine
 		static readonly List<Action> uiEvents = new List<Action>();
 		public static void QueueUIEvent(Action click) { uiEvents.Add(click); }
 
-		// Drops every object and all engine state (tests start from here).
+		// Drops every object and all engine state (tests start from here). The objects are destroyed
+		// first, as quitting does, so scripts' OnDestroy takes them out of the game's static lists.
 		public static void Reset()
 		{
+			// As quitting does: scripts' OnDestroy runs (a script's error there does not stop the reset).
+			bool throwing = ThrowScriptErrors;
+			ThrowScriptErrors = false;
+			foreach (var r in roots.ToArray()) DestroyNow(r);
+			ThrowScriptErrors = throwing;
 			foreach (var g in registered) g.destroyed = true;
 			foreach (var c in components) c.destroyed = true;
 			roots.Clear(); registered.Clear(); components.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); endOfFrame.Clear(); uiEvents.Clear();
