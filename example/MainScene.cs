@@ -294,6 +294,58 @@ public static class MainScene
 	// ---------- jobs 14, 15: tutorial and quests ----------
 	static void BuildTutorialAndQuestsPart(GameObject gameRoot)
 	{
+		// DEV ONLY (the run part's settings): camera along x, castle floor depth, bounce height.
+		ui.mainCamera.target.GetComponent<TranslationTargetSimple>().axis = new Vector3(1f, 0f, 0f);
+		ui.playerChars[0].environment.GetComponentInChildren<BouncyCastle>().zStart = -5f;
+		foreach (var c in ui.playerChars) c.prefab.GetComponent<Player>().bouncePower = 1.5f;
+
+		var canvas = ui.transform;
+		var tutorial = gameRoot.GetComponent<Tutorial>();
+		var kid = Character("SimpleKid", false, Color.white);
+		kid.GetComponent<Player>().velocity = Vector3.zero;
+		tutorial.simpleKid = kid;
+		tutorial.tapUI = ui.tapUI;
+		tutorial.tutorialText = Label("TutorialText", canvas, "", false);
+		// The target kid's marker; pressing it starts the paused slam at the pointer.
+		tutorial.slamBabyUI = Animator(UI("SlamBabyUI", canvas, false), "TargetBabySuccess");
+		tutorial.slamBabyUI.gameObject.AddComponent<Button>().onClick.AddListener(() => tutorial.NextState());
+
+		// The course: blocks to slam between at x 62-66, then the swipe lessons' triggers.
+		var level = tutorial.segmentSpawner;
+		level.tutorialSegment1 = Segment("Tutorial1", 80f);
+		TutorialBlock(level.tutorialSegment1.transform, 62f, 1);
+		TutorialBlock(level.tutorialSegment1.transform, 66f, 2);
+		level.tutorialSegment2 = Segment("Tutorial2", 40f);
+		TutorialTriggerAt(level.tutorialSegment2.transform, 2f, 11);
+		TutorialBlock(level.tutorialSegment2.transform, 14f, 3);
+		TutorialTriggerAt(level.tutorialSegment2.transform, 24f, 14);
+
+		// Quest 0 is the tutorial's (its progress is the distance travelled); the cycle runs from 1.
+		ui.questUI.quests.AddRange(new[] {
+			new Quest.QuestData { type = Quest.QuestEvent.AvoidBlocks, max = 3 },
+			new Quest.QuestData { type = Quest.QuestEvent.BounceKid, max = 5, singleRound = false },
+			new Quest.QuestData { type = Quest.QuestEvent.PopBalloon, max = 2 },
+			new Quest.QuestData { type = Quest.QuestEvent.StealCandy, max = 10, singleRound = false },
+			new Quest.QuestData { type = Quest.QuestEvent.CloseCalls, max = 3 },
+		});
+	}
+
+	static void TutorialBlock(Transform segment, float x, int id)
+	{
+		var block = Obj("TutorialBlock" + id, segment);
+		block.transform.localPosition = new Vector3(x, 0f, -3.5f);
+		var box = block.AddComponent<BoxCollider>();
+		box.size = new Vector3(1f, 1.2f, 1f);
+		box.center = new Vector3(0f, 0.6f, 0f);
+		block.AddComponent<DangerObject>().tutorialObjectID = id;
+	}
+
+	static void TutorialTriggerAt(Transform segment, float x, int state)
+	{
+		var trigger = Obj("TutorialTrigger" + state, segment);
+		trigger.transform.localPosition = new Vector3(x, 5f, -3.5f);
+		trigger.AddComponent<BoxCollider>().size = new Vector3(0.5f, 20f, 2f);
+		trigger.AddComponent<TutorialTrigger>().state = state;
 	}
 
 	// ---------- jobs 16-19: game over, continue, candy, goodie bag ----------
@@ -593,7 +645,7 @@ public static class MainScene
 
 	static Quest BuildQuest(Transform canvas)
 	{
-		var g = UI("Quest", canvas, false);
+		var g = UI("Quest", canvas);
 		Anim(g, "Quest", "QuestSlideIn", "QuestProgress", "QuestComplete");
 		UI("Backing", g.transform, false);
 		var q = g.AddComponent<Quest>();

@@ -272,7 +272,7 @@ public class Tutorial : MonoBehaviour {
 			if (Player.mainPlayer.slamming) {
 				lastFailDist = Player.mainPlayer.transform.position.x;
 				HideTapUI();
-				GameManager.timeScale = 1;
+				GameManager.timeScale = UIManager.initialTimeScale;
 				State++;
 			}
 		} else if (State == 6) {
@@ -310,7 +310,7 @@ public class Tutorial : MonoBehaviour {
 			if (Player.mainPlayer.slamDir.magnitude > 0) {
 				NextState(true);
 				HideTapUI();
-				GameManager.timeScale = 1;
+				GameManager.timeScale = UIManager.initialTimeScale;
 			}
 		} else if (State == 14) {
 			if (resetPosX <= 0) {
@@ -330,7 +330,7 @@ public class Tutorial : MonoBehaviour {
 			if (Player.mainPlayer.slamDir.magnitude > 0) {
 				HideTapUI();
 				State = 18;
-				GameManager.timeScale = 1;
+				GameManager.timeScale = UIManager.initialTimeScale;
 			}
 		} else if (State == 16) {
 			// The extra swipe lesson is shown at most once per process, and only if more than
@@ -348,7 +348,7 @@ public class Tutorial : MonoBehaviour {
 				State = 20;
 				finished = true;
 				enabled = false;
-				GameManager.timeScale = 1;
+				GameManager.timeScale = UIManager.initialTimeScale;
 				Player.mainPlayer.lastCollisionTime = -2;
 			}
 		} else if (State == 17) {
@@ -357,7 +357,7 @@ public class Tutorial : MonoBehaviour {
 				finished = true;
 				enabled = false;
 				HideTapUI();
-				GameManager.timeScale = 1;
+				GameManager.timeScale = UIManager.initialTimeScale;
 			}
 		} else if (State == 18) {
 			finished = true;
