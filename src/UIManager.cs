@@ -996,6 +996,7 @@ public class UIManager : MonoBehaviour {
 	}
 
 	public static void TriggerCloseCall( Vector3 pos ) {
+		Quest.CheckQuest( Quest.QuestEvent.CloseCalls );
 		pos.z = -3.5f;
 		main.closeCallUI.gameObject.SetActive( true );
 

@@ -44,6 +44,7 @@ public class TutorialQuestTests : GameTest
 	static void StartAndSlamFirstKid()
 	{
 		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
+		Host.Wait(0.3f);
 		PlayTo(2);
 		Host.Frame();
 		TapAt(Tutorial.main.currentEntity.transform.position.x);
@@ -56,6 +57,7 @@ public class TutorialQuestTests : GameTest
 	{
 		BootWith("shownIntro=1");
 		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
+		Host.Wait(0.3f);
 		PlayTo(2);
 		Host.Frame();
 		var tutorial = UIManager.main.gameRoot.GetComponent<Tutorial>();
@@ -65,20 +67,20 @@ public class TutorialQuestTests : GameTest
 		Assert.StartsWith("SimpleKid", tutorial.currentEntity.name);
 		TapAt(tutorial.currentEntity.transform.position.x);
 		Assert.True(Host.Press("Canvas/SlamBabyUI"));
-		PlayTo(4, 52f);
+		PlayTo(4);
 		Assert.Equal(1f, Time.timeScale);
 
-		PlayTo(5);
+		PlayTo(5, 52f);
 		Host.Frame();
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal("Tap between blocks", tutorial.tutorialText.text);
 		TapAt(64f);
+		Host.Frame();
 		Assert.Equal(6, Tutorial.State);
 
 		// The tutorial quest fills with distance, then the course switches to the swipe lessons.
-		PlayTo(7);
-		Assert.True(UIManager.main.questUI.gameObject.activeSelf);
 		PlayTo(10);
+		Assert.True(UIManager.main.questUI.gameObject.activeSelf);
 		Assert.Equal(3, Quest.CurrentProgress);
 		Assert.Equal(1, Tutorial.TutorialState);
 		PlayTo(12);
@@ -86,6 +88,7 @@ public class TutorialQuestTests : GameTest
 		TapAt(P.transform.position.x + 3);
 		Assert.Equal(12, Tutorial.State);
 		Host.Swipe(300, 600, 500, 600);
+		Host.Frame();
 		Assert.Equal(13, Tutorial.State);
 
 		PlayTo(15);
@@ -181,6 +184,8 @@ public class TutorialQuestTests : GameTest
 		Assert.InRange(P.transform.position.y, 5f, 5.6f);
 
 		// From the swipe lesson on, a hit retries the swipe-then-tap lesson.
+		TapAt(64f);
+		Host.Wait(0.2f);
 		Tutorial.OnTrigger(12);
 		P.transform.position = new Vector3(62f, 0.5f, -3.5f);
 		Host.Frame();
