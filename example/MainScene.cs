@@ -289,6 +289,125 @@ public static class MainScene
 	// ---------- jobs 8, 9, 12: rounds, spawners and walkers, boss ----------
 	static void BuildRoundsPart(GameObject gameRoot, GameManager gm)
 	{
+		// The castle keeper at the menu with its queue of kids; it chases the player once a run starts.
+		ui.castleMaster = BuildCastleMaster();
+
+		// The boss: spawned through gm.bossSpawner when the boss status turns on; bouncing it starts its quicktime event.
+		gm.bossSpawner = Add<Spawner>(Obj("BossSpawner", gameRoot.transform));
+		gm.bossSpawner.transform.position = new Vector3(0f, 1f, 0f);
+		gm.bossSpawner.prefabs = new List<GameObject> { BuildBoss() };
+		gm.bossSpawner.maxEntities = 1;
+		gm.bossSpawner.checkInterval = 1e6f;
+
+		// Kids walk on from both sides in turns; a ball rider may come along from round 2.
+		var ball = Character("BouncyBall", false, Color.white);
+		ball.AddComponent<DangerObject>();
+		ball.AddComponent<BouncyBall>();
+		var kids = new List<GameObject> { Character("Kid", false, new Color(1f, 0.5f, 0f)), Character("Kid2", false, new Color(1f, 1f, 0f)) };
+		var manager = Add<SpawnManager>(Obj("SpawnManager", gameRoot.transform));
+		manager.spawnInterval = 2.5f;
+		manager.spawners = new[] { KidSpawner("KidSpawnerLeft", gameRoot, -9f, kids, ball), KidSpawner("KidSpawnerRight", gameRoot, 9f, kids, ball) };
+
+		// Rounds: waves of draining bombs from four tubes, the round sign, the castle growing, rewards.
+		var waves = Add<WaveSpawner>(Obj("WaveSpawner", gameRoot.transform));
+		waves.generateWaves = true;
+		waves.firstWaveTime = 3f;
+		waves.waves = new List<WaveSpawner.Wave>();
+		var bomb = Character("WaveBomb", false, new Color(1f, 0f, 0f));
+		Obj("Danger", bomb.transform).AddComponent<DangerObject>();
+		Vector3[] at = { new Vector3(-7f, 6f, 0f), new Vector3(7f, 6f, 0f), new Vector3(-7f, 2f, 0f), new Vector3(7f, 2f, 0f) };
+		foreach (var pos in at)
+		{
+			var node = Obj("TubeNode", waves.transform);
+			node.transform.position = pos;
+			var tube = Obj("Tube", node.transform);
+			Anim(tube, "PopIn", "PopOut", "Anim");
+			Particles("Steam", tube.transform);
+			waves.tubes.Add(tube);
+			waves.spawnObjects.Add(bomb);
+			waves.spawnPositons.Add(pos);
+		}
+		var sign = Obj("RoundSign", waves.transform, false);
+		Anim(sign, "Anim");
+		sign.AddComponent<RoundSign>().text = sign.AddComponent<TextMesh>();
+		waves.newWaveEffect = sign;
+		waves.glowEffect = Anim(Obj("TubeGlow", waves.transform, false), "TubeGlow");
+		Obj("DangerText", waves.glowEffect.transform, false);
+		waves.rewards = new List<GameObject> { Effect("RoundReward") };
+		waves.enableObject = new List<GameObject> { null, manager.spawners[1].gameObject };
+		manager.spawners[1].gameObject.SetActive(false);
+	}
+
+	static Spawner KidSpawner(string name, GameObject gameRoot, float x, List<GameObject> kids, GameObject ball)
+	{
+		var s = Add<Spawner>(Obj(name, gameRoot.transform));
+		s.transform.position = new Vector3(x, -0.85f, -5.75f);
+		s.prefabs = new List<GameObject>(kids);
+		s.walkOn = true;
+		s.maxEntities = 3;
+		s.checkInterval = 1e6f;
+		s.attachments = new List<GameObject> { ball };
+		s.attachmentChance = 0.3f;
+		s.rewardObject = Effect("KidReward");
+		s.spawnEffect = Animator(Obj(name + "Effect", s.transform, false), "Anim").gameObject;
+		return s;
+	}
+
+	static GameObject BuildBoss()
+	{
+		var boss = Character("Boss", false, new Color(0.5f, 0f, 0.5f));
+		var p = boss.GetComponent<Player>();
+		p.isBoss = true;
+		p.hp = 5;
+		var body = Anim(p.bodyNode.gameObject);
+		for (int i = 0; i < 10; i++) Anim(body.gameObject, "Armature|PinataSequenceHitLeft.00" + i, "Armature|PinataSequenceHitRight.00" + i);
+		var box = boss.AddComponent<BoxCollider>();
+		box.size = new Vector3(1.6f, 2.4f, 1.6f);
+		box.center = new Vector3(0f, 1.2f, 0f);
+		var qt = boss.AddComponent<QuicktimeEvent>();
+		qt.enabled = false;
+		qt.qtTarget = boss.transform;
+		qt.hp = 5;
+		qt.attackAnimationsLeft = new List<string> { "Attack1" };
+		qt.attackAnimationsRight = new List<string> { "Attack1" };
+		qt.hitEffect = Effect("BossHit");
+		qt.destructionFX = new[] { Effect("BossDestruction") };
+		qt.DestructionCallback.AddListener(UIManager.ToggleBossStatus);
+		return boss;
+	}
+
+	static CastleMaster BuildCastleMaster()
+	{
+		var g = Obj("CastleMaster");
+		g.transform.position = new Vector3(-9f, -0.85f, -5.75f);
+		Anim(g, "Shock", "metarig|WaveKidOnCastle", "RunningLookForwardNet", "StopRunning", "Shout");
+		var cm = g.AddComponent<CastleMaster>();
+		cm.mainRenderer = Renderer<SkinnedMeshRenderer>(Obj("Body", g.transform), Mat("CastleMasterSkin", Color.white));
+		cm.mainRenderer.sharedMesh = new Mesh { name = "CastleMasterMesh" };
+		cm.shoutAnimations.Add("Shout");
+		cm.wallBreakAnim = Anim(Obj("Wall", g.transform), "Break");
+		cm.wallBreakAnim.enabled = false;
+		cm.wallBreakEffect = Effect("WallBreak");
+		cm.wallBreakEffect.SetActive(false);
+		var face = Obj("Face", g.transform);
+		Renderer<MeshRenderer>(face, Mat("CastleMasterFace", Color.white));
+		cm.faceAnimation = Anim(face, "CastleMasterIdleFace", "CastleMasterWaveKidOn");
+		var f = face.AddComponent<Face>();
+		f.textures = new[] { Tex("CastleMasterFaces") };
+		f.animations = new[] { "CastleMasterIdleFace" };
+		cm.chaseObjects.Add(Obj("Net", g.transform, false));
+		// The queue: kids that walk up and wait until the keeper waves them on.
+		var kid = Character("QueueKid", false, new Color(0f, 0.6f, 0.6f));
+		kid.AddComponent<Walker>().jumpOn = false;
+		kid.GetComponent<Walker>().idleAnimations.Add("BaseIdleAnimation");
+		cm.kidQueue = Add<Spawner>(Obj("KidQueue", g.transform));
+		cm.kidQueue.prefabs = new List<GameObject> { kid };
+		cm.kidQueue.requiresPlayer = false;
+		cm.kidQueue.disablePlayer = true;
+		cm.kidQueue.fillOnStart = true;
+		cm.kidQueue.maxEntities = 4;
+		cm.kidQueue.subObject = false;
+		return cm;
 	}
 
 	// ---------- jobs 14, 15: tutorial and quests ----------
@@ -351,6 +470,120 @@ public static class MainScene
 	// ---------- jobs 16-19: game over, continue, candy, goodie bag ----------
 	static void BuildGameOverPart(Transform canvas)
 	{
+		// Game-over screen: goodie-bag slide-in, daily gift, double-candy offer, quest bonus, challenge timer, candy rain.
+		var g = ui.gameOverUI;
+		var screen = g.GetComponent<GameOverScreen>();
+		screen.thumbnailImage = UI("Screenshot", g.transform).AddComponent<RawImage>();
+		screen.shakerMakerButton = ButtonOn("GoodieBagButton", g.transform, ui.ShowGoodieBagScreen, false).gameObject;
+		screen.goodieBagNodes = new[] { UI("GoodieBagReady", g.transform) };
+		var bagProgress = UI("GoodieBagProgress", g.transform);
+		screen.goodieBagProgressNodes = new[] { bagProgress };
+		screen.goodieBagProgress = ProgressUpdater(bagProgress.transform, ShakerMaker.cost);
+		var gift = ButtonOn("DailyGiftButton", g.transform, null, false);
+		var dailyGift = gift.gameObject.AddComponent<DailyGift>();
+		gift.onClick.AddListener(dailyGift.GiveReward);
+		dailyGift.rewardObject = CandyRewardObj("GiftReward", g.transform, new Vector2(10, 30), false);
+		screen.dailyGiftButton = gift.gameObject;
+		screen.doubleCandySubUI = UI("DoubleCandy", g.transform);
+		screen.doubleCandyText = Label("DoubleCandyText", screen.doubleCandySubUI.transform);
+		ButtonOn("WatchAdButton", screen.doubleCandySubUI.transform, screen.DoubleEarnedCoins);
+		ButtonOn("NoThanksButton", screen.doubleCandySubUI.transform, screen.CloseDoubleCandyScreen);
+		screen.questProgressSubUI = UI("QuestBonus", g.transform);
+		screen.questText = Label("QuestText", screen.questProgressSubUI.transform);
+		screen.questProgress = ProgressUpdater(screen.questProgressSubUI.transform, 100f);
+		screen.doubleCandyButton = UI("ChallengeTimer", g.transform, false);
+		screen.questTimerText = Label("Text", screen.doubleCandyButton.transform);
+		screen.sessionCandyText = AdvLabel("SessionCandyText", g.transform);
+		// The big candy is a child of the small, so neither plays (nor is paused by ParticleTarget) before the rain.
+		var rain = CandyFlow("SessionCandyPFX", g.transform, 1, false);
+		screen.sessionCandyPFX = new[] { rain, CandyFlow("BigCandyPFX", rain.transform, 1) };
+		var doubleRain = CandyFlow("DoubleCandyPFX", g.transform, 1, false);
+		screen.doubleCandyPFX = new[] { doubleRain, CandyFlow("BigCandyPFX", doubleRain.transform, 1) };
+		ui.advert.internetRequiredWindow = UI("InternetRequired", ui.advert.transform, false);
+
+		// Continue screen: watch an ad, pay 50 candy, tap to skip time, or decline.
+		var cont = ui.continueUI.GetComponent<ContinueScreen>();
+		cont.continueButton = ButtonOn("WatchAdButton", ui.continueUI.transform, cont.WatchAd);
+		cont.payButton = ButtonOn("PayButton", ui.continueUI.transform, cont.PayCoins);
+		ButtonOn("SkipButton", ui.continueUI.transform, cont.SkipTime);
+		ButtonOn("NoThanksButton", ui.continueUI.transform, cont.Close);
+
+		// Goodie bag: feed candy into the machine, burst the pinata, select, open again or share the prize.
+		var bag = ui.goodieBagPrefab;
+		bag.AddComponent<CanvasGroup>().alpha = 0f;
+		var sm = bag.GetComponent<ShakerMaker>();
+		sm.shakerMakerAnim = Anim(UI("Machine", bag.transform), "FeedCandy");
+		sm.candyPFX = CandyFlow("FeedPFX", bag.transform, -ShakerMaker.cost / sm.feedAmt, false, sm.shakerMakerAnim.transform);
+		sm.feedButton = ButtonOn("FeedButton", bag.transform, sm.Feed).gameObject;
+		UI("Icon", sm.feedButton.transform);
+		sm.slideInAnimator = Animator(UI("SlideIn", bag.transform), "SlideIn", "SlideOut");
+		sm.pinata = UI("Pinata", bag.transform, false);
+		Anim(sm.pinata);
+		var qte = sm.pinata.AddComponent<QuicktimeEvent>();
+		qte.qtTarget = sm.pinata.transform;
+		qte.scaleTime = false;
+		qte.cameraMotion = false;
+		qte.destructionFX = new[] { RewardPrefab() };
+		var tapPinata = sm.pinata.AddComponent<Button>();
+		tapPinata.onClick.AddListener(qte.DoTap);
+		sm.selectedCharNode = UI("SelectedChar", bag.transform).transform;
+		ButtonOn("NewCharButton", sm.selectedCharNode, sm.SelectNewChar);
+		sm.unlockText = AdvLabel("UnlockText", bag.transform, "", false);
+		sm.againButton = ButtonOn("AgainButton", bag.transform, sm.OpenNewGoodieBag, false).gameObject;
+		sm.shareButton = ButtonOn("ShareButton", bag.transform, sm.ShareScreenshot, false).gameObject;
+		sm.backButton = ButtonOn("BackButton", bag.transform, sm.Hide).gameObject;
+	}
+
+	// A bar animated by a ProgressBarUpdater with its count label.
+	static ProgressBarUpdater ProgressUpdater(Transform parent, float max)
+	{
+		var bar = ProgressBarUI("Bar", parent, max);
+		var up = bar.transform.parent.gameObject.AddComponent<ProgressBarUpdater>();
+		up.progressBar = bar;
+		up.countText = Label("Count", parent);
+		return up;
+	}
+
+	// Candy particles that fly to a target (the candy counter unless given) and add amt candy each on arrival.
+	static ParticleSystem CandyFlow(string name, Transform parent, int amt, bool active = true, Transform target = null)
+	{
+		var ps = Particles(name, parent, active);
+		ps.playOnAwake = false;
+		ps.loop = false;
+		ps.emissionRate = 0f;
+		ps.startSpeed = 2f;
+		var pt = ps.gameObject.AddComponent<ParticleTarget>();
+		pt.target = target ?? ui.coinText.transform;
+		pt.blendDelay = 0.2f;
+		pt.blendSpeed = 1.5f;
+		pt.destructionDistance = 0.5f;
+		var add = ps.gameObject.AddComponent<AddCoins>();
+		add.amt = amt;
+		pt.OnReachCallback.AddListener(add.AddCoin);
+		return ps;
+	}
+
+	// A candy reward: candy flying to the counter and a "+N" label.
+	static GameObject CandyRewardObj(string name, Transform parent, Vector2 range, bool active)
+	{
+		var r = parent == null ? Engine.Prefab(name) : UI(name, parent, active);
+		var reward = r.AddComponent<CandyReward>();
+		reward.candyRange = range;
+		reward.pfx = new List<ParticleSystem> { CandyFlow("CandyPFX", r.transform, 1) };
+		reward.text = AdvLabel("Text", r.transform);
+		return r;
+	}
+
+	// What the pinata drops: a random character, or candy when it is a duplicate.
+	static GameObject RewardPrefab()
+	{
+		var r = Engine.Prefab("CharReward");
+		r.AddComponent<AudioSource>();
+		var reward = r.AddComponent<RandomObjectReward>();
+		reward.newCharAudio = Sound("NewChar");
+		reward.duplicateAudio = Sound("Duplicate");
+		reward.duplicateReward = CandyRewardObj("DuplicateReward", null, new Vector2(20, 40), true);
+		return r;
 	}
 
 	// ---------- jobs 1, 2, 20-25: boot, first launch, characters, settings, language, replays, social, pause ----------
@@ -435,6 +668,19 @@ public static class MainScene
 	// ---------- job 28: visual behaviours and helpers ----------
 	static void BuildVisualsPart(Transform canvas)
 	{
+		// Each player character's face: a quad on the head showing one cell of a 4x4 face sheet, with the
+		// expression clips Face picks from and the ones Player plays on the head when shocked or splatted.
+		var faceSheet = Tex("FaceSheet", 256, 256);
+		foreach (var c in ui.playerChars)
+		{
+			var face = Obj("Face", c.prefab.GetComponent<Player>().headNode);
+			Renderer<MeshRenderer>(face, Mat("Face", Color.white));
+			Anim(face, "Blink", "LookAround", "Dead", "Shock1", "Splat1", "Smile");
+			var f = face.AddComponent<Face>();
+			f.textures = new[] { faceSheet };
+			f.animations = new[] { "Blink", "LookAround" };
+			f.deathFaces = new[] { "Dead" };
+		}
 	}
 
 	static ProgressBar ProgressBarUI(string name, Transform parent, float max)
@@ -634,7 +880,7 @@ public static class MainScene
 		ui.gameOverNewTopScore = UI("NewBest", g.transform, false);
 		var screen = g.AddComponent<GameOverScreen>();
 		screen.candyText = Label("CandyText", g.transform);
-		ButtonOn("PlayButton", g.transform, () => UIManager.HideGameOverScreen());
+		ButtonOn("PlayButton", g.transform, screen.PlayPressed);
 		return g;
 	}
 
