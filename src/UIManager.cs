@@ -1182,6 +1182,9 @@ public class UIManager : MonoBehaviour {
 	
 	int comboInt = 0;
 	public void ClearCombo() {
+		currentCombo = 0f;
+		comboInt = 0;
+		comboEffect.SetCount( 0 );
 	}
 
 	string EscapeURL( string url ) {
@@ -1198,7 +1201,7 @@ public class UIManager : MonoBehaviour {
 	float currentCombo = 0;
 
 	public static void EndCombo() {
-		
+		main.ClearCombo();
 	}
 
 	public void AddCombo() {
@@ -1209,6 +1212,8 @@ public class UIManager : MonoBehaviour {
 
 		if ( (int)currentCombo > comboInt ) {
 			comboInt = (int)currentCombo;
+			int candy = comboEffect.SetCount( comboInt );
+			if ( candy > 0 ) AddCoin( candy );
 		}
 	}
 
