@@ -491,12 +491,6 @@ public static class MainScene
 	// ---------- jobs 14, 15: tutorial and quests ----------
 	static void BuildTutorialAndQuestsPart(GameObject gameRoot)
 	{
-		// The run part's values (BuildRunPart sets the same): camera along x, castle floor depth,
-		// bounce height. Repeated so the tutorial plays without that part; drop when merged.
-		ui.mainCamera.target.GetComponent<TranslationTargetSimple>().axis = new Vector3(1f, 0f, 0f);
-		ui.playerChars[0].environment.GetComponentInChildren<BouncyCastle>().zStart = -5f;
-		foreach (var c in ui.playerChars) c.prefab.GetComponent<Player>().bouncePower = 1.5f;
-
 		var canvas = ui.transform;
 		var tutorial = gameRoot.GetComponent<Tutorial>();
 		var kid = Character("SimpleKid", false, Color.white);

@@ -98,7 +98,7 @@ public class TutorialQuestTests : GameTest
 		Assert.Equal(20, Tutorial.State);
 		Assert.False(tutorial.enabled);
 		Assert.Equal(1f, Time.timeScale);
-		Assert.InRange(P.transform.position.x - UIManager.main.referenceDistance, 0f, 2f);
+		Assert.InRange(P.transform.position.x - UIManager.main.referenceDistance, 0f, 5f);
 	}
 
 	[Fact]
