@@ -398,6 +398,24 @@ public static class MainScene
 		Particles("Flames", fire.transform);
 		hazardPrefabs["DangerSegment"] = seg.gameObject;
 
+		// The course: six plain segments first, then plain ones and ones with blocks in the player's lane;
+		// after the tutorial's own segments the tutorial run meets such blocks too.
+		var level = gameRoot.GetComponentInChildren<LevelGenerator>(true);
+		level.tiers[0].countMin = level.tiers[0].countMax = 6;
+		var blocks = Segment("BlockSegment", 20f);
+		for (int i = 0; i < 2; i++)
+		{
+			var b = Obj("Block" + i, blocks.transform);
+			b.transform.localPosition = new Vector3(8f + 6f * i, 1.5f, -3.5f);
+			b.transform.localScale = new Vector3(1f, 3f, 1f);
+			DangerBlock(b).explosivePrefab = explosive;
+		}
+		var mixed = new LevelGenerator.LevelTier { countMin = 1000, countMax = 1000 };
+		mixed.segments.Add(level.tiers[0].segments[0]);
+		mixed.segments.Add(blocks);
+		level.tiers.Add(mixed);
+		level.tutorialSegments.Add(blocks);
+
 		// Job 10: charger, shockwaves (type 1 ground wave, type 0 lunging bull), missile, shooter.
 		var charger = Engine.Prefab("Charger");
 		var ca = charger.AddComponent<ChargerAI>();

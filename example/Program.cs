@@ -27,6 +27,8 @@ public static class Host
 		string config = Path.Combine(dataDir, "config.txt");
 		if (!File.Exists(config)) File.Copy(Path.Combine(Application.dataPath, "config.txt"), config);
 		Directory.SetCurrentDirectory(dataDir);
+		// One seed for every start, so a command script plays the same way each time.
+		UnityEngine.Random.InitState(1);
 		SceneManager.RegisterScene("Loading", MainScene.BuildLoadingScene);
 		SceneManager.RegisterScene("Main", MainScene.Build);
 		SceneManager.LoadScene("Loading");

@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics (no solver): Collider, BoxCollider, MeshCollider, Rigidbody, CharacterJoint,
 // Collision. Each fixed step a plain overlap test of the active colliders' world bounds sends
-// OnCollisionEnter / OnTriggerEnter once per new contact where one side has a Rigidbody; non-kinematic
-// bodies move by their velocity (with gravity and drag). A mouse press sends OnMouseDown to the scripts of
+// OnCollisionEnter / OnTriggerEnter once per new contact where one side has a Rigidbody; a Rigidbody keeps
+// its velocity, kinematic flag and drag but nothing moves it. A mouse press sends OnMouseDown to the scripts of
 // the nearest collider under the pointer (ray from Camera.main).
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +48,6 @@ namespace UnityEngine
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
 		public bool isKinematic;
-		public bool useGravity = true;
 		public float drag;
 	}
 
@@ -66,7 +65,6 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 		static readonly HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 		internal static void Reset() { contacts.Clear(); }
 
@@ -77,14 +75,6 @@ namespace UnityEngine
 
 		internal static void Simulate()
 		{
-			float dt = Time.fixedDeltaTime;
-			foreach (var rb in Engine.SceneComponents().OfType<Rigidbody>())
-			{
-				if (rb.isKinematic || !rb.gameObject.activeInHierarchy) continue;
-				if (rb.useGravity) rb.velocity += gravity * dt;
-				if (rb.drag > 0f) rb.velocity *= Mathf.Clamp01(1f - rb.drag * dt);
-				rb.transform.position += rb.velocity * dt;
-			}
 			var cols = Active();
 			var bounds = cols.Select(c => c.bounds).ToList();
 			var now = new HashSet<(Collider, Collider)>();
