@@ -15,16 +15,6 @@ using Xunit;
 public class GameOverTests : GameTest
 {
 	const string Bag = "Canvas/GoodieBagNode/GoodieBag(Clone)/";
-	const BindingFlags Statics = BindingFlags.Static | BindingFlags.NonPublic;
-
-	public GameOverTests()
-	{
-		// A fresh app start: no character won or unlocked yet (these are statics in the game).
-		typeof(RandomObjectReward).GetField("lastUnlockChar", Statics).SetValue(null, -1);
-		typeof(CharacterSelection).GetField("initialized", Statics).SetValue(null, false);
-		((IList)typeof(CharacterSelection).GetField("charUnlocks", Statics).GetValue(null)).Clear();
-		CharacterSelection.charID = 0;
-	}
 
 	static float Minutes() { return (float)(DateTime.Now - new DateTime(2000, 1, 1)).TotalMinutes; }
 

@@ -14,22 +14,6 @@ public class MenuTests : GameTest
 	const string Menu = "shownIntro=1\ndoneTutorial=1\n", CS = "Canvas/CharSelectUI/", SS = "Canvas/SettingsUI/";
 	const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
-	// A fresh app start: the statics a new process would have.
-	public MenuTests()
-	{
-		// GameTest's start folder is read lazily (first in Dispose, inside a test's folder): take it now.
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameTest).TypeHandle);
-		CharacterSelection.charID = 0;
-		UIManager.state = 0;
-		UIManager.initialTimeScale = 1f;
-		Static(typeof(CharacterSelection), "initialized").SetValue(null, false);
-		Static(typeof(GameManager), "initializedAudio").SetValue(null, false);
-		Static(typeof(Logger), "path").SetValue(null, null);
-		((IDictionary)Static(typeof(CharacterSelection), "charHats").GetValue(null)).Clear();
-		foreach (var list in new[] { "charUnlocks", "hatUnlocks" }) ((IList)Static(typeof(CharacterSelection), list).GetValue(null)).Clear();
-	}
-
-	static FieldInfo Static(System.Type type, string name) { return type.GetField(name, Hidden); }
 
 	void BootWith(string prefs) { Boot(d => File.WriteAllText(Path.Combine(d, "playerprefs.txt"), prefs)); }
 	static UIManager UI => UIManager.main;

@@ -6,16 +6,9 @@ using Xunit;
 // Jobs 8, 9, 12: rounds of waves, spawners and walkers, the boss fight.
 public class RoundTests : GameTest
 {
-	// GameTest's start folder is read on its first use, after Boot has moved into a data folder: read it now.
-	static RoundTests() { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameTest).TypeHandle); }
-
-	// A returning player at the menu. The scripts' statics outlive the stand-in's reset (a real app restart clears them).
+	// A returning player at the menu.
 	void Menu()
 	{
-		Player.mainPlayer = Player.boss = null;
-		Player.all.Clear();
-		QuicktimeEvent.all.Clear();
-		DangerObject.all.Clear();
 		Boot(dir => File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "shownIntro=1\ndoneTutorial=1\n"));
 	}
 

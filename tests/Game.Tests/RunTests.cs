@@ -11,18 +11,9 @@ public class RunTests : GameTest
 {
 	static UIManager UI { get { return MainScene.ui; } }
 
-	// GameTest keeps the starting folder in a static read on first use: read it before a boot moves the folder.
-	public RunTests() { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameTest).TypeHandle); }
-
-	// A fresh app launch: the game's statics from an earlier boot in this process are dropped.
+	// A fresh app launch (no recording left from an earlier one in this process).
 	void Launch(string prefs, string config = null)
 	{
-		Player.all.Clear();
-		Player.mainPlayer = null;
-		CharacterSelection.charID = 0;
-		BouncyGround.allNodes.Clear();
-		foreach (var (type, name, value) in new[] { (typeof(GameManager), "initializedAudio", (object)false), (typeof(Config), "initialized", false), (typeof(Logger), "path", null) })
-			type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
 		Everyplay.StopRecording();
 		Boot(dir =>
 		{
