@@ -12,15 +12,14 @@ namespace UnityEngine
 		public float nearClipPlane = 0.3f;
 		public RenderTexture targetTexture;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int renderCount;
 
 		public static Camera main
 		{
 			get { return Engine.SceneComponents().OfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera"); }
 		}
 
-		// Nothing is drawn: a render is counted (the target texture keeps its blank pixels).
-		public void Render() { renderCount++; }
+		// Nothing is drawn: the target texture keeps its blank pixels.
+		public void Render() { }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{

@@ -56,7 +56,6 @@ namespace UnityEngine
 			if (IsNull(obj)) return;
 			Engine.QueueDestroy(obj, t);
 		}
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -127,7 +126,6 @@ namespace UnityEngine
 		internal object waitingOn;
 		internal float resumeTime;
 		internal bool done;
-		internal bool realtime;
 	}
 	public sealed class WaitForSeconds : YieldInstruction
 	{
@@ -141,12 +139,7 @@ namespace UnityEngine
 		internal bool awoken, started, onEnableCalled;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
-		public void CancelInvoke() { Engine.CancelInvokes(this, null); }
-		public void CancelInvoke(string methodName) { Engine.CancelInvokes(this, methodName); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
@@ -308,9 +301,8 @@ namespace UnityEngine
 			get { return parentT == null ? localRot : parentT.rotation * localRot; }
 			set { localRot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 
@@ -391,7 +383,7 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float unscaledTime { get; internal set; }
 		public static float fixedDeltaTime = 0.02f;
-		public static int frameCount { get; internal set; }
+		internal static int frameCount { get; set; }
 		static float scale = 1f;
 		public static float timeScale { get { return scale; } set { scale = Math.Max(0f, value); } }
 		internal static void Reset() { time = 0; scaledDelta = 0; unscaledDeltaTime = 0; unscaledTime = 0; frameCount = 0; scale = 1f; fixedDeltaTime = 0.02f; }
@@ -727,8 +719,6 @@ namespace UnityEngine
 		}
 
 		internal static void AddInvoke(MonoBehaviour mb, string method, float delay) { invokes.Add(new InvokeItem { target = mb, method = method, time = Time.time + delay }); }
-		internal static void CancelInvokes(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Any(i => i.target == (object)mb && i.method == method); }
 
 		internal static void QueueDestroy(Object obj, float t)
 		{

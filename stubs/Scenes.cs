@@ -56,7 +56,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (mode == LoadSceneMode.Single)
 				foreach (var root in Engine.RootObjects.ToArray())
-					if (!root.dontDestroy) Object.DestroyImmediate(root);
+					if (!root.dontDestroy) Engine.DestroyNow(root);
 			activeScene = sceneName;
 			Engine.LoadScene(builders[sceneName]);
 		}
