@@ -207,7 +207,8 @@ public static class MainScene
 		ui.levelProgress = ProgressBarUI("LevelProgress", gameUI.transform, 10f);
 		ui.inflationMeter = ProgressBarUI("InflationMeter", gameUI.transform, 1f);
 		ui.gameScoreUI = Animator(UI("GameScoreUI", gameUI.transform), "ScoreInit");
-		ui.pauseButton = ToggleOn("PauseButton", gameUI.transform, true, on => { if (!on && Time.timeScale > 0f) ui.Pause(); else if (on && Time.timeScale == 0f) ui.Resume(); });
+		// Pause and Resume set the toggle themselves: a change they make is not taken as a new press.
+		ui.pauseButton = ToggleOn("PauseButton", gameUI.transform, true, on => Once(on ? (UnityAction)ui.Resume : ui.Pause));
 		ui.pauseButton.gameObject.SetActive(false);
 		ui.tapUI = (RectTransform)UI("TapUI", canvas, false).transform;
 		Animator(ui.tapUI.gameObject, "TapUI", "SwipeUI-Right", "SwipeThenTap2");
@@ -226,7 +227,7 @@ public static class MainScene
 
 		// Pause menu.
 		ui.pauseMenu = UI("PauseMenu", canvas, false);
-		ButtonOn("ResumeButton", ui.pauseMenu.transform, ui.Resume);
+		ButtonOn("ResumeButton", ui.pauseMenu.transform, () => Once(ui.Resume));
 		ButtonOn("RestartButton", ui.pauseMenu.transform, ui.Restart);
 
 		// Hero banners.
@@ -900,6 +901,15 @@ public static class MainScene
 			f.animations = new[] { "Blink", "LookAround" };
 			f.deathFaces = new[] { "Dead" };
 		}
+	}
+
+	static bool pausing;
+	static void Once(UnityAction pauseOrResume)
+	{
+		if (pausing) return;
+		pausing = true;
+		try { pauseOrResume(); }
+		finally { pausing = false; }
 	}
 
 	static ProgressBar ProgressBarUI(string name, Transform parent, float max)
