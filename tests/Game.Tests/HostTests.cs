@@ -14,17 +14,16 @@ public class HostTests : GameTest
 		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
 		Host.Wait(1f);
 		Host.Tap(600f, 500f);
-		Host.Wait(2f);
-		Assert.NotNull(Player.mainPlayer);
+		// The course's blocks end the run; the continue offer is declined.
+		for (int i = 0; i < 60 * 300 && !Player.mainPlayer.dead; i++) Host.Frame();
+		Assert.True(Player.mainPlayer.dead);
 		float x = Player.mainPlayer.transform.position.x;
-
-		UIManager.GameOver("Killed");
 		Host.Wait(1f);
 		Assert.True(Host.Press("Canvas/ContinueUI/NoThanksButton"));
 		Host.Wait(2f);
 		int distance = (int)(x - UIManager.main.referenceDistance);
 		Assert.True(UIManager.main.gameOverUI.activeSelf);
-		Assert.InRange(UIManager.lastScore, distance, distance + 3);
+		Assert.Equal(distance, UIManager.lastScore);
 		Assert.Equal(UIManager.lastScore, PlayerPrefs.GetInt("highScore"));
 		Assert.Contains("best: " + UIManager.lastScore, Host.Show());
 
