@@ -69,12 +69,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			foreach (var c in Engine.SceneComponents()) if (c is T t && c.gameObject.activeInHierarchy) return t;
-			return null;
-		}
 	}
 
 	public class Component : Object
@@ -577,7 +571,6 @@ namespace UnityEngine
 			c.order = nextOrder++;
 			g.components.Add(c);
 			components.Add(c);
-			if (c is Transform t && g.components.Count > 1) { }
 			return c;
 		}
 

@@ -38,6 +38,9 @@ public abstract class GameTest : IDisposable
 		Host.Wait(2.5f);
 	}
 
+	// The first active component of that type in the scene.
+	protected static T FindActive<T>() { return Engine.RootObjects.SelectMany(r => r.GetComponentsInChildren<T>()).FirstOrDefault(); }
+
 	public void Dispose()
 	{
 		Engine.ThrowScriptErrors = false;

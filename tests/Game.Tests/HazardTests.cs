@@ -152,7 +152,7 @@ public class HazardTests : GameTest
 
 		Spawn("Shooter", new Vector3(p.transform.position.x - 4f, 0f, -3.5f));
 		Projectile shot = null;
-		WaitUntil(() => (shot = UnityEngine.Object.FindObjectOfType<Projectile>()) != null, 15f);
+		WaitUntil(() => (shot = FindActive<Projectile>()) != null, 15f);
 		Assert.False(p.dead);
 		shot.transform.position = p.transform.position + new Vector3(0f, 0.8f, 0f);
 		Touch();

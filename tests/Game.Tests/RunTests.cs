@@ -144,7 +144,7 @@ public class RunTests : GameTest
 		TapAt(p.transform.position.x - 4f);
 		var kids = Player.all.Where(k => !k.isPlayer && !k.dead && k.enabled).Take(2).ToList();
 		foreach (var k in kids) { k.Reset(); k.SetPosition(new Vector3(p.transform.position.x, 0.5f, -3.5f)); }
-		var bird = UnityEngine.Object.FindObjectOfType<Bird>().transform;
+		var bird = FindActive<Bird>().transform;
 		bird.position = new Vector3(p.transform.position.x + 3f, 5f, 0f);
 		WaitUntil(() => kids.All(k => k.dead));
 		Assert.All(kids, k => Assert.Same(p, k.killer));
@@ -153,7 +153,7 @@ public class RunTests : GameTest
 		Assert.Equal("2", UI.comboEffect.countText.text);
 		Assert.Equal(1, UI.sessionCoins);
 		Assert.Equal(2, Played(GameManager.main.audioSource, "voPatronPop"));
-		Assert.Contains(UnityEngine.Object.FindObjectOfType<TrailEffect>().transform.parent, kids.Select(k => k.transform));
+		Assert.Contains(FindActive<TrailEffect>().transform.parent, kids.Select(k => k.transform));
 		// The kids fly off to the bounce target, shake it and are gone.
 		WaitUntil(() => BounceTarget.target.anim.IsPlaying("Anim") , 5f);
 		WaitUntil(() => !kids[0] && !kids[1], 5f);
@@ -209,7 +209,7 @@ public class RunTests : GameTest
 		Host.Wait(2f);
 		Assert.True(Shown(distance) > first);
 		Assert.NotNull(level.currentSegments[0].GetComponentInChildren<Player>());
-		var best = UnityEngine.Object.FindObjectOfType<BestDistanceMarker>();
+		var best = FindActive<BestDistanceMarker>();
 		Assert.Equal(56f, best.transform.position.x);
 		WaitUntil(() => p.transform.position.y > 1f);
 		p.SetPosition(new Vector3(55.8f, p.transform.position.y, -3.5f));
@@ -223,7 +223,7 @@ public class RunTests : GameTest
 		Assert.InRange(Shown(distance), 306, 310);
 		Assert.All(level.currentSegments, s => Assert.True(s.bounds.max.x + 20f > p.transform.position.x));
 		Assert.True(level.currentSegments.Last().bounds.max.x > p.transform.position.x + 25f);
-		Assert.Equal(506f, UnityEngine.Object.FindObjectOfType<DistanceMarker>().transform.position.x);
+		Assert.Equal(506f, FindActive<DistanceMarker>().transform.position.x);
 		Assert.Contains(SocialManager.achievement_reach_250m, gpgs.unlockedAchievements);
 		Assert.DoesNotContain(SocialManager.achievement_reach_500m, gpgs.unlockedAchievements);
 	}
