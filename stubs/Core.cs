@@ -797,7 +797,7 @@ namespace UnityEngine
 				if (!all && IsStub(t)) break;
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					if (!all && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 					list.Add(f);
 				}
@@ -895,7 +895,7 @@ namespace UnityEngine
 					foreach (var f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
 						object fv = f.GetValue(v);
-						if (!f.IsNotSerialized && CopyValue(fv, map, depth + 1, out object e)) f.SetValue(n, e);
+						if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && CopyValue(fv, map, depth + 1, out object e)) f.SetValue(n, e);
 						else f.SetValue(n, fv);
 					}
 				result = n; return true;
