@@ -2,7 +2,7 @@
 // what the game calls. No ad is played: every placement is ready once Initialize was called, and Show
 // reports its result at once through ShowOptions.resultCallback. The result is
 // Advertisement.resultForTest (Finished unless a test sets another); Show before Initialize reports
-// Failed. Each Show's placement is recorded in Advertisement.shownPlacements.
+// Failed.
 using System;
 using System.Collections.Generic;
 
@@ -25,7 +25,6 @@ namespace UnityEngine.Advertisements
 		/// <summary>Test-only: the result the next Show reports.</summary>
 		public static ShowResult resultForTest = ShowResult.Finished;
 
-		public static readonly List<string> shownPlacements = new List<string>();
 
 		public static bool isInitialized { get; private set; }
 
@@ -42,11 +41,7 @@ namespace UnityEngine.Advertisements
 		public static void Show(string placementId, ShowOptions showOptions)
 		{
 			ShowResult result = ShowResult.Failed;
-			if (isInitialized)
-			{
-				shownPlacements.Add(placementId);
-				result = resultForTest;
-			}
+			if (isInitialized) result = resultForTest;
 			if (showOptions != null && showOptions.resultCallback != null)
 				showOptions.resultCallback(result);
 		}

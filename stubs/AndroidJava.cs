@@ -7,7 +7,7 @@
 //     fields are the Android SDK constant strings;
 //   java.io.File(path) and the android.net.Uri that Uri.fromFile(file) returns hold that path;
 //   com.unity3d.player.UnityPlayer.currentActivity is one activity object whose
-//     startActivity(intent) keeps the intent in startedIntents / lastStartedIntent.
+//     startActivity(intent) keeps the intent in lastStartedIntent.
 // Other methods and static fields return default values.
 using System.Collections.Generic;
 
@@ -27,13 +27,8 @@ namespace UnityEngine
 
 		/// <summary>Every construction, call and static access, e.g. "android.content.Intent.setType(image/*)".</summary>
 		public static readonly List<string> calls = new List<string>();
-		/// <summary>Intents passed to the current activity's startActivity, in order.</summary>
-		public static readonly List<AndroidJavaObject> startedIntents = new List<AndroidJavaObject>();
-
-		public static AndroidJavaObject lastStartedIntent
-		{
-			get { return startedIntents.Count > 0 ? startedIntents[startedIntents.Count - 1] : null; }
-		}
+		/// <summary>The intent last passed to the current activity's startActivity.</summary>
+		public static AndroidJavaObject lastStartedIntent { get; private set; }
 
 		public string className { get; private set; }
 		/// <summary>java.io.File and android.net.Uri: the file path.</summary>
@@ -122,7 +117,7 @@ namespace UnityEngine
 			{
 				AndroidJavaObject intent = args[0] as AndroidJavaObject;
 				if (intent != null)
-					startedIntents.Add(intent);
+					lastStartedIntent = intent;
 			}
 			return null;
 		}

@@ -22,18 +22,9 @@ namespace UnityEngine
 		public string functionName;
 		public float time;
 		public int intParameter;
-		public float floatParameter;
-		public string stringParameter;
-		public Object objectReferenceParameter;
 
-		// The one argument SendMessage can carry: the object, string or float parameter when set, else the int.
-		internal object Argument()
-		{
-			if (objectReferenceParameter != null) return objectReferenceParameter;
-			if (!string.IsNullOrEmpty(stringParameter)) return stringParameter;
-			if (floatParameter != 0f) return floatParameter;
-			return intParameter;
-		}
+		// The argument SendMessage carries (a receiver with no parameter ignores it).
+		internal object Argument() { return intParameter; }
 	}
 
 	public sealed class AnimationClip : Object

@@ -385,7 +385,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId;
 		public Vector2 position;
 		public Vector2 deltaPosition;
 		public TouchPhase phase;
@@ -412,7 +411,7 @@ namespace UnityEngine
 			{
 				if (!down && !wasDown) return new Touch[0];
 				TouchPhase phase = !wasDown ? TouchPhase.Began : !down ? TouchPhase.Ended : pointer != lastPointer ? TouchPhase.Moved : TouchPhase.Stationary;
-				return new[] { new Touch { fingerId = 0, position = pointer, deltaPosition = pointer - lastPointer, phase = phase } };
+				return new[] { new Touch { position = pointer, deltaPosition = pointer - lastPointer, phase = phase } };
 			}
 		}
 

@@ -24,7 +24,6 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-		public static string activeScene { get; private set; }
 
 		// Host side: how a scene's objects are made.
 		public static void RegisterScene(string name, Action builder) { builders[name] = builder; }
@@ -57,7 +56,6 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 				foreach (var root in Engine.RootObjects.ToArray())
 					if (!root.dontDestroy) Engine.DestroyNow(root);
-			activeScene = sceneName;
 			Engine.LoadScene(builders[sceneName]);
 		}
 	}
