@@ -699,16 +699,23 @@ public static class MainScene
 		var bagProgress = UI("GoodieBagProgress", g.transform);
 		screen.goodieBagProgressNodes = new[] { bagProgress };
 		screen.goodieBagProgress = ProgressUpdater(bagProgress.transform, ShakerMaker.cost);
+		screen.goodieBagProgress.textFormat = "{0}/" + ShakerMaker.cost;
 		var gift = ButtonOn("DailyGiftButton", g.transform, null, false);
 		var dailyGift = gift.gameObject.AddComponent<DailyGift>();
 		gift.onClick.AddListener(dailyGift.GiveReward);
 		dailyGift.rewardObject = CandyRewardObj("GiftReward", g.transform, new Vector2(10, 30), false);
 		screen.dailyGiftButton = gift.gameObject;
-		screen.doubleCandySubUI = UI("DoubleCandy", g.transform);
+		// The double-candy offer and the quest bonus show while the screen's Animator bools are on; the offer
+		// holds the rest of the screen's buttons until it is closed.
+		var animator = g.GetComponent<Animator>();
+		screen.doubleCandySubUI = UI("DoubleCandy", g.transform, false);
 		screen.doubleCandyText = Label("DoubleCandyText", screen.doubleCandySubUI.transform);
 		ButtonOn("WatchAdButton", screen.doubleCandySubUI.transform, screen.DoubleEarnedCoins);
 		ButtonOn("NoThanksButton", screen.doubleCandySubUI.transform, screen.CloseDoubleCandyScreen);
-		screen.questProgressSubUI = UI("QuestBonus", g.transform);
+		var held = new[] { g.transform.Find("PlayButton").GetComponent<Button>(), screen.shakerMakerButton.GetComponent<Button>(), gift };
+		animator.FollowBool("doubleCandy", on => { screen.doubleCandySubUI.SetActive(on); foreach (var b in held) b.interactable = !on; });
+		screen.questProgressSubUI = UI("QuestBonus", g.transform, false);
+		animator.FollowBool("questComplete", screen.questProgressSubUI.SetActive);
 		screen.questText = Label("QuestText", screen.questProgressSubUI.transform);
 		screen.questProgress = ProgressUpdater(screen.questProgressSubUI.transform, 100f);
 		screen.doubleCandyButton = UI("ChallengeTimer", g.transform, false);

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine animation: the legacy Animation component with its AnimationStates, AnimationClip
-// and AnimationEvent, the Animator (states played by name, bool parameters), AnimationCurve and Keyframe.
+// and AnimationEvent, the Animator (states played by name, bool parameters that scene objects may follow),
+// AnimationCurve and Keyframe.
 // Nothing is sampled onto transforms: clips are a name, a length, a wrap mode and events. State time advances
 // by Time.deltaTime * speed each frame; a Once/Default clip ends after its length (the state stops and rewinds),
 // Loop and PingPong go on, ClampForever stays playing at its end. An AnimationClip's events are sent as
@@ -329,6 +330,8 @@ namespace UnityEngine
 		List<string> stateNames = new List<string>();
 		List<AnimationClip> stateClips = new List<AnimationClip>();
 		List<string> stateNext = new List<string>();
+		// What follows the bool parameters (host-built; in Unity the controller's states animate it).
+		List<(string name, Action<bool> follow)> boolFollowers = new List<(string, Action<bool>)>();
 
 		[NonSerialized] string current;
 		[NonSerialized] float stateTime;
@@ -354,6 +357,7 @@ namespace UnityEngine
 			if (started && frame > lastUpdateFrame + 1)
 			{
 				started = false;
+				foreach (var f in boolFollowers) if (bools != null && bools.TryGetValue(f.name, out bool on) && on) f.follow(false);
 				bools = null;
 			}
 			if (!started && gameObject != null && gameObject.InScene && isActiveAndEnabled)
@@ -380,11 +384,16 @@ namespace UnityEngine
 			stateTime = 0f;
 		}
 
+		// Host-facing: follow is called with the bool parameter's new value whenever it changes (also to false
+		// when the parameters reset).
+		public void FollowBool(string name, Action<bool> follow) { boolFollowers.Add((name, follow)); }
+
 		public void SetBool(string name, bool value)
 		{
-			CheckActivation();
+			bool was = GetBool(name);
 			if (bools == null) bools = new Dictionary<string, bool>();
 			bools[name] = value;
+			if (value != was) foreach (var f in boolFollowers) if (f.name == name) f.follow(value);
 		}
 
 		public bool GetBool(string name)

@@ -44,7 +44,15 @@ public class GameOverTests : GameTest
 	public void GameOverShowsScoreAndPlayAgainReloads()
 	{
 		StartRun();
-		Die();
+		UIManager.AddCoin(30);
+		UIManager.main.allowContinue = false;
+		UIManager.GameOver("Test");
+		Host.Wait(1.5f);
+		// The session beat the average candy: the double-candy offer holds Play until it is declined.
+		Assert.False(Host.Press("Canvas/GameOverUI/PlayButton"));
+		Assert.True(Host.Press("Canvas/GameOverUI/DoubleCandy/NoThanksButton"));
+		Assert.Null(Host.FindPath("Canvas/GameOverUI/DoubleCandy"));
+		Assert.Null(Host.FindPath("Canvas/GameOverUI/QuestBonus"));
 		var ui = UIManager.main;
 		Assert.True(ui.gameOverUI.activeSelf);
 		Assert.False(ui.gameUI.activeSelf);
@@ -151,6 +159,7 @@ public class GameOverTests : GameTest
 		Host.Wait(2.5f);
 		Assert.Equal(47, UIManager.Coins);
 		Assert.Equal(47, PlayerPrefs.GetInt("numCoins", 0));
+		Assert.Equal("47/500", Host.FindPath("Canvas/GameOverUI/GoodieBagProgress/Count").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.False(Host.Press("Canvas/GameOverUI/DailyGiftButton"));
 		Assert.True(NotificationManager.scheduled.ContainsKey(2));
 		// The first gift is due again about 5 minutes later.
