@@ -744,15 +744,20 @@ public static class MainScene
 		sm.feedButton = ButtonOn("FeedButton", bag.transform, sm.Feed).gameObject;
 		UI("Icon", sm.feedButton.transform);
 		sm.slideInAnimator = Animator(UI("SlideIn", bag.transform), "SlideIn", "SlideOut");
+		// The pinata takes taps as the boss does (OnMouseDown on its collider), so the bag stands in front of the
+		// camera; it bursts on the last of its hits, each playing the next clip of its hit sequence.
+		ui.goodieBagNode.SetParent(ui.mainCamera.transform, false);
+		ui.goodieBagNode.localPosition = new Vector3(0f, 0f, 2f);
 		sm.pinata = UI("Pinata", bag.transform, false);
-		Anim(sm.pinata);
+		sm.pinata.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
 		var qte = sm.pinata.AddComponent<QuicktimeEvent>();
+		for (int i = 0; i < 10; i++) Anim(sm.pinata, qte.hitLeftAnim + i, qte.hitRightAnim + i);
 		qte.qtTarget = sm.pinata.transform;
+		qte.hp = 5;
+		qte.hitEffect = Effect("PinataHit");
 		qte.scaleTime = false;
 		qte.cameraMotion = false;
 		qte.destructionFX = new[] { RewardPrefab() };
-		var tapPinata = sm.pinata.AddComponent<Button>();
-		tapPinata.onClick.AddListener(qte.DoTap);
 		sm.selectedCharNode = UI("SelectedChar", bag.transform).transform;
 		ButtonOn("NewCharButton", sm.selectedCharNode, sm.SelectNewChar);
 		sm.unlockText = AdvLabel("UnlockText", bag.transform, "", false);

@@ -14,7 +14,7 @@ using Xunit;
 // Jobs 16-19: game over, continue, candy, goodie bag.
 public class GameOverTests : GameTest
 {
-	const string Bag = "Canvas/GoodieBagNode/GoodieBag(Clone)/";
+	const string Bag = "Main Camera/GoodieBagNode/GoodieBag(Clone)/";
 
 	static float Minutes() { return (float)(DateTime.Now - new DateTime(2000, 1, 1)).TotalMinutes; }
 
@@ -196,12 +196,12 @@ public class GameOverTests : GameTest
 		Host.Wait(0.2f);
 	}
 
-	// Feeds the machine and bursts the pinata.
-	void WinPrize()
+	// Feeds the machine and taps the pinata (at the screen's centre) until it bursts.
+	void WinPrize(int taps = 5)
 	{
 		Assert.True(Host.Press(Bag + "FeedButton"));
 		Host.Wait(2f);
-		Assert.True(Host.Press(Bag + "Pinata"));
+		for (int i = 0; i < taps; i++) Host.Tap(360, 640);
 		Host.Wait(0.5f);
 	}
 
@@ -211,7 +211,12 @@ public class GameOverTests : GameTest
 	{
 		StartRun("numCoins=600");
 		OpenBag();
-		WinPrize();
+		WinPrize(4);
+		Assert.True(CharacterSelection.CharIsLocked(2));
+		Host.Tap(360, 640);
+		Host.Tap(360, 640);
+		Host.Wait(0.5f);
+		Assert.Single(Host.FindPath(Bag + "Pinata").GetComponentsInChildren<RandomObjectReward>());
 		Assert.Equal(100, UIManager.Coins);
 		Assert.Equal("Ninja unlocked!", Host.FindPath(Bag + "UnlockText").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.False(CharacterSelection.CharIsLocked(2));
