@@ -780,12 +780,14 @@ public class CharacterSelection : MonoBehaviour {
 					// count. Slot 0 means no hat and stores -1.
 					int hatNumber = (int)Mathf.Clamp ((-scrollPos + spacing * .5f) / spacing, 0, UIManager.Accessories.Count - 1);
 
+					priceText.SetActive (HatIsLocked (hatNumber));
 					if (hatNumber > 0) {
 						if (!HatIsLocked (hatNumber)) {
 							charHats [charID] = hatNumber;
 							doneButton.gameObject.SetActive (true);
 						} else {
 							doneButton.gameObject.SetActive (false);
+							priceText.GetComponentInChildren<Text> ().text = IAP.Purchaser.GetProductPrice ("hat" + hatNumber);
 						}
 					} else {
 						charHats[charID] = -1;

@@ -129,7 +129,8 @@ public class MenuTests : GameTest
 		TapAndSettle(540f);
 		TapAndSettle(540f);
 		Assert.Null(Host.FindPath(CS + "DoneButton"));
-		Select.UnlockSelectedCharacter();
+		Assert.Equal("USD $0.99", Text(CS + "Price/Text"));
+		Press(CS + "Price");
 		Assert.Equal("hat2", UnityPurchasing.purchaseAttempts.Last());
 		Assert.True(CharacterSelection.HatIsLocked(2));
 		UnityPurchasing.DeliverPurchaseForTest("hat2");
