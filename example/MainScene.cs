@@ -350,6 +350,7 @@ public static class MainScene
 		var marker = Obj("DistanceMarker", gameRoot.transform);
 		marker.transform.position = new Vector3(106f, 0f, -2f);
 		marker.AddComponent<DistanceMarker>().text = marker.AddComponent<TextMesh>();
+		marker.GetComponent<TextMesh>().text = "100<size=26>m</size>";
 		var best = Obj("BestDistanceMarker", gameRoot.transform).AddComponent<BestDistanceMarker>();
 		best.transform.position = new Vector3(-1000f, 0f, -3.5f);
 		best.text1 = Obj("Text1", best.transform).AddComponent<TextMesh>();

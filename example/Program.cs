@@ -114,6 +114,9 @@ public static class Host
 		foreach (var root in Engine.RootObjects)
 			foreach (var text in root.GetComponentsInChildren<Text>())
 				if (!string.IsNullOrEmpty(text.text) && text.enabled) lines.Add("text " + PathOf(text.transform) + ": " + text.text);
+		foreach (var root in Engine.RootObjects)
+			foreach (var mesh in root.GetComponentsInChildren<TextMesh>())
+				if (!string.IsNullOrEmpty(mesh.text)) lines.Add("text " + PathOf(mesh.transform) + ": " + mesh.text);
 		return string.Join("\n", lines);
 	}
 

@@ -940,10 +940,10 @@ public class Player : MonoBehaviour
 	
 	void Update()
 	{
-		if(!UIManager.TutorialEnabled)
+		if(isPlayer && !UIManager.TutorialEnabled)
 		{
-			// Each milestone is checked only after the previous one, so achievements unlock in
-			// order and each at most once per character.
+			// Only the player's own distance counts. Each milestone is checked only after the previous
+			// one, so achievements unlock in order and each at most once per run.
 			if (currentBestDist < 250)
 			{
 				if (transform.position.x - UIManager.main.referenceDistance >= 250)

@@ -203,6 +203,7 @@ public class RunTests : GameTest
 		var p = StartRun("highScore=50\n");
 		var level = UI.gameRoot.GetComponentInChildren<LevelGenerator>();
 		var distance = GameObject.Find("Canvas").transform.Find("GameUI/Distance").GetComponent<UnityEngine.UI.Text>();
+		Assert.Equal("100<size=26>m</size>", FindActive<DistanceMarker>().text.text);
 		Host.Wait(3f);
 		int first = Shown(distance);
 		Assert.InRange(first, (int)p.transform.position.x + 4, (int)p.transform.position.x + 6);
@@ -217,6 +218,10 @@ public class RunTests : GameTest
 		Assert.True(best.passEffect.activeSelf);
 		var gpgs = PlayGamesPlatform.Instance;
 		gpgs.unlockedAchievements.Clear();
+		// A kid past 250 m earns nothing: only the player's own distance counts.
+		level.currentSegments[0].GetComponentInChildren<Player>().transform.position = new Vector3(270f, 1f, -3.5f);
+		Host.Wait(0.1f);
+		Assert.DoesNotContain(SocialManager.achievement_reach_250m, gpgs.unlockedAchievements);
 		WaitUntil(() => p.transform.position.y > 1f);
 		p.SetPosition(new Vector3(300f, p.transform.position.y, -3.5f));
 		Host.Wait(1f);
