@@ -350,6 +350,7 @@ public static class MainScene
 		var marker = Obj("DistanceMarker", gameRoot.transform);
 		marker.transform.position = new Vector3(106f, 0f, -2f);
 		marker.AddComponent<DistanceMarker>().text = marker.AddComponent<TextMesh>();
+		marker.GetComponent<TextMesh>().text = "100<size=26>m</size>";
 		var best = Obj("BestDistanceMarker", gameRoot.transform).AddComponent<BestDistanceMarker>();
 		best.transform.position = new Vector3(-1000f, 0f, -3.5f);
 		best.text1 = Obj("Text1", best.transform).AddComponent<TextMesh>();
@@ -699,16 +700,23 @@ public static class MainScene
 		var bagProgress = UI("GoodieBagProgress", g.transform);
 		screen.goodieBagProgressNodes = new[] { bagProgress };
 		screen.goodieBagProgress = ProgressUpdater(bagProgress.transform, ShakerMaker.cost);
+		screen.goodieBagProgress.textFormat = "{0}/" + ShakerMaker.cost;
 		var gift = ButtonOn("DailyGiftButton", g.transform, null, false);
 		var dailyGift = gift.gameObject.AddComponent<DailyGift>();
 		gift.onClick.AddListener(dailyGift.GiveReward);
 		dailyGift.rewardObject = CandyRewardObj("GiftReward", g.transform, new Vector2(10, 30), false);
 		screen.dailyGiftButton = gift.gameObject;
-		screen.doubleCandySubUI = UI("DoubleCandy", g.transform);
+		// The double-candy offer and the quest bonus show while the screen's Animator bools are on; the offer
+		// holds the rest of the screen's buttons until it is closed.
+		var animator = g.GetComponent<Animator>();
+		screen.doubleCandySubUI = UI("DoubleCandy", g.transform, false);
 		screen.doubleCandyText = Label("DoubleCandyText", screen.doubleCandySubUI.transform);
 		ButtonOn("WatchAdButton", screen.doubleCandySubUI.transform, screen.DoubleEarnedCoins);
 		ButtonOn("NoThanksButton", screen.doubleCandySubUI.transform, screen.CloseDoubleCandyScreen);
-		screen.questProgressSubUI = UI("QuestBonus", g.transform);
+		var held = new[] { g.transform.Find("PlayButton").GetComponent<Button>(), screen.shakerMakerButton.GetComponent<Button>(), gift };
+		animator.FollowBool("doubleCandy", on => { screen.doubleCandySubUI.SetActive(on); foreach (var b in held) b.interactable = !on; });
+		screen.questProgressSubUI = UI("QuestBonus", g.transform, false);
+		animator.FollowBool("questComplete", screen.questProgressSubUI.SetActive);
 		screen.questText = Label("QuestText", screen.questProgressSubUI.transform);
 		screen.questProgress = ProgressUpdater(screen.questProgressSubUI.transform, 100f);
 		screen.doubleCandyButton = UI("ChallengeTimer", g.transform, false);
@@ -737,15 +745,20 @@ public static class MainScene
 		sm.feedButton = ButtonOn("FeedButton", bag.transform, sm.Feed).gameObject;
 		UI("Icon", sm.feedButton.transform);
 		sm.slideInAnimator = Animator(UI("SlideIn", bag.transform), "SlideIn", "SlideOut");
+		// The pinata takes taps as the boss does (OnMouseDown on its collider), so the bag stands in front of the
+		// camera; it bursts on the last of its hits, each playing the next clip of its hit sequence.
+		ui.goodieBagNode.SetParent(ui.mainCamera.transform, false);
+		ui.goodieBagNode.localPosition = new Vector3(0f, 0f, 2f);
 		sm.pinata = UI("Pinata", bag.transform, false);
-		Anim(sm.pinata);
+		sm.pinata.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
 		var qte = sm.pinata.AddComponent<QuicktimeEvent>();
+		for (int i = 0; i < 10; i++) Anim(sm.pinata, qte.hitLeftAnim + i, qte.hitRightAnim + i);
 		qte.qtTarget = sm.pinata.transform;
+		qte.hp = 5;
+		qte.hitEffect = Effect("PinataHit");
 		qte.scaleTime = false;
 		qte.cameraMotion = false;
 		qte.destructionFX = new[] { RewardPrefab() };
-		var tapPinata = sm.pinata.AddComponent<Button>();
-		tapPinata.onClick.AddListener(qte.DoTap);
 		sm.selectedCharNode = UI("SelectedChar", bag.transform).transform;
 		ButtonOn("NewCharButton", sm.selectedCharNode, sm.SelectNewChar);
 		sm.unlockText = AdvLabel("UnlockText", bag.transform, "", false);

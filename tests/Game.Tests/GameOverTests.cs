@@ -14,7 +14,7 @@ using Xunit;
 // Jobs 16-19: game over, continue, candy, goodie bag.
 public class GameOverTests : GameTest
 {
-	const string Bag = "Canvas/GoodieBagNode/GoodieBag(Clone)/";
+	const string Bag = "Main Camera/GoodieBagNode/GoodieBag(Clone)/";
 
 	static float Minutes() { return (float)(DateTime.Now - new DateTime(2000, 1, 1)).TotalMinutes; }
 
@@ -44,7 +44,15 @@ public class GameOverTests : GameTest
 	public void GameOverShowsScoreAndPlayAgainReloads()
 	{
 		StartRun();
-		Die();
+		UIManager.AddCoin(30);
+		UIManager.main.allowContinue = false;
+		UIManager.GameOver("Test");
+		Host.Wait(1.5f);
+		// The session beat the average candy: the double-candy offer holds Play until it is declined.
+		Assert.False(Host.Press("Canvas/GameOverUI/PlayButton"));
+		Assert.True(Host.Press("Canvas/GameOverUI/DoubleCandy/NoThanksButton"));
+		Assert.Null(Host.FindPath("Canvas/GameOverUI/DoubleCandy"));
+		Assert.Null(Host.FindPath("Canvas/GameOverUI/QuestBonus"));
 		var ui = UIManager.main;
 		Assert.True(ui.gameOverUI.activeSelf);
 		Assert.False(ui.gameUI.activeSelf);
@@ -151,6 +159,7 @@ public class GameOverTests : GameTest
 		Host.Wait(2.5f);
 		Assert.Equal(47, UIManager.Coins);
 		Assert.Equal(47, PlayerPrefs.GetInt("numCoins", 0));
+		Assert.Equal("47/500", Host.FindPath("Canvas/GameOverUI/GoodieBagProgress/Count").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.False(Host.Press("Canvas/GameOverUI/DailyGiftButton"));
 		Assert.True(NotificationManager.scheduled.ContainsKey(2));
 		// The first gift is due again about 5 minutes later.
@@ -187,12 +196,12 @@ public class GameOverTests : GameTest
 		Host.Wait(0.2f);
 	}
 
-	// Feeds the machine and bursts the pinata.
-	void WinPrize()
+	// Feeds the machine and taps the pinata (at the screen's centre) until it bursts.
+	void WinPrize(int taps = 5)
 	{
 		Assert.True(Host.Press(Bag + "FeedButton"));
 		Host.Wait(2f);
-		Assert.True(Host.Press(Bag + "Pinata"));
+		for (int i = 0; i < taps; i++) Host.Tap(360, 640);
 		Host.Wait(0.5f);
 	}
 
@@ -202,7 +211,12 @@ public class GameOverTests : GameTest
 	{
 		StartRun("numCoins=600");
 		OpenBag();
-		WinPrize();
+		WinPrize(4);
+		Assert.True(CharacterSelection.CharIsLocked(2));
+		Host.Tap(360, 640);
+		Host.Tap(360, 640);
+		Host.Wait(0.5f);
+		Assert.Single(Host.FindPath(Bag + "Pinata").GetComponentsInChildren<RandomObjectReward>());
 		Assert.Equal(100, UIManager.Coins);
 		Assert.Equal("Ninja unlocked!", Host.FindPath(Bag + "UnlockText").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.False(CharacterSelection.CharIsLocked(2));
