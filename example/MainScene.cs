@@ -890,17 +890,141 @@ public static class MainScene
 	{
 		// Each player character's face: a quad on the head showing one cell of a 4x4 face sheet, with the
 		// expression clips Face picks from and the ones Player plays on the head when shocked or splatted.
+		// Named apart from the keeper's face: Face shares one atlas between faces of the same name.
 		var faceSheet = Tex("FaceSheet", 256, 256);
 		foreach (var c in ui.playerChars)
 		{
-			var face = Obj("Face", c.prefab.GetComponent<Player>().headNode);
-			Renderer<MeshRenderer>(face, Mat("Face", Color.white));
+			var face = Obj("CharFace", c.prefab.GetComponent<Player>().headNode);
+			Renderer<MeshRenderer>(face, Mat("CharFace", Color.white));
 			Anim(face, "Blink", "LookAround", "Dead", "Shock1", "Splat1", "Smile");
 			var f = face.AddComponent<Face>();
 			f.textures = new[] { faceSheet };
 			f.animations = new[] { "Blink", "LookAround" };
 			f.deathFaces = new[] { "Dead" };
+			// A shadow that stays on the floor below the character.
+			var shadow = Obj("CharShadow", c.prefab.transform);
+			Renderer<MeshRenderer>(shadow, Mat("Shadow", new Color(0f, 0f, 0f, 0.6f)));
+			var keep = shadow.AddComponent<MaintainRotation>();
+			keep.lockHeight = true;
+			keep.height = 0.01f;
+			// The tap marker stays where the tap aimed, out of the character's hierarchy.
+			c.prefab.GetComponent<Player>().tapPrefab.gameObject.AddComponent<DetachTransform>();
+			// Slam hits: a burst whose particles end it, its clip played at double speed.
+			var hit = c.prefab.GetComponent<Player>().slamHitEffects[0];
+			hit.AddComponent<ParticleSystemAutoDestroy>();
+			Anim(hit, "Burst").clip = hit.GetComponent<Animation>()["Burst"].clip;
+			hit.AddComponent<AnimationSpeed>().animationSpeed = 2f;
 		}
+
+		// Walk-on kids carry candy: knocked off by the player, it flies to the candy counter and pays one.
+		foreach (var kid in ui.gameRoot.GetComponentsInChildren<Spawner>(true).Where(s => s.walkOn).SelectMany(s => s.prefabs).Distinct())
+		{
+			var candy = Obj("CandyBag", kid.transform, false);
+			var fly = candy.AddComponent<TranslationTarget>();
+			fly.target = ui.coinText.transform;
+			fly.unParent = true;
+			fly.destructionDistance = 0.5f;
+			fly.initialAudio = GameManager.AudioID.uiCandyGet;
+			fly.OnReachCallback.AddListener(candy.AddComponent<AddCoins>().AddCoin);
+			kid.GetComponent<Player>().killEffect = candy;
+		}
+		// A ball that loses its rider falls free; the boss leaves after 30 s, ending the boss battle.
+		foreach (var ball in ui.gameRoot.GetComponentsInChildren<Spawner>(true).SelectMany(s => s.attachments).Distinct())
+			ball.AddComponent<Detachable>();
+		var boss = GameObject.Find("GameManager").GetComponent<GameManager>().bossSpawner.prefabs[0].AddComponent<Lifetime>();
+		boss.lifetime = 30f;
+		boss.progressLevelOnDeath = true;
+		// The balloon baby bobs on a layered loop until it flies off (BalloonBaby stops it then).
+		var baby = hazardPrefabs["BalloonBaby"];
+		baby.GetComponent<Animation>().AddClip(Clip("Bob", 1f, WrapMode.Loop), "Bob");
+		baby.AddComponent<LayerAnimation>().animationNames = new[] { "Bob" };
+		// The charger's charge effect: particles whose clip sends Charge, then EndCharge when the charge's time is up.
+		var charger = hazardPrefabs["Charger"].GetComponent<ChargerAI>();
+		charger.chargeEffect = Particles("ChargePFX", charger.transform, false).gameObject;
+		charger.chargeEffect.AddComponent<ChargeEffect>();
+		var charge = Clip("Charge", charger.duration);
+		charge.AddEvent(new AnimationEvent { functionName = "Charge", time = 0f });
+		charge.AddEvent(new AnimationEvent { functionName = "EndCharge", time = charger.duration });
+		Anim(charger.chargeEffect).clip = charge;
+
+		// The castle's dressing: scrolling clouds, a pinwheel, a random flag and banner, a few of its balloons, pinned above the start.
+		var castle = ui.playerChars[0].environment.transform;
+		Renderer<MeshRenderer>(Obj("Clouds", castle), Mat("Clouds", Color.white)).gameObject.AddComponent<ScrollUVs>().offset = new Vector2(0.02f, 0f);
+		Obj("Pinwheel", castle).AddComponent<Rotator>().rotation = new Vector3(0f, 0f, 90f);
+		Renderer<MeshRenderer>(Obj("Flag", castle), Mat("Flag", Color.white)).gameObject.AddComponent<RandomMaterial>().materials = castleMaterials.ToArray();
+		Renderer<MeshRenderer>(Obj("Banner", castle), Mat("Banner", Color.white)).gameObject.AddComponent<RandomTexture>().textures = new[] { Tex("BannerStars"), Tex("BannerStripes") };
+		var balloons = Obj("Balloons", castle);
+		for (int i = 0; i < 4; i++) Obj("Balloon" + i, balloons.transform, false);
+		balloons.AddComponent<RandomEnableChildren>().count = 2;
+		balloons.AddComponent<ObjectPositioner>().position = new Vector3(0f, 6f, 2f);
+		// Bounce stars pop, then spin until they are done.
+		var star = castle.GetComponentInChildren<BouncyCastle>().bounceStarEffect;
+		Anim(star, "StarPop", "StarSpin");
+		star.AddComponent<QueueAnimations>().queuedAnimations = new[] { "StarPop", "StarSpin" };
+		star.AddComponent<DestroyAfterAnimation>();
+
+		// The close-call sign faces the camera; the keeper's face turns to the nearest kid.
+		var sign = ui.closeCallUI.gameObject.AddComponent<FaceCamera>();
+		sign.randomRotation = sign.randomScale = false;
+		ui.castleMaster.faceAnimation.gameObject.AddComponent<FaceClosestPlayer>();
+
+		// The intro: a spotlight that fades, a kid walking its way in; the gender screen's models stay kinematic.
+		var intro = ui.introRoot.transform;
+		var spot = Obj("Spotlight", intro).AddComponent<Projector>();
+		spot.farClipPlane = 10f;
+		spot.gameObject.AddComponent<Fader>().fadeSpeed = 2f;
+		var walker = Obj("IntroKid", intro).AddComponent<ScriptedMovement>();
+		walker.transform.position = new Vector3(-6f, 0f, -3.5f);
+		walker.body = Obj("Body", walker.transform).transform;
+		walker.destroyOnReachingEnd = true;
+		foreach (var (x, delay) in new[] { (-2f, 1f), (6f, 0f) })
+		{
+			var point = Obj("Waypoint", walker.transform).transform;
+			point.position = new Vector3(x, 0f, -3.5f);
+			walker.waypoints.Add(new ScriptedMovement.Waypoint { transform = point, delay = delay, OnReachCallback = new UnityEvent() });
+		}
+		foreach (var model in ui.genderSelectScreen.GetComponent<GenderSelectScreen>().characters) Obj("hips", model).AddComponent<Rigidbody>();
+		ui.genderSelectScreen.AddComponent<CharSelectPlayer>();
+
+		// The pause menu holds time still; the settings' Back label sinks while pressed.
+		ui.pauseMenu.AddComponent<TimeManipulation>().timeScale = 0f;
+		var back = ui.settingsUI.transform.Find("BackButton");
+		var press = back.gameObject.AddComponent<ButtonText>();
+		press.subTransform = Label("Text", back, "Back").transform;
+		var up = new UnityEngine.EventSystems.EventTrigger.Entry();
+		up.callback.AddListener(e => press.OnPressUp());
+		back.GetComponent<UnityEngine.EventSystems.EventTrigger>().triggers.Add(up);
+
+		// Developer tools on the canvas: the frame counter, the log console, a feedback form in settings.
+		Add<FPSCounter>(Label("FPS", canvas).gameObject);
+		var console = UI("Console", canvas, false);
+		console.AddComponent<Logger>().text = console.AddComponent<Text>();
+		console.SetActive(true);
+		var form = UI("Feedback", ui.settingsUI.transform).AddComponent<InputField>();
+		var save = form.gameObject.AddComponent<SaveInputToFile>();
+		save.thanksText = Label("Thanks", ui.settingsUI.transform, "Thanks!", false).gameObject;
+		Animator(save.thanksText, "TextFade");
+		ButtonOn("SendButton", form.transform, save.SaveToFile);
+	}
+
+	// What every character carries on its rig: a head that turns to the player (kids) with the expression texture
+	// swapped while hit or attacking, kids' eyes on the player, hands in the body's material, ragdoll hips, and a
+	// player character's trail.
+	static void CharacterParts(Player p, GameObject head)
+	{
+		head.AddComponent<SimpleHeadLook>().targetPlayers = !p.isPlayer;
+		var skin = Renderer<MeshRenderer>(head, Mat(p.name + "Head", Color.white));
+		skin.sharedMaterial.mainTexture = Tex(p.name + "HeadFace");
+		var looks = head.AddComponent<FacialExpressions>();
+		looks.player = p;
+		looks.slamTexture = Tex(p.name + "SlamFace");
+		if (!p.isPlayer) Obj("Eyes", head.transform).AddComponent<EyeMovement>().maxMovement = 0.05f;
+		Renderer<MeshRenderer>(Obj("Hands", p.bodyNode), Mat("Hands", Color.white)).gameObject.AddComponent<ApplyCharMaterial>();
+		var hips = Obj("hips", p.bodyNode);
+		hips.AddComponent<Rigidbody>().isKinematic = true;
+		hips.AddComponent<CharacterJoint>();
+		hips.AddComponent<LimbStretchHack>();
+		if (p.isPlayer) p.trail = Renderer<TrailRenderer>(Obj("Trail", p.transform, false), Mat("Trail", Color.white));
 	}
 
 	static bool pausing;
@@ -1004,6 +1128,7 @@ public static class MainScene
 		col.size = new Vector3(0.8f, 1.6f, 0.8f);
 		col.center = new Vector3(0f, 0.8f, 0f);
 		if (isPlayer) body.AddComponent<PlayerCollider>().player = p;
+		CharacterParts(p, head);
 		return root;
 	}
 
