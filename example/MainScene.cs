@@ -907,22 +907,25 @@ public static class MainScene
 			var keep = shadow.AddComponent<MaintainRotation>();
 			keep.lockHeight = true;
 			keep.height = 0.01f;
-			// The tap marker stays where the tap aimed, out of the character's hierarchy.
-			c.prefab.GetComponent<Player>().tapPrefab.gameObject.AddComponent<DetachTransform>();
-			// Slam hits: a burst whose particles end it, its clip played at double speed.
+			// Slam hits: a short burst whose particles end it (the Destroyer only as a backstop), its clip played at double speed.
 			var hit = c.prefab.GetComponent<Player>().slamHitEffects[0];
+			var burst = hit.GetComponent<ParticleSystem>();
+			burst.loop = false;
+			burst.duration = 0.2f;
+			burst.startLifetime = 0.3f;
+			hit.GetComponent<Destroyer>().lifetime = 2f;
 			hit.AddComponent<ParticleSystemAutoDestroy>();
 			Anim(hit, "Burst").clip = hit.GetComponent<Animation>()["Burst"].clip;
 			hit.AddComponent<AnimationSpeed>().animationSpeed = 2f;
 		}
 
-		// Walk-on kids carry candy: knocked off by the player, it flies to the candy counter and pays one.
+		// Walk-on kids carry candy: knocked off by the player, it leaves the kid, flies to the candy counter and pays one.
 		foreach (var kid in ui.gameRoot.GetComponentsInChildren<Spawner>(true).Where(s => s.walkOn).SelectMany(s => s.prefabs).Distinct())
 		{
 			var candy = Obj("CandyBag", kid.transform, false);
 			var fly = candy.AddComponent<TranslationTarget>();
 			fly.target = ui.coinText.transform;
-			fly.unParent = true;
+			candy.AddComponent<DetachTransform>();
 			fly.destructionDistance = 0.5f;
 			fly.initialAudio = GameManager.AudioID.uiCandyGet;
 			fly.OnReachCallback.AddListener(candy.AddComponent<AddCoins>().AddCoin);
@@ -962,6 +965,7 @@ public static class MainScene
 		Anim(star, "StarPop", "StarSpin");
 		star.AddComponent<QueueAnimations>().queuedAnimations = new[] { "StarPop", "StarSpin" };
 		star.AddComponent<DestroyAfterAnimation>();
+		star.GetComponent<Destroyer>().lifetime = 2f;
 
 		// The close-call sign faces the camera; the keeper's face turns to the nearest kid.
 		var sign = ui.closeCallUI.gameObject.AddComponent<FaceCamera>();

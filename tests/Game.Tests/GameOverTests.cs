@@ -39,13 +39,20 @@ public class GameOverTests : GameTest
 
 	static int Steps(string id) { return PlayGamesPlatform.Instance.achievementSteps.TryGetValue(id, out int n) ? n : 0; }
 
-	// Job 16: final score, best, leaderboard, game-over screen, play again.
+	// Job 16, as a player gets there: a run ended by the course's blocks with the continue offer declined; final score,
+	// best, leaderboard, game-over screen, play again and the menu's best.
 	[Fact]
 	public void GameOverShowsScoreAndPlayAgainReloads()
 	{
 		StartRun();
-		Die();
+		Host.Tap(600f, 500f);
+		for (int i = 0; i < 60 * 300 && !Player.mainPlayer.dead; i++) Host.Frame();
+		float x = Player.mainPlayer.transform.position.x;
+		Host.Wait(1f);
+		Assert.True(Host.Press("Canvas/ContinueUI/NoThanksButton"));
+		Host.Wait(2f);
 		var ui = UIManager.main;
+		Assert.Equal((int)(x - ui.referenceDistance), UIManager.lastScore);
 		Assert.True(ui.gameOverUI.activeSelf);
 		Assert.False(ui.gameUI.activeSelf);
 		Assert.Equal(UIManager.lastScore + "<size=26>m</size>", ui.gameOverScore.text);
@@ -54,8 +61,12 @@ public class GameOverTests : GameTest
 		Assert.Contains((SocialManager.leaderboard_distance, (long)UIManager.lastScore), PlayGamesPlatform.Instance.reportedScores);
 		Assert.Contains(Analytics.recordedEvents, e => e.customEventName == "GameOver");
 		Assert.NotNull(ui.gameOverUI.GetComponent<GameOverScreen>().thumbnailImage.texture);
+		Assert.Contains("best: " + UIManager.lastScore, Host.Show());
 		Assert.True(Host.Press("Canvas/GameOverUI/PlayButton"));
 		Assert.NotSame(ui, UIManager.main);
+		Host.Wait(1f);
+		Assert.StartsWith("screen: menu", Host.Show());
+		Assert.Equal(UIManager.lastScore + "<size=24>m</size>", UIManager.main.highScoreMainMenu.text);
 	}
 
 	// Restart refused inside 0.7 s; best only on a higher score; lifetime candy crossing 1000.

@@ -37,6 +37,7 @@ public class RoundTests : GameTest
 		Assert.True(Waves.glowEffect.gameObject.activeSelf);
 		Assert.Contains(Waves.tubes, t => t.activeSelf);
 		while (UIManager.RoundNumber < 2) Host.Wait(1f);
+		Assert.Equal("Round 2", Waves.newWaveEffect.GetComponent<TextMesh>().text);
 		Assert.True(BouncyCastle.main.scale > 1.1f);
 		Assert.True(Waves.enableObject[1].activeSelf);
 		Assert.Equal("1", UIManager.main.lastRoundText.text);
@@ -168,8 +169,9 @@ public class RoundTests : GameTest
 		var bar = UIManager.main.levelProgress;
 		Assert.Equal(5f, bar.maxValue);
 		Assert.Equal(new Color(0.85f, 0.1f, 0.1f), bar.targetColor);
-		new GameObject("Timer").AddComponent<Lifetime>().progressLevelOnDeath = true;
-		Host.Wait(1.2f);
+		var boss = Player.boss;
+		Host.Wait(boss.GetComponent<Lifetime>().lifetime + 0.2f);
+		Assert.True(boss == null);
 		Assert.False(UIManager.InBossBattle);
 		Assert.Equal(10f, bar.maxValue);
 		Assert.Equal(new Color(0.5f, 0.5f, 0.95f), bar.targetColor);

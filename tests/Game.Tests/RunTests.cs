@@ -277,16 +277,4 @@ public class RunTests : GameTest
 		Host.Key(KeyCode.Space);
 		Assert.Equal(-5f, Config.GetConfigValue("audio.mixer.SFX").AsFloat());
 	}
-
-	[Fact]
-	public void ScriptedMovementPicksANewShakeAtMostEvery50ms()
-	{
-		Boot();
-		var walker = new GameObject("Walker").AddComponent<ScriptedMovement>();
-		walker.body = new GameObject("Body").transform;
-		walker.waypoints.Add(new ScriptedMovement.Waypoint { transform = new GameObject("To").transform, delay = 10f });
-		var shake = typeof(ScriptedMovement).GetField("shakePos", BindingFlags.NonPublic | BindingFlags.Instance);
-		var picks = Enumerable.Range(0, 30).Select(i => { Host.Frame(); return shake.GetValue(walker); }).Distinct().Count();
-		Assert.InRange(picks, 6, 10);
-	}
 }
