@@ -1,15 +1,16 @@
 // Stands in for UnityEngine.AndroidJavaObject / AndroidJavaClass (Unity's JNI bridge), only the
-// members the game calls (src/Share.cs). There is no Java VM: every construction, call and static
-// access is recorded as text in AndroidJavaObject.calls, and the few Java classes the game uses are
+// members the game calls (src/Share.cs). There is no Java VM: the few Java classes the game uses are
 // modelled just enough to keep what it builds:
 //   android.content.Intent: setAction / setType / putExtra(key, value) fill action, type, extras
 //     (each returns the intent); the static ACTION_SEND, EXTRA_STREAM, EXTRA_TEXT, EXTRA_SUBJECT
 //     fields are the Android SDK constant strings;
 //   java.io.File(path) and the android.net.Uri that Uri.fromFile(file) returns hold that path;
 //   com.unity3d.player.UnityPlayer.currentActivity is one activity object whose
-//     startActivity(intent) keeps the intent in lastStartedIntent.
+//     startActivity(intent) keeps the intent in lastStartedIntent and prints one line with its
+//     action, type and extras (the shared file is the stream extra's Uri).
 // Other methods and static fields return default values.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -25,8 +26,6 @@ namespace UnityEngine
 
 		static AndroidJavaObject currentActivity;
 
-		/// <summary>Every construction, call and static access, e.g. "android.content.Intent.setType(image/*)".</summary>
-		public static readonly List<string> calls = new List<string>();
 		/// <summary>The intent last passed to the current activity's startActivity.</summary>
 		public static AndroidJavaObject lastStartedIntent { get; private set; }
 
@@ -41,15 +40,8 @@ namespace UnityEngine
 		public AndroidJavaObject(string className, params object[] args)
 		{
 			this.className = className;
-			calls.Add("new " + className + "(" + Join(args) + ")");
 			if (className == "java.io.File" && args.Length > 0)
 				path = args[0] as string;
-		}
-
-		/// <summary>For AndroidJavaClass and objects the stand-in makes: nothing recorded.</summary>
-		internal AndroidJavaObject(string className, bool record)
-		{
-			this.className = className;
 		}
 
 		public void Call(string methodName, params object[] args)
@@ -64,19 +56,17 @@ namespace UnityEngine
 
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
 		{
-			calls.Add(className + "." + methodName + "(" + Join(args) + ")");
 			object result = null;
 			if (className == "android.net.Uri" && methodName == "fromFile" && args.Length > 0)
 			{
 				AndroidJavaObject file = args[0] as AndroidJavaObject;
-				result = new AndroidJavaObject("android.net.Uri", false) { path = file != null ? file.path : null };
+				result = new AndroidJavaObject("android.net.Uri") { path = file != null ? file.path : null };
 			}
 			return As<ReturnType>(result);
 		}
 
 		public FieldType GetStatic<FieldType>(string fieldName)
 		{
-			calls.Add(className + "." + fieldName);
 			object result = null;
 			string constant;
 			if (className == "android.content.Intent" && intentConstants.TryGetValue(fieldName, out constant))
@@ -84,7 +74,7 @@ namespace UnityEngine
 			else if (className == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity")
 			{
 				if (currentActivity == null)
-					currentActivity = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity", false);
+					currentActivity = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
 				result = currentActivity;
 			}
 			return As<FieldType>(result);
@@ -97,7 +87,6 @@ namespace UnityEngine
 
 		object Invoke(string methodName, object[] args)
 		{
-			calls.Add(className + "." + methodName + "(" + Join(args) + ")");
 			if (className == "android.content.Intent")
 			{
 				switch (methodName)
@@ -117,7 +106,11 @@ namespace UnityEngine
 			{
 				AndroidJavaObject intent = args[0] as AndroidJavaObject;
 				if (intent != null)
+				{
 					lastStartedIntent = intent;
+					Debug.Log("Android: intent " + intent.action + " started (type " + intent.type + "; " +
+						string.Join("; ", intent.extras.Select(e => e.Key + " " + e.Value)) + ")");
+				}
 			}
 			return null;
 		}
@@ -126,16 +119,11 @@ namespace UnityEngine
 		{
 			return value is T ? (T)value : default(T);
 		}
-
-		static string Join(object[] args)
-		{
-			return args == null ? "" : string.Join(", ", args);
-		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject
 	{
-		public AndroidJavaClass(string className) : base(className, false)
+		public AndroidJavaClass(string className) : base(className)
 		{
 		}
 	}

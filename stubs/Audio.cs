@@ -19,12 +19,10 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		// One recorded play: the clip, its volume scale and the time (Time.time) it was played.
+		// One recorded play: the clip.
 		public struct PlayedSound
 		{
 			public AudioClip clip;
-			public float volumeScale;
-			public float time;
 		}
 
 		[NonSerialized] List<PlayedSound> playedSounds;
@@ -46,7 +44,7 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
 			if (clip == null) return;
-			played.Add(new PlayedSound { clip = clip, volumeScale = volumeScale, time = Time.time });
+			played.Add(new PlayedSound { clip = clip });
 		}
 	}
 

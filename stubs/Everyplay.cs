@@ -1,10 +1,10 @@
 // Stands in for the Everyplay replay SDK's static class Everyplay, only the members the game calls.
-// Nothing is captured: recording is supported and ready, and the state the game drives is kept in
-// public static members tests read: IsRecording()/IsPaused(), recordingCount (recordings stopped),
-// metadata (last value per key), thumbnailTargetTexture and its target width/height,
-// sharingModalShownCount, playLastRecordingCount.
+// Nothing is captured: recording is supported and ready. The recording state is kept (IsRecording()/
+// IsPaused()), and metadata (last value per key); what a device would show, the sharing modal and the
+// playback of the last recording, is printed as one line with the metadata and counted.
 // A paused recording is not "recording": IsRecording() is false and IsPaused() true until resumed.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class Everyplay
@@ -12,11 +12,7 @@ public static class Everyplay
 	static bool recording;
 	static bool paused;
 
-	public static int recordingCount { get; private set; }
 	public static readonly Dictionary<string, object> metadata = new Dictionary<string, object>();
-	public static Texture2D thumbnailTargetTexture { get; private set; }
-	public static int thumbnailTargetTextureWidth { get; private set; }
-	public static int thumbnailTargetTextureHeight { get; private set; }
 	public static int sharingModalShownCount { get; private set; }
 	public static int playLastRecordingCount { get; private set; }
 
@@ -54,7 +50,6 @@ public static class Everyplay
 			return;
 		recording = false;
 		paused = false;
-		recordingCount++;
 	}
 
 	public static void PauseRecording()
@@ -74,28 +69,33 @@ public static class Everyplay
 		metadata[key] = val;
 	}
 
+	// Nothing is drawn into the thumbnail: the texture and its size are not kept.
 	public static void SetThumbnailTargetTexture(Texture2D texture)
 	{
-		thumbnailTargetTexture = texture;
 	}
 
 	public static void SetThumbnailTargetTextureWidth(int width)
 	{
-		thumbnailTargetTextureWidth = width;
 	}
 
 	public static void SetThumbnailTargetTextureHeight(int height)
 	{
-		thumbnailTargetTextureHeight = height;
 	}
 
 	public static void ShowSharingModal()
 	{
 		sharingModalShownCount++;
+		Debug.Log("Everyplay: sharing modal shown (" + Metadata() + ")");
 	}
 
 	public static void PlayLastRecording()
 	{
 		playLastRecordingCount++;
+		Debug.Log("Everyplay: playing the last recording (" + Metadata() + ")");
+	}
+
+	static string Metadata()
+	{
+		return string.Join(", ", metadata.Select(m => m.Key + " " + m.Value));
 	}
 }

@@ -2,11 +2,11 @@
 // GooglePlayGames.BasicApi.PlayGamesClientConfiguration (+ Builder) and
 // GooglePlayGames.BasicApi.Events.IEventsClient, only the members the game calls.
 // No server: the local user signs in at once (Authenticate reports true). Like the plugin, nothing is
-// sent while signed out (callbacks get false); once signed in, achievements, increments, scores,
-// events and shown UIs are recorded in memory on PlayGamesPlatform.Instance, where tests read them:
-//   revealedAchievements / unlockedAchievements (sets of ids), achievementSteps (id -> total steps),
-//   reportedScores (leaderboard id, score), shownUIs ("achievements", "leaderboard:<id>"),
-//   eventCounts (event id -> total of IncrementEvent steps).
+// sent while signed out (callbacks get false); once signed in, what a device shows or sends (an
+// achievement unlocked or incremented, a score posted, the achievements and leaderboard screens) is
+// printed as one line and kept on PlayGamesPlatform.Instance: unlockedAchievements (ids),
+// achievementSteps (id -> total steps), reportedScores (leaderboard id, score), shownUIs
+// ("achievements", "leaderboard:<id>"). Reveals and events show nothing and are not kept.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -48,19 +48,16 @@ namespace GooglePlayGames
 		}
 
 		readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
-		readonly EventsClient events;
+		readonly EventsClient events = new EventsClient();
 
-		public readonly HashSet<string> revealedAchievements = new HashSet<string>();
 		public readonly HashSet<string> unlockedAchievements = new HashSet<string>();
 		public readonly Dictionary<string, int> achievementSteps = new Dictionary<string, int>();
 		public readonly List<(string leaderboardId, long score)> reportedScores = new List<(string leaderboardId, long score)>();
 		public readonly List<string> shownUIs = new List<string>();
-		public readonly Dictionary<string, uint> eventCounts = new Dictionary<string, uint>();
 
 		/// <summary>The configuration holds nothing the stand-in uses.</summary>
 		PlayGamesPlatform(PlayGamesClientConfiguration configuration)
 		{
-			events = new EventsClient(eventCounts);
 		}
 
 		public ILocalUser localUser { get { return user; } }
@@ -68,14 +65,13 @@ namespace GooglePlayGames
 		/// <summary>The events client exists once the user is signed in (null before, as the plugin has no client yet).</summary>
 		public IEventsClient Events { get { return user.authenticated ? events : null; } }
 
-		/// <summary>Progress 0 reveals the achievement; any other progress unlocks it (it is then revealed too).</summary>
+		/// <summary>Progress 0 reveals the achievement; any other progress unlocks it (printed the first time).</summary>
 		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
 			if (!Report(callback))
 				return;
-			revealedAchievements.Add(achievementID);
-			if (progress > 0.000001)
-				unlockedAchievements.Add(achievementID);
+			if (progress > 0.000001 && unlockedAchievements.Add(achievementID))
+				Debug.Log("PlayGames: achievement " + achievementID + " unlocked");
 			callback?.Invoke(true);
 		}
 
@@ -86,7 +82,7 @@ namespace GooglePlayGames
 			int total;
 			achievementSteps.TryGetValue(achievementID, out total);
 			achievementSteps[achievementID] = total + steps;
-			revealedAchievements.Add(achievementID);
+			Debug.Log("PlayGames: achievement " + achievementID + " +" + steps + " (" + (total + steps) + " steps)");
 			callback?.Invoke(true);
 		}
 
@@ -95,19 +91,24 @@ namespace GooglePlayGames
 			if (!Report(callback))
 				return;
 			reportedScores.Add((board, score));
+			Debug.Log("PlayGames: score " + score + " posted to leaderboard " + board);
 			callback?.Invoke(true);
 		}
 
 		public void ShowAchievementsUI()
 		{
-			if (user.authenticated)
-				shownUIs.Add("achievements");
+			if (!user.authenticated)
+				return;
+			shownUIs.Add("achievements");
+			Debug.Log("PlayGames: achievements screen shown");
 		}
 
 		public void ShowLeaderboardUI(string leaderboardId)
 		{
-			if (user.authenticated)
-				shownUIs.Add("leaderboard:" + leaderboardId);
+			if (!user.authenticated)
+				return;
+			shownUIs.Add("leaderboard:" + leaderboardId);
+			Debug.Log("PlayGames: leaderboard " + leaderboardId + " screen shown");
 		}
 
 		bool Report(Action<bool> callback)
@@ -154,21 +155,11 @@ namespace GooglePlayGames.BasicApi.Events
 		void IncrementEvent(string eventId, uint stepsToIncrement);
 	}
 
-	/// <summary>Adds each event's steps to PlayGamesPlatform.eventCounts.</summary>
+	/// <summary>Events go to the server's statistics: a device shows nothing, nothing is kept.</summary>
 	class EventsClient : IEventsClient
 	{
-		readonly Dictionary<string, uint> eventCounts;
-
-		internal EventsClient(Dictionary<string, uint> eventCounts)
-		{
-			this.eventCounts = eventCounts;
-		}
-
 		public void IncrementEvent(string eventId, uint stepsToIncrement)
 		{
-			uint total;
-			eventCounts.TryGetValue(eventId, out total);
-			eventCounts[eventId] = total + stepsToIncrement;
 		}
 	}
 }
