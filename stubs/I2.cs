@@ -6,7 +6,8 @@
 // Data: the language table shipped with the game, <Application.dataPath>/I2Languages.csv, loaded
 // lazily on first use (or by UpdateSources). Header: "Key,<Language>,<Language>,..."; one row per
 // term; RFC 4180 quoting (quoted fields may hold commas, "" and newlines).
-// - The initial language is the table's first language (the game keeps no saved choice).
+// - The initial language is the player's last choice, kept as the plugin does in PlayerPrefs
+//   ("I2 Language"), while the table has it; else the table's first language.
 // - A missing term, or an empty cell for the current language, translates to null, as I2 does.
 // - Setting CurrentLanguage to an unknown name is ignored; a region suffix ("English (Canada)") is
 //   discarded when matching. A change re-localizes every active Localize and raises OnLocalizeEvent.
@@ -145,6 +146,7 @@ namespace I2.Loc
 				if (lang == null || lang == mCurrentLanguage)
 					return;
 				mCurrentLanguage = lang;
+				PlayerPrefs.SetString("I2 Language", lang);
 				if (mChangeCultureInfo)
 					ApplyCultureInfo();
 				LocalizeAll(true);
@@ -161,7 +163,7 @@ namespace I2.Loc
 		}
 
 		/// <summary>(Re)loads the language table from Application.dataPath. A missing or unreadable file
-		/// leaves Sources empty. Keeps the current language if the table still has it, else the first.</summary>
+		/// leaves Sources empty. Keeps the current language if the table still has it, else the saved one, else the first.</summary>
 		public static void UpdateSources()
 		{
 			mTriedLoading = true;
@@ -182,7 +184,7 @@ namespace I2.Loc
 			if (GetSupportedLanguage(mCurrentLanguage, false) == null)
 			{
 				List<string> languages = GetAllLanguages();
-				mCurrentLanguage = languages.Count > 0 ? languages[0] : "";
+				mCurrentLanguage = GetSupportedLanguage(PlayerPrefs.GetString("I2 Language"), false) ?? (languages.Count > 0 ? languages[0] : "");
 				if (mChangeCultureInfo)
 					ApplyCultureInfo();
 			}
