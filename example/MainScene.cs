@@ -933,13 +933,20 @@ public static class MainScene
 
 	// ---------- game manager and audio ----------
 
+	// The mixer is an asset: one object across scene loads, as the game sets its levels once a run.
+	static AudioMixer mainMixer;
+
 	static GameManager BuildGameManager()
 	{
 		var g = Obj("GameManager");
 		g.AddComponent<AudioSource>();
 		var gm = g.AddComponent<GameManager>();
-		gm.mainAudioMixer = new AudioMixer { name = "MainMixer" };
-		foreach (var v in new[] { "Master", "Music", "Ambient", "SFX", "UI", "VoiceOver" }) gm.mainAudioMixer.SetFloat(v, 0f);
+		if (mainMixer == null)
+		{
+			mainMixer = new AudioMixer { name = "MainMixer" };
+			foreach (var v in new[] { "Master", "Music", "Ambient", "SFX", "UI", "VoiceOver" }) mainMixer.SetFloat(v, 0f);
+		}
+		gm.mainAudioMixer = mainMixer;
 		foreach (GameManager.AudioID id in Enum.GetValues(typeof(GameManager.AudioID)))
 		{
 			if (id == GameManager.AudioID.NONE) continue;

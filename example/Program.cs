@@ -1,7 +1,7 @@
 // The host program: plays Unity's part for the game's scripts. It points the application paths at a data
 // folder, registers the scenes' builders (MainScene.cs), boots through the loading screen, runs frames at
 // 60 fps of game time and reads input commands from standard input, one a line:
-//   wait SECONDS | tap X Y | swipe X1 Y1 X2 Y2 | key NAME | press OBJECT/PATH | show | quit
+//   wait SECONDS | tap X Y | swipe X1 Y1 X2 Y2 | key NAME | press OBJECT/PATH [N | OPTION] | show | quit
 // Screen coordinates are pixels from the bottom left of a 720x1280 portrait screen.
 using System;
 using System.IO;
@@ -68,35 +68,44 @@ public static class Host
 		Frame();
 	}
 
-	// Finds an active object by its path from a root object ("Canvas/StartUI/PlayButton").
-	public static GameObject FindPath(string path)
+	// Finds an active object by its path from a root object ("Canvas/StartUI/PlayButton"); of same-named
+	// objects under one parent, the Nth (from 1) that is active.
+	public static GameObject FindPath(string path, int n = 1)
 	{
 		string[] parts = path.Split('/');
 		foreach (var root in Engine.RootObjects)
 		{
 			if (root.name != parts[0] || !root.activeInHierarchy) continue;
 			if (parts.Length == 1) return root;
-			Transform t = root.transform.Find(string.Join("/", parts.Skip(1)));
-			if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+			Transform found = root.transform.Find(string.Join("/", parts.Skip(1)));
+			Transform t = found?.parent.Cast<Transform>().Where(c => c.name == found.name && c.gameObject.activeInHierarchy).ElementAtOrDefault(n - 1);
+			if (t != null) return t.gameObject;
 		}
 		return null;
 	}
 
-	// Clicks that Button or flips that Toggle, then runs a frame.
-	public static bool Press(string path)
+	// Clicks that Button or flips that Toggle (arg N: the Nth of that path), or picks the Dropdown's option
+	// with the text arg, then runs a frame.
+	public static bool Press(string path, string arg = null)
 	{
-		GameObject g = FindPath(path);
+		int n;
+		bool nth = int.TryParse(arg, out n);
+		GameObject g = FindPath(path, nth ? n : 1);
 		if (g == null) return false;
 		var button = g.GetComponent<Button>();
 		var toggle = g.GetComponent<Toggle>();
-		if (button != null && button.interactable) Engine.QueueUIEvent(button.onClick.Invoke);
+		var dropdown = g.GetComponent<Dropdown>();
+		int option = dropdown != null && dropdown.interactable ? dropdown.options.FindIndex(o => o.text == arg) : -1;
+		if (option >= 0) Engine.QueueUIEvent(() => dropdown.value = option);
+		else if (arg != null && !nth) return false;
+		else if (button != null && button.interactable) Engine.QueueUIEvent(button.onClick.Invoke);
 		else if (toggle != null && toggle.interactable) Engine.QueueUIEvent(() => toggle.isOn = !toggle.isOn);
 		else return false;
 		Frame();
 		return true;
 	}
 
-	// What a player sees: the open screens, the active texts and the figures of the run.
+	// What a player sees: the open screens, the active texts and the figures of the run; and the mixer's levels.
 	public static string Show()
 	{
 		var lines = new List<string>();
@@ -111,6 +120,10 @@ public static class Host
 				lines.Add("distance: " + (int)(Player.mainPlayer.transform.position.x - ui.referenceDistance) + (Player.mainPlayer.dead ? " (dead)" : ""));
 			lines.Add("candy: " + ui.numCoins + "  session candy: " + ui.sessionCoins + "  round: " + UIManager.RoundNumber + "  best: " + PlayerPrefs.GetInt("highScore", 0));
 		}
+		// What a player hears: the mixer's levels.
+		var mixer = GameManager.main != null ? GameManager.main.mainAudioMixer : null;
+		if (mixer != null)
+			lines.Add("mixer dB: " + string.Join("  ", new[] { "Master", "Music", "Ambient", "SFX", "UI", "VoiceOver" }.Select(v => { mixer.GetFloat(v, out float f); return v + " " + f; })));
 		foreach (var root in Engine.RootObjects)
 			foreach (var text in root.GetComponentsInChildren<Text>())
 				if (!string.IsNullOrEmpty(text.text) && text.enabled) lines.Add("text " + PathOf(text.transform) + ": " + text.text);
@@ -134,8 +147,10 @@ public static class Host
 				case "swipe": Swipe(float.Parse(w[1], ci), float.Parse(w[2], ci), float.Parse(w[3], ci), float.Parse(w[4], ci)); break;
 				case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
 				case "press":
-					string path = string.Join(" ", w.Skip(1));
-					if (!Press(path)) output.WriteLine("error: no active button or toggle at " + path);
+					string path = string.Join(" ", w.Skip(1)), arg = null;
+					// Where the whole line names no object, its last word is N or the option.
+					if (FindPath(path) == null && w.Length > 2) { path = string.Join(" ", w.Skip(1).SkipLast(1)); arg = w[w.Length - 1]; }
+					if (!Press(path, arg)) output.WriteLine("error: no active button or toggle at " + string.Join(" ", w.Skip(1)));
 					break;
 				case "show": output.WriteLine(Show()); break;
 				case "quit": return false;
