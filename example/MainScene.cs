@@ -1011,6 +1011,8 @@ public static class MainScene
 		col.size = new Vector3(0.8f, 1.6f, 0.8f);
 		col.center = new Vector3(0f, 0.8f, 0f);
 		if (isPlayer) body.AddComponent<PlayerCollider>().player = p;
+		// A kid knocked off plays "Death" on its second animation (Player's anim2).
+		if (name.Contains("Kid")) p.anim2 = Anim(pivot, "Death");
 		return root;
 	}
 

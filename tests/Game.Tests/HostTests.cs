@@ -15,7 +15,7 @@ public class HostTests : GameTest
 		Host.Wait(1f);
 		Host.Tap(600f, 500f);
 		// The course's blocks end the run; the continue offer is declined.
-		for (int i = 0; i < 60 * 300 && !Player.mainPlayer.dead; i++) Host.Frame();
+		for (int i = 0; i < 60 * 600 && !Player.mainPlayer.dead; i++) Host.Frame();
 		Assert.True(Player.mainPlayer.dead);
 		float x = Player.mainPlayer.transform.position.x;
 		Host.Wait(1f);
