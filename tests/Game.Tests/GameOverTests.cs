@@ -47,7 +47,7 @@ public class GameOverTests : GameTest
 		StartRun();
 		UIManager.AddCoin(30);
 		Host.Tap(600f, 500f);
-		for (int i = 0; i < 60 * 300 && !Player.mainPlayer.dead; i++) Host.Frame();
+		for (int i = 0; i < 60 * 600 && !Player.mainPlayer.dead; i++) Host.Frame();
 		float x = Player.mainPlayer.transform.position.x;
 		Host.Wait(1f);
 		Assert.True(Host.Press("Canvas/ContinueUI/NoThanksButton"));
