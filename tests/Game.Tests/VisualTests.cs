@@ -302,9 +302,9 @@ public class VisualTests : GameTest
 	public void ProgressBarsFollowTheirValueAndCallAtTheMaximumOnce()
 	{
 		Boot(Prefs);
-		// A copy of the game-over screen's goodie-bag bar, shown on the canvas.
+		// A copy of the game-over screen's quest bar, shown on the canvas.
 		var screen = UI.gameOverUI.GetComponent<GameOverScreen>();
-		var back = Object.Instantiate(screen.goodieBagProgress.gameObject, UI.transform);
+		var back = Object.Instantiate(screen.questProgress.gameObject, UI.transform);
 		var up = back.GetComponent<ProgressBarUpdater>();
 		var bar = up.progressBar;
 		var fill = (RectTransform)bar.transform;
