@@ -379,28 +379,36 @@ public static class MainScene
 			var p = root.GetComponent<Player>();
 			if (p.bounceSounds.Length == 0) p.bounceSounds = new[] { Sound("Bounce") };
 		}
-		hazardPrefabs.Clear();
+		// The castle runs on along x with the course: its right limit is open, so the hazard AIs that keep
+		// within it act wherever the course puts them. The blocked limits stay as far from the walkers'
+		// spots (limit minus 0.1 to 3) as the limits are, so those spots stand where they stood.
+		var castle = ui.playerChars[0].environment.GetComponentInChildren<BouncyCastle>();
+		castle.widthLimit = new Vector2(-6f, 100000f);
+		castle.blockedWidthLimit = new Vector2(-100000f, 100000f);
 
-		// Job 7: a course piece holding a danger block (under a "Piece" the explosive swap replaces)
-		// and the explosive block it may become past 80 m.
+		// Job 7: a course piece holding a danger block (under a "Piece" the explosive swap replaces),
+		// the neighbour it knocks off and a fire, all in the player's lane; the explosive block a block
+		// may become past 80 m.
 		var explosive = Engine.Prefab("ExplosiveBlock");
 		var ed = DangerBlock(explosive);
 		ed.explosionEffect = Effect("Explosion");
-		var seg = Segment("DangerSegment", 4f);
-		var block = Obj("Block", Obj("Piece", seg.transform).transform);
-		block.transform.localPosition = new Vector3(0f, 0.5f, 0f);
-		DangerBlock(block).explosivePrefab = explosive;
+		var seg = Segment("DangerSegment", 20f);
+		var piece = Obj("Piece", seg.transform);
+		piece.transform.localPosition = new Vector3(8f, 0.5f, -3.5f);
+		DangerBlock(Obj("Block", piece.transform)).explosivePrefab = explosive;
 		var block2 = Obj("Block2", seg.transform);
-		block2.transform.localPosition = new Vector3(2f, 0.5f, 0f);
+		block2.transform.localPosition = new Vector3(10f, 0.5f, -3.5f);
 		DangerBlock(block2);
+		// The fire burns until the player comes (its segment is laid 25 m ahead) and kills on touch.
 		var fire = Obj("Fire", seg.transform);
-		fire.transform.localPosition = new Vector3(-3f, 2f, 0f);
-		fire.AddComponent<Fire>();
+		fire.transform.localPosition = new Vector3(15f, 2f, -3.5f);
+		fire.AddComponent<Fire>().lifetime = 30f;
+		DangerBlock(fire).explosive = true;
 		Particles("Flames", fire.transform);
-		hazardPrefabs["DangerSegment"] = seg.gameObject;
 
-		// The course: six plain segments first, then plain ones and ones with blocks in the player's lane;
-		// after the tutorial's own segments the tutorial run meets such blocks too.
+		// The course: six plain segments first, then two of plain ones and ones with blocks in the
+		// player's lane, then each hazard piece below once, then all of them mixed; after the
+		// tutorial's own segments the tutorial run meets such blocks too.
 		var level = gameRoot.GetComponentInChildren<LevelGenerator>(true);
 		level.tiers[0].countMin = level.tiers[0].countMax = 6;
 		var blocks = Segment("BlockSegment", 20f);
@@ -411,50 +419,61 @@ public static class MainScene
 			b.transform.localScale = new Vector3(1f, 3f, 1f);
 			DangerBlock(b).explosivePrefab = explosive;
 		}
-		var mixed = new LevelGenerator.LevelTier { countMin = 1000, countMax = 1000 };
+		var mixed = new LevelGenerator.LevelTier { countMin = 2, countMax = 2 };
 		mixed.segments.Add(level.tiers[0].segments[0]);
 		mixed.segments.Add(blocks);
 		level.tiers.Add(mixed);
 		level.tutorialSegments.Add(blocks);
+		var hazards = new LevelGenerator.LevelTier { countMin = 1000, countMax = 1000 };
+		hazards.segments.AddRange(new[] { level.tiers[0].segments[0], blocks });
 
-		// Job 10: charger, shockwaves (type 1 ground wave, type 0 lunging bull), missile, shooter.
-		var charger = Engine.Prefab("Charger");
+		// Job 10: charger, shockwaves (type 1 ground wave, type 0 lunging bull), missile, shooter, each
+		// on a piece of the course in the player's lane.
+		var charger = Obj("Charger", Hazard(hazards, "ChargerSegment", 10f, 0f));
 		var ca = charger.AddComponent<ChargerAI>();
 		ca.velocity = new Vector3(6f, 0f, 0f);
 		ca.duration = 0.5f;
 		ca.destroyOnCompletion = false;
 		ca.glow = Renderer<MeshRenderer>(Obj("Glow", charger.transform), Mat("Glow", new Color(1f, 0f, 0f)));
-		hazardPrefabs["Charger"] = charger;
+		var waves = Segment("ShockwaveSegment", 20f);
+		hazards.segments.Add(waves);
 		for (int t = 0; t < 2; t++)
 		{
-			var wave = Engine.Prefab("Shockwave" + t);
+			var wave = Obj("Shockwave" + t, waves.transform);
+			wave.transform.localPosition = new Vector3(t == 1 ? 16f : 8f, 0f, -3.5f);
 			var sw = wave.AddComponent<Shockwave>();
 			sw.type = t;
-			sw.velocity = new Vector3(t == 1 ? 8f : 3f, 0f, 0f);
+			// It runs toward the coming player from the start, then charges back and forth.
+			sw.destroyOnCompletion = false;
+			sw.initialDelay = 3f;
+			sw.velocity = new Vector3(t == 1 ? -8f : -3f, 0f, 0f);
 			sw.duration = 3f;
 			sw.jumpRadius = 4f;
 			sw.tackleNode = Obj("TackleNode", wave.transform).transform;
 			if (t == 0) sw.anim = Anim(wave, "metarig|Lunge", "metarig|PrepareToCharge");
-			hazardPrefabs["Shockwave" + t] = wave;
 		}
 		var missile = Character("Missile", false, new Color(0.5f, 0.5f, 0.5f));
+		missile.transform.SetParent(Hazard(hazards, "MissileSegment", 10f, 6f), false);
 		missile.AddComponent<Missile>().speed = 6f;
 		missile.GetComponent<Player>().killEffect = Effect("MissileBlast");
 		missile.GetComponent<Player>().enabled = false;
 		DangerBlock(Obj("Warhead", missile.transform)).explosive = true;
-		hazardPrefabs["Missile"] = missile;
 		var shooter = Character("Shooter", false, new Color(0.5f, 0.5f, 0.5f));
+		shooter.transform.SetParent(Hazard(hazards, "ShooterSegment", 16f, 0f), false);
 		shooter.GetComponent<Player>().bounceDecay = 0.5f;
 		shooter.GetComponent<Player>().bounceDelay = 1f;
 		var projectile = Engine.Prefab("Projectile");
 		projectile.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 0.4f);
 		projectile.AddComponent<Projectile>();
 		shooter.AddComponent<Shooter>().projectile = projectile;
-		hazardPrefabs["Shooter"] = shooter;
 
 		// Job 11: a balloon baby (popping its balloon sends the baby flying) and a balloon that
-		// pops on touch.
-		var baby = Engine.Prefab("BalloonBaby");
+		// pops on touch, on a piece of the course; the reward segments (every 500 m) hold the same.
+		var balloons = Segment("BalloonSegment", 20f);
+		hazards.segments.Add(balloons);
+		level.rewardSegments = new List<LevelSegment> { balloons };
+		var baby = Obj("BalloonBaby", balloons.transform);
+		baby.transform.localPosition = new Vector3(6f, 0.5f, -3.5f);
 		Anim(baby, "Float");
 		var pivot = Obj("Baby", baby.transform);
 		var bb = pivot.AddComponent<BalloonBaby>();
@@ -469,40 +488,58 @@ public static class MainScene
 		target.destructionEffect = Effect("BalloonPop");
 		target.triggerCallback.AddListener(bb.FlyOff);
 		target.triggerCallback.AddListener(bb.PlayPopSFX);
-		hazardPrefabs["BalloonBaby"] = baby;
-		var popBalloon = Engine.Prefab("PopBalloon");
-		popBalloon.AddComponent<BoxCollider>().isTrigger = true;
+		var popBalloon = Obj("PopBalloon", balloons.transform);
+		popBalloon.transform.localPosition = new Vector3(14f, 1.5f, -3.5f);
+		var popBox = popBalloon.AddComponent<BoxCollider>();
+		popBox.isTrigger = true;
+		popBox.size = new Vector3(1f, 3f, 1f);
 		Anim(popBalloon, "Pop");
 		var at = popBalloon.AddComponent<AnimationTrigger>();
 		at.animationName = "Pop";
 		at.isBalloon = true;
 		at.destroyOnTrigger = true;
 		at.destructionEffect = Effect("BalloonPop");
-		hazardPrefabs["PopBalloon"] = popBalloon;
 
 		// Job 13: a leak in the castle, mended by touching it (its SideSlamTarget calls
 		// OnPlayerBounce), and a kid holding a leak, still until touched, who then bounces off.
-		var leak = Engine.Prefab("Leak");
+		// They deflate the castle from when their piece is laid, slowly enough for the player to come.
+		var leaks = Segment("LeakSegment", 20f);
+		hazards.segments.Add(leaks);
+		var leak = Obj("Leak", leaks.transform);
+		leak.transform.localPosition = new Vector3(8f, 0f, -3.5f);
 		var lk = leak.AddComponent<Leak>();
-		lk.deflationRate = 0.25f;
+		lk.deflationRate = 0.03f;
 		lk.onBounceEffect = Effect("LeakPatched");
 		var lt = leak.AddComponent<SideSlamTarget>();
 		lt.destroyOnSideSlam = false;
 		lt.triggerCallback.AddListener(lk.OnPlayerBounce);
-		hazardPrefabs["Leak"] = leak;
 		var leakKid = Character("LeakKid", false, Color.white);
+		leakKid.transform.SetParent(leaks.transform, false);
+		leakKid.transform.localPosition = new Vector3(14f, 0f, -3.5f);
 		leakKid.GetComponent<Player>().enabled = false;
 		var bo = leakKid.AddComponent<BounceOff>();
-		bo.deflationRate = 0.1f;
+		bo.deflationRate = 0.02f;
 		bo.OnBounced.AddListener(bo.Bounce);
 		var kt = leakKid.AddComponent<SideSlamTarget>();
 		kt.destroyOnSideSlam = false;
 		kt.triggerCallback.AddListener(bo.OnPlayerBounce);
-		hazardPrefabs["LeakKid"] = leakKid;
+
+		// The pieces come once each in this order, then mixed.
+		foreach (var name in new[] { "BalloonSegment", "DangerSegment", "ShockwaveSegment", "ChargerSegment", "ShooterSegment", "MissileSegment", "LeakSegment" })
+			level.tiers.Add(new LevelGenerator.LevelTier { segments = { hazards.segments.Concat(new[] { seg }).First(x => x.name == name) } });
+		hazards.segments.Add(seg);
+		level.tiers.Add(hazards);
 	}
 
-	// The hazard prefabs of the hazards part by name, as the course and spawners would hold them.
-	public static readonly Dictionary<string, GameObject> hazardPrefabs = new Dictionary<string, GameObject>();
+	// A course segment of the hazard tier holding one piece at x in the player's lane.
+	static Transform Hazard(LevelGenerator.LevelTier tier, string name, float x, float y)
+	{
+		var seg = Segment(name, 20f);
+		tier.segments.Add(seg);
+		var node = Obj("Node", seg.transform).transform;
+		node.localPosition = new Vector3(x, y, -3.5f);
+		return node;
+	}
 
 	static DangerObject DangerBlock(GameObject g)
 	{
@@ -517,9 +554,14 @@ public static class MainScene
 		// The castle keeper at the menu with its queue of kids; it chases the player once a run starts.
 		ui.castleMaster = BuildCastleMaster();
 
+		// The spawn points stand ahead of the player on the camera's follow target, which keeps the player's
+		// x as the run carries it along +x: what they spawn comes from ahead, toward the player.
+		var ahead = ui.mainCamera.target;
+
 		// The boss: spawned through gm.bossSpawner when the boss status turns on; bouncing it starts its quicktime event.
-		gm.bossSpawner = Add<Spawner>(Obj("BossSpawner", gameRoot.transform));
-		gm.bossSpawner.transform.position = new Vector3(0f, 1f, 0f);
+		gm.bossSpawner = Add<Spawner>(Obj("BossSpawner", ahead));
+		gm.bossSpawner.transform.position = ahead.position + new Vector3(14f, -2f, 12f);
+		gm.bossSpawner.subObject = false;
 		gm.bossSpawner.prefabs = new List<GameObject> { BuildBoss() };
 		gm.bossSpawner.maxEntities = 1;
 		gm.bossSpawner.checkInterval = 1e6f;
@@ -531,7 +573,7 @@ public static class MainScene
 		var kids = new List<GameObject> { Character("Kid", false, new Color(1f, 0.5f, 0f)), Character("Kid2", false, new Color(1f, 1f, 0f)) };
 		var manager = Add<SpawnManager>(Obj("SpawnManager", gameRoot.transform));
 		manager.spawnInterval = 2.5f;
-		manager.spawners = new[] { KidSpawner("KidSpawnerLeft", gameRoot, -9f, kids, ball), KidSpawner("KidSpawnerRight", gameRoot, 9f, kids, ball) };
+		manager.spawners = new[] { KidSpawner("KidSpawnerLeft", ahead, 8f, kids, ball), KidSpawner("KidSpawnerRight", ahead, 12f, kids, ball) };
 
 		// Rounds: waves of draining bombs from four tubes, the round sign, the castle growing, rewards.
 		var waves = Add<WaveSpawner>(Obj("WaveSpawner", gameRoot.transform));
@@ -540,6 +582,9 @@ public static class MainScene
 		waves.waves = new List<WaveSpawner.Wave>();
 		var bomb = Character("WaveBomb", false, new Color(1f, 0f, 0f));
 		Obj("Danger", bomb.transform).AddComponent<DangerObject>();
+		// Each tube's object stands by ahead of the player (on the follow target, in a holder kept
+		// inactive) and a wave's object comes where it stands then: no fixed spawn positions.
+		var standby = Obj("WaveObjects", ahead, false).transform;
 		Vector3[] at = { new Vector3(-7f, 6f, 0f), new Vector3(7f, 6f, 0f), new Vector3(-7f, 2f, 0f), new Vector3(7f, 2f, 0f) };
 		foreach (var pos in at)
 		{
@@ -549,8 +594,10 @@ public static class MainScene
 			Anim(tube, "PopIn", "PopOut", "Anim");
 			Particles("Steam", tube.transform);
 			waves.tubes.Add(tube);
-			waves.spawnObjects.Add(bomb);
-			waves.spawnPositons.Add(pos);
+			var obj = (GameObject)UnityEngine.Object.Instantiate(bomb, standby);
+			obj.name = bomb.name;
+			obj.transform.position = new Vector3(ahead.position.x + 17f + pos.x, pos.y, pos.z);
+			waves.spawnObjects.Add(obj);
 		}
 		var sign = Obj("RoundSign", waves.transform, false);
 		Anim(sign, "Anim");
@@ -558,22 +605,25 @@ public static class MainScene
 		waves.newWaveEffect = sign;
 		waves.glowEffect = Anim(Obj("TubeGlow", waves.transform, false), "TubeGlow");
 		Obj("DangerText", waves.glowEffect.transform, false);
-		waves.rewards = new List<GameObject> { Effect("RoundReward") };
+		waves.rewards = new List<GameObject> { CandyRewardObj("RoundReward", null, new Vector2(10, 20), true) };
 		waves.enableObject = new List<GameObject> { null, manager.spawners[1].gameObject };
 		manager.spawners[1].gameObject.SetActive(false);
 	}
 
-	static Spawner KidSpawner(string name, GameObject gameRoot, float x, List<GameObject> kids, GameObject ball)
+	// A walk-on spawner x ahead of the player: kids walk up at its x and climb on in front of the player.
+	static Spawner KidSpawner(string name, Transform ahead, float x, List<GameObject> kids, GameObject ball)
 	{
-		var s = Add<Spawner>(Obj(name, gameRoot.transform));
-		s.transform.position = new Vector3(x, -0.85f, -5.75f);
+		var s = Add<Spawner>(Obj(name, ahead));
+		s.transform.position = new Vector3(ahead.position.x + x, -0.85f, -5.75f);
+		s.subObject = false;
+		s.adjustWalkerTarget = true;
 		s.prefabs = new List<GameObject>(kids);
 		s.walkOn = true;
 		s.maxEntities = 3;
 		s.checkInterval = 1e6f;
 		s.attachments = new List<GameObject> { ball };
 		s.attachmentChance = 0.3f;
-		s.rewardObject = Effect("KidReward");
+		s.rewardObject = CandyRewardObj("KidReward", null, new Vector2(2, 5), true);
 		s.spawnEffect = Animator(Obj(name + "Effect", s.transform, false), "Anim").gameObject;
 		return s;
 	}

@@ -109,6 +109,8 @@ public static class Host
 			lines.Add("screen: " + string.Join(" ", screens.Where(s => s.Item2 != null && s.Item2.activeInHierarchy).Select(s => s.Item1)));
 			if (Player.mainPlayer != null)
 				lines.Add("distance: " + (int)(Player.mainPlayer.transform.position.x - ui.referenceDistance) + (Player.mainPlayer.dead ? " (dead)" : ""));
+			if (Player.mainPlayer != null && BouncyCastle.main != null)
+				lines.Add("inflation: " + (int)(100f * Mathf.Clamp01(1f - BouncyCastle.main.deflationAmt)) + "%");
 			lines.Add("candy: " + ui.numCoins + "  session candy: " + ui.sessionCoins + "  round: " + UIManager.RoundNumber + "  best: " + PlayerPrefs.GetInt("highScore", 0));
 		}
 		foreach (var root in Engine.RootObjects)

@@ -382,8 +382,8 @@ public class DangerObject : MonoBehaviour {
 
     void DoCollision(GameObject obj)
     {
-        // A flying block no longer collides; a squash-only block still does.
-        if (dead && !squashOnly)
+        // A disabled block (a ridden ball) and a flying one no longer collide; a squash-only block still does.
+        if (!enabled || dead && !squashOnly)
             return;
         
         collisionNormal = Vector3.up;

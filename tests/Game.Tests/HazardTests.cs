@@ -7,7 +7,7 @@ using GooglePlayGames;
 using Xunit;
 
 // Jobs 7, 10, 11, 13: danger blocks, hazard AIs, balloons and props, deflation by leaks. The hazards
-// are the scene's prefabs (MainScene.hazardPrefabs), put into a run as the course would hold them.
+// are the pieces of the scene's course segments (the level's tiers), put into a run where the test needs them.
 public class HazardTests : GameTest
 {
 	Player p;
@@ -21,9 +21,16 @@ public class HazardTests : GameTest
 		UIManager.main.allowContinue = false; // a death goes straight to game over
 	}
 
+	// A piece where the scene puts it: a course segment of the level's tiers, or a piece on one.
+	static GameObject Piece(string name)
+	{
+		var level = UIManager.main.gameRoot.GetComponentInChildren<LevelGenerator>(true);
+		return level.tiers.SelectMany(t => t.segments).SelectMany(s => s.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
+	}
+
 	static GameObject Spawn(string name, Vector3 pos)
 	{
-		return (GameObject)UnityEngine.Object.Instantiate(MainScene.hazardPrefabs[name], pos, Quaternion.identity);
+		return (GameObject)UnityEngine.Object.Instantiate(Piece(name), pos, Quaternion.identity);
 	}
 
 	// Two frames: at least one fixed step, where contacts are found.
@@ -36,10 +43,31 @@ public class HazardTests : GameTest
 	}
 
 	[Fact]
+	public void TheCourseLaysEachHazardPieceInThePlayersLaneAfterThePlainAndBlockSegments()
+	{
+		Run();
+		var level = UIManager.main.gameRoot.GetComponentInChildren<LevelGenerator>();
+		var laid = new System.Collections.Generic.List<string>();
+		p.enabled = false; // carried along above the course
+		while (laid.Count < 15)
+		{
+			p.transform.position = new Vector3(p.transform.position.x + 0.5f, 100f, -3.5f);
+			Host.Frame();
+			foreach (var s in level.currentSegments) if (s != null && !laid.Contains(s.name + s.transform.position.x)) laid.Add(s.name + s.transform.position.x);
+		}
+		Assert.Equal(new[] { "BalloonSegment(Clone)160", "DangerSegment(Clone)180", "ShockwaveSegment(Clone)200", "ChargerSegment(Clone)220",
+			"ShooterSegment(Clone)240", "MissileSegment(Clone)260", "LeakSegment(Clone)280" }, laid.Skip(8).Take(7));
+		Assert.All(new[] { "Fire", "Charger", "Shockwave1", "Shooter", "BalloonBaby", "PopBalloon", "Leak", "LeakKid" },
+			n => Assert.Equal(-3.5f, Piece(n).transform.position.z));
+		Assert.Contains(level.rewardSegments, s => s.name == "BalloonSegment");
+	}
+
+	[Fact]
 	public void DangerBlockDeflectsThePlayerAndKnocksItsNeighboursOff()
 	{
 		Run();
-		var seg = Spawn("DangerSegment", p.transform.position + new Vector3(0.5f, 0f, 0f));
+		// The segment's first block half a unit ahead of the player.
+		var seg = Spawn("DangerSegment", p.transform.position + new Vector3(0.5f - 8f, 0f, 3.5f));
 		var neighbour = seg.transform.Find("Block2");
 		float x = neighbour.position.x;
 		Host.Wait(0.05f);
@@ -52,10 +80,24 @@ public class HazardTests : GameTest
 
 		var fire = seg.transform.Find("Fire");
 		Assert.Equal(0.6f, fire.position.y, 3);
-		Host.Wait(5f);
+		Host.Wait(29.9f);
+		Assert.True(fire.GetComponentInChildren<ParticleSystem>().emission.enabled);
+		Host.Wait(0.2f);
 		Assert.False(fire.GetComponentInChildren<ParticleSystem>().emission.enabled);
 		Host.Wait(1f);
 		Assert.True(fire == null);
+	}
+
+	[Fact]
+	public void TheFireKillsOnTouch()
+	{
+		Run();
+		var seg = Spawn("DangerSegment", new Vector3(0f, 0f, 20f));
+		Host.Frame();
+		seg.transform.Find("Fire").position = p.transform.position + new Vector3(0f, 0.8f, 0f);
+		Touch();
+		Assert.True(p.dead && UIManager.isGameOver);
+		Assert.Equal("DangerSegment(Clone).Fire", Analytics.recordedEvents.Last(e => e.customEventName == "GameOver").eventData["deathObject"]);
 	}
 
 	[Fact]
@@ -63,20 +105,21 @@ public class HazardTests : GameTest
 	{
 		Run();
 		float start = UIManager.main.referenceDistance + 80f;
-		var at80 = Spawn("DangerSegment", new Vector3(start, 0f, 20f));
+		var at80 = Spawn("DangerSegment", new Vector3(start - 8f, 0f, 20f)); // its block at 80 m
 		var far = Spawn("DangerSegment", new Vector3(start + 2600f, 0f, 20f));
 		Host.Wait(0.05f);
-		Assert.DoesNotContain(at80.GetComponentsInChildren<DangerObject>(), d => d.explosive);
+		Assert.DoesNotContain(at80.GetComponentsInChildren<DangerObject>(), d => d.explosive && d.name != "Fire");
 		Assert.Null(far.transform.Find("Piece"));
 		var exp = far.transform.Find("ExplosiveBlock(Clone)").GetComponent<DangerObject>();
 		Assert.True(exp.explosive);
+		far.transform.Find("Fire").gameObject.SetActive(false);
 
-		far.transform.position = p.transform.position + new Vector3(1.3f, 0.8f, 0f);
+		exp.transform.position = p.transform.position + new Vector3(1.3f, 0.8f, 0f);
 		Touch();
 		Assert.True(UIManager.main.closeCallUI.gameObject.activeSelf);
 		Assert.False(p.dead);
 
-		far.transform.position = p.transform.position + new Vector3(0f, 0.8f, 0f);
+		exp.transform.position = p.transform.position + new Vector3(0f, 0.8f, 0f);
 		Touch();
 		Assert.True(p.dead && UIManager.isGameOver);
 		Assert.False(UIManager.main.closeCallUI.gameObject.activeSelf);
@@ -90,16 +133,16 @@ public class HazardTests : GameTest
 	public void ChargerChargesBackAndForthAndKillsWithinReach()
 	{
 		Run();
-		var charger = Spawn("Charger", new Vector3(0f, 0f, 10f));
+		// Far along the course: the castle's right limit is open.
+		var charger = Spawn("Charger", new Vector3(500f, 0f, 10f));
 		Host.Wait(1.9f);
-		Assert.Equal(0f, charger.transform.position.x);
+		Assert.Equal(500f, charger.transform.position.x);
 		Host.Wait(0.7f);
-		Assert.Equal(-3f, charger.transform.position.x, 0);
+		Assert.Equal(497f, charger.transform.position.x, 0);
 		Host.Wait(1.6f);
-		Assert.True(charger.transform.position.x > -2.5f);
+		Assert.True(charger.transform.position.x > 497.5f);
 		Assert.False(p.dead);
 
-		p.transform.position = new Vector3(0f, p.transform.position.y, p.transform.position.z); // inside the castle's limits, as the charger is
 		charger.transform.position = p.transform.position;
 		Host.Frame();
 		Assert.True(p.dead && UIManager.isGameOver);
@@ -125,15 +168,15 @@ public class HazardTests : GameTest
 		Run();
 		WaitUntil(() => p.transform.position.y > 2f);
 		var x = p.transform.position.x;
-		var wave = Spawn("Shockwave0", new Vector3(x - 3f, 0f, -3.5f));
-		UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x - 3.5f, 0f, -3.5f), Quaternion.identity);
+		// It runs at the coming player, a kid behind it.
+		var wave = Spawn("Shockwave0", new Vector3(x + 3f, 0f, -3.5f));
+		UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x + 3.5f, 0f, -3.5f), Quaternion.identity);
 		Host.Wait(0.1f);
 		Assert.True(wave.transform.position.y > 0f);
 		Assert.False(p.dead || UIManager.isGameOver);
 
 		WaitUntil(() => p.transform.position.y < 0.1f);
-		p.transform.position = new Vector3(0f, p.transform.position.y, p.transform.position.z); // inside the castle's limits, as the wave is
-		wave = Spawn("Shockwave0", p.transform.position - new Vector3(0.8f, p.transform.position.y, 0f));
+		wave = Spawn("Shockwave0", p.transform.position + new Vector3(0.8f, -p.transform.position.y, 0f));
 		Host.Frame();
 		Assert.True(p.dead && UIManager.isGameOver);
 		Assert.Equal(wave.transform.Find("TackleNode"), p.transform.parent);
@@ -189,12 +232,13 @@ public class HazardTests : GameTest
 	public void LeaksDeflateTheCastleUntilTheRunEnds()
 	{
 		Run();
-		Spawn("Leak", new Vector3(-5f, 0f, 10f));
+		// A leak and a leak kid deflate from when their segment is laid ahead.
+		Spawn("LeakSegment", new Vector3(0f, 0f, 10f));
 		Host.Wait(1f);
 		float d = BouncyCastle.main.deflationAmt;
-		Assert.InRange(d, 0.2f, 0.3f);
+		Assert.Equal(0.05f, d, 2);
 		Assert.Equal(1f - d, UIManager.main.inflationMeter.Value, 2);
-		WaitUntil(() => UIManager.isGameOver, 4f);
+		WaitUntil(() => UIManager.isGameOver, 25f);
 		Assert.True(BouncyCastle.main.deflationAmt >= 1f);
 		Assert.False(p.dead);
 		// One game over: its slow motion ends although the castle keeps deflating.
@@ -218,7 +262,7 @@ public class HazardTests : GameTest
 		Assert.True(leak == null);
 		float d = BouncyCastle.main.deflationAmt;
 		Host.Wait(1f);
-		Assert.Equal(0.1f, BouncyCastle.main.deflationAmt - d, 2);
+		Assert.Equal(0.02f, BouncyCastle.main.deflationAmt - d, 2);
 
 		kid.transform.position = p.transform.position;
 		Host.Frame();

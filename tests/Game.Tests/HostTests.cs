@@ -14,14 +14,14 @@ public class HostTests : GameTest
 		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
 		Host.Wait(1f);
 		Host.Tap(600f, 500f);
-		// The course's blocks end the run; the continue offer is declined.
-		for (int i = 0; i < 60 * 300 && !Player.mainPlayer.dead; i++) Host.Frame();
-		Assert.True(Player.mainPlayer.dead);
-		float x = Player.mainPlayer.transform.position.x;
+		// The course's pieces end the run (here its leaks deflate the castle); the continue offer is declined.
+		for (int i = 0; i < 60 * 300 && !UIManager.isGameOver; i++) Host.Frame();
+		Assert.True(UIManager.isGameOver);
 		Host.Wait(1f);
 		Assert.True(Host.Press("Canvas/ContinueUI/NoThanksButton"));
+		while (!UIManager.main.gameOverUI.activeSelf) Host.Frame();
+		int distance = (int)(Player.mainPlayer.transform.position.x - UIManager.main.referenceDistance);
 		Host.Wait(2f);
-		int distance = (int)(x - UIManager.main.referenceDistance);
 		Assert.True(UIManager.main.gameOverUI.activeSelf);
 		Assert.Equal(distance, UIManager.lastScore);
 		Assert.Equal(UIManager.lastScore, PlayerPrefs.GetInt("highScore"));

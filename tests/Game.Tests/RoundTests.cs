@@ -33,6 +33,7 @@ public class RoundTests : GameTest
 		Assert.True(UIManager.main.fireworks.gameObject.activeSelf);
 		Host.Wait(2.5f);
 		var bomb = Players("WaveBomb").First();
+		Assert.True(bomb.transform.position.x > Player.mainPlayer.transform.position.x); // it comes from ahead
 		Assert.True(bomb.healthDrainRate > 0f);
 		Assert.True(Waves.glowEffect.gameObject.activeSelf);
 		Assert.Contains(Waves.tubes, t => t.activeSelf);
@@ -40,6 +41,11 @@ public class RoundTests : GameTest
 		Assert.True(BouncyCastle.main.scale > 1.1f);
 		Assert.True(Waves.enableObject[1].activeSelf);
 		Assert.Equal("1", UIManager.main.lastRoundText.text);
+		// After the second wave a round reward pays candy.
+		int candy = UIManager.main.sessionCoins;
+		for (int i = 0; i < 60 * 60 && GameObject.Find("RoundReward(Clone)") == null; i++) { candy = UIManager.main.sessionCoins; Host.Frame(); }
+		Host.Wait(3f);
+		Assert.True(UIManager.main.sessionCoins > candy);
 	}
 
 	[Fact]
@@ -58,6 +64,7 @@ public class RoundTests : GameTest
 		var walkers = UIManager.main.gameRoot.GetComponentInChildren<SpawnManager>().spawners;
 		while (walkers.All(s => s.SpawnedObjectCount == 0)) Host.Frame();
 		var kid = walkers.SelectMany(s => s.spawnedObjects).First().GetComponent<Player>();
+		Assert.True(kid.transform.position.x > Player.mainPlayer.transform.position.x + 5f); // it walks on ahead
 		Assert.False(kid.enabled);
 		Assert.True(kid.GetComponent<Walker>().enabled);
 		Host.Wait(2f);
@@ -74,6 +81,7 @@ public class RoundTests : GameTest
 		Host.Frame();
 		var boss = Player.boss;
 		Assert.NotNull(boss);
+		Assert.True(boss.transform.position.x > Player.mainPlayer.transform.position.x + 10f); // it comes from ahead
 		Assert.Equal(5f, UIManager.main.levelProgress.maxValue);
 		Player.mainPlayer.BouncePlayer(boss);
 		Host.Wait(1f);
@@ -139,6 +147,9 @@ public class RoundTests : GameTest
 		Host.Frame();
 		Assert.NotNull(GameObject.Find("KidReward(Clone)"));
 		Assert.Equal(left.maxEntities - 1, left.SpawnedObjectCount);
+		int candy = UIManager.main.sessionCoins;
+		Host.Wait(2f);
+		Assert.True(UIManager.main.sessionCoins > candy);
 
 		// From round 2 a ball may come along and its kid rides it until the ball is gone.
 		UIManager.SetRoundNumber(2);
