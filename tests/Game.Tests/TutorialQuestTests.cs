@@ -70,7 +70,7 @@ public class TutorialQuestTests : GameTest
 		PlayTo(4);
 		Assert.Equal(1f, Time.timeScale);
 
-		PlayTo(5, 52f);
+		PlayTo(5, 40f);
 		Host.Frame();
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal("Tap between blocks", tutorial.tutorialText.text);
