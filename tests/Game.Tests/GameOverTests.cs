@@ -39,7 +39,7 @@ public class GameOverTests : GameTest
 
 	static int Steps(string id) { return PlayGamesPlatform.Instance.achievementSteps.TryGetValue(id, out int n) ? n : 0; }
 
-	// Job 16, as a player gets there: a run ended by the course's blocks with the continue offer declined; final score,
+	// Job 16, as a player gets there: a run ended by the course with the continue offer declined; final score,
 	// best, leaderboard, game-over screen, play again and the menu's best.
 	[Fact]
 	public void GameOverShowsScoreAndPlayAgainReloads()
@@ -47,10 +47,12 @@ public class GameOverTests : GameTest
 		StartRun();
 		UIManager.AddCoin(30);
 		Host.Tap(600f, 500f);
-		for (int i = 0; i < 60 * 600 && !Player.mainPlayer.dead; i++) Host.Frame();
-		float x = Player.mainPlayer.transform.position.x;
+		// The course's pieces end the run; the continue offer is declined.
+		for (int i = 0; i < 60 * 600 && !UIManager.isGameOver; i++) Host.Frame();
 		Host.Wait(1f);
 		Assert.True(Host.Press("Canvas/ContinueUI/NoThanksButton"));
+		while (!UIManager.main.gameOverUI.activeSelf) Host.Frame();
+		float x = Player.mainPlayer.transform.position.x;
 		Host.Wait(2f);
 		// The session beat the average candy: the double-candy offer holds Play until it is declined.
 		Assert.False(Host.Press("Canvas/GameOverUI/PlayButton"));

@@ -41,6 +41,13 @@ public abstract class GameTest : IDisposable
 	// The first active component of that type in the scene.
 	protected static T FindActive<T>() { return Engine.RootObjects.SelectMany(r => r.GetComponentsInChildren<T>()).FirstOrDefault(); }
 
+	// A piece of the course by name, from the level's segments.
+	protected static GameObject Piece(string name)
+	{
+		var level = UIManager.main.gameRoot.GetComponentInChildren<LevelGenerator>(true);
+		return level.tiers.SelectMany(t => t.segments).SelectMany(s => s.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
+	}
+
 	public void Dispose()
 	{
 		Engine.ThrowScriptErrors = false;

@@ -178,7 +178,7 @@ public class VisualTests : GameTest
 		Run();
 		var star = Object.Instantiate(BouncyCastle.main.bounceStarEffect).GetComponent<Animation>();
 		var hit = Object.Instantiate(Player.mainPlayer.slamHitEffects[0]);
-		var baby = Object.Instantiate(hazardPrefabs["BalloonBaby"]);
+		var baby = Object.Instantiate(Piece("BalloonBaby"));
 		Host.Frame();
 		Assert.True(star.IsPlaying("StarPop") && !star.IsPlaying("StarSpin"));
 		Assert.True(baby.GetComponent<Animation>().IsPlaying("Bob") && baby.GetComponent<Animation>()["Bob"].layer == 1);
@@ -227,7 +227,7 @@ public class VisualTests : GameTest
 		Assert.False(ball.GetComponent<Rigidbody>().isKinematic);
 
 		// The charger's effect: its clip sends Charge, then EndCharge at the end of the charge, which stops the particles.
-		var charger = Object.Instantiate(hazardPrefabs["Charger"]).GetComponent<ChargerAI>();
+		var charger = Object.Instantiate(Piece("Charger")).GetComponent<ChargerAI>();
 		charger.chargeEffect.SetActive(true); // as ChargerAI does for a charging character
 		Host.Frame();
 		Assert.True(charger.chargeEffect.GetComponent<ParticleSystem>().emission.enabled);
