@@ -205,7 +205,7 @@ public class GameManager : MonoBehaviour
 		}
 		else
 		{
-			mainAudioMixer.SetFloat("Music", 0f);
+			mainAudioMixer.SetFloat("Music", Config.GetConfigValue("audio.mixer.Music", "0").AsFloat());
 		}
 	}
 

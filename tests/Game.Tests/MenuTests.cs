@@ -152,7 +152,8 @@ public class MenuTests : GameTest
 		Assert.Equal("Logged In", Text(SS + "SocialLoginText"));
 		Press(SS + "SoundToggle");
 		Press(SS + "MusicToggle");
-		Assert.True(mixer.GetFloat("Master", out float master) && master == -80f && mixer.GetFloat("Music", out music) && music == 0f);
+		// Music comes back at config.txt's level (the shipped -4).
+		Assert.True(mixer.GetFloat("Master", out float master) && master == -80f && mixer.GetFloat("Music", out music) && music == -4f);
 		Press(SS + "NotificationsToggle");
 		Assert.False(Notifications.enabled);
 		Assert.Empty(Assets.SimpleAndroidNotifications.NotificationManager.scheduled);
