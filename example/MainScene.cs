@@ -983,7 +983,7 @@ public static class MainScene
 		}
 
 		// Walk-on kids carry candy: knocked off by the player, it leaves the kid, flies to the candy counter and pays one.
-		foreach (var kid in ui.gameRoot.GetComponentsInChildren<Spawner>(true).Where(s => s.walkOn).SelectMany(s => s.prefabs).Distinct())
+		foreach (var kid in ui.mainCamera.target.GetComponentsInChildren<Spawner>(true).Where(s => s.walkOn).SelectMany(s => s.prefabs).Distinct())
 		{
 			var candy = Obj("CandyBag", kid.transform, false);
 			var fly = candy.AddComponent<TranslationTarget>();
@@ -995,7 +995,7 @@ public static class MainScene
 			kid.GetComponent<Player>().killEffect = candy;
 		}
 		// A ball that loses its rider falls free; the boss leaves after 30 s, ending the boss battle.
-		foreach (var ball in ui.gameRoot.GetComponentsInChildren<Spawner>(true).SelectMany(s => s.attachments).Distinct())
+		foreach (var ball in ui.mainCamera.target.GetComponentsInChildren<Spawner>(true).SelectMany(s => s.attachments).Distinct())
 			ball.AddComponent<Detachable>();
 		var boss = GameObject.Find("GameManager").GetComponent<GameManager>().bossSpawner.prefabs[0].AddComponent<Lifetime>();
 		boss.lifetime = 30f;

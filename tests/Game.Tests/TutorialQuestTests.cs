@@ -70,6 +70,8 @@ public class TutorialQuestTests : GameTest
 		PlayTo(4);
 		Assert.Equal(1f, Time.timeScale);
 
+		// The course from here on plays from the host's seed, whatever the first lesson's knock-off drew.
+		UnityEngine.Random.InitState(1);
 		PlayTo(5, 40f);
 		Host.Frame();
 		Assert.Equal(0f, Time.timeScale);
