@@ -96,7 +96,8 @@ public class QuicktimeEvent : MonoBehaviour
 
     void OnMouseDown()
     {
-        if(hp > 0)
+        // A quicktime still switched off (a boss not yet bounced) takes no taps.
+        if(hp > 0 && enabled)
             DoTap();
     }
 

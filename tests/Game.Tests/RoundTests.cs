@@ -84,15 +84,18 @@ public class RoundTests : GameTest
 		Assert.NotNull(boss);
 		Assert.True(boss.transform.position.x > Player.mainPlayer.transform.position.x + 10f); // it comes from ahead
 		Assert.Equal(5f, UIManager.main.levelProgress.maxValue);
-		Player.mainPlayer.BouncePlayer(boss);
-		Host.Wait(1f);
-		Assert.True(Time.timeScale < 0.2f);
 		var qt = boss.GetComponent<QuicktimeEvent>();
-		for (int i = 0; i < 5; i++)
+		System.Action tapBoss = () =>
 		{
 			Vector3 v = Camera.main.WorldToViewportPoint(boss.transform.position + new Vector3(0f, 1f, 0f));
 			Host.Tap(v.x * Screen.width, v.y * Screen.height);
-		}
+		};
+		tapBoss(); // before it is bounced its quicktime is off and takes no tap
+		Assert.Equal(5, qt.hp);
+		Player.mainPlayer.BouncePlayer(boss);
+		Host.Wait(1f);
+		Assert.True(Time.timeScale < 0.2f);
+		for (int i = 0; i < 5; i++) tapBoss();
 		Assert.Equal(0, qt.hp);
 		Assert.False(qt.active);
 		Assert.Equal(10f, UIManager.main.levelProgress.maxValue);
