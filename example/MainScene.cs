@@ -440,8 +440,11 @@ public static class MainScene
 		hazards.segments.Add(waves);
 		for (int t = 0; t < 2; t++)
 		{
-			var wave = Obj("Shockwave" + t, waves.transform);
-			wave.transform.localPosition = new Vector3(t == 1 ? 16f : 8f, 0f, -3.5f);
+			// Each wave is laid by a spawner once its segment stands, so its Awake sees where it was laid.
+			var wave = Engine.Prefab("Shockwave" + t);
+			var spawner = Obj("ShockwaveSpawner" + t, waves.transform).AddComponent<SimpleSpawner>();
+			spawner.transform.localPosition = new Vector3(t == 1 ? 16f : 8f, 0f, -3.5f);
+			spawner.spawnObjects.Add(new SimpleSpawner.SimpleSpawnType { prefab = wave, weighting = 1f });
 			var sw = wave.AddComponent<Shockwave>();
 			sw.type = t;
 			// It runs toward the coming player from the start, then charges back and forth.

@@ -41,11 +41,13 @@ public abstract class GameTest : IDisposable
 	// The first active component of that type in the scene.
 	protected static T FindActive<T>() { return Engine.RootObjects.SelectMany(r => r.GetComponentsInChildren<T>()).FirstOrDefault(); }
 
-	// A piece of the course by name, from the level's segments.
+	// A piece of the course by name, from the level's segments or what their spawners lay.
 	protected static GameObject Piece(string name)
 	{
 		var level = UIManager.main.gameRoot.GetComponentInChildren<LevelGenerator>(true);
-		return level.tiers.SelectMany(t => t.segments).SelectMany(s => s.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
+		var segments = level.tiers.SelectMany(t => t.segments).Select(s => s.gameObject);
+		var laid = segments.SelectMany(s => s.GetComponentsInChildren<SimpleSpawner>(true)).SelectMany(s => s.spawnObjects).Select(o => o.prefab);
+		return segments.Concat(laid).SelectMany(g => g.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
 	}
 
 	public void Dispose()

@@ -51,7 +51,7 @@ public class HazardTests : GameTest
 		}
 		Assert.Equal(new[] { "BalloonSegment(Clone)160", "DangerSegment(Clone)180", "ShockwaveSegment(Clone)200", "ChargerSegment(Clone)220",
 			"ShooterSegment(Clone)240", "MissileSegment(Clone)260", "LeakSegment(Clone)280" }, laid.Skip(8).Take(7));
-		Assert.All(new[] { "Fire", "Charger", "Shockwave1", "Shooter", "BalloonBaby", "PopBalloon", "Leak", "LeakKid" },
+		Assert.All(new[] { "Fire", "Charger", "ShockwaveSpawner1", "Shooter", "BalloonBaby", "PopBalloon", "Leak", "LeakKid" },
 			n => Assert.Equal(-3.5f, Piece(n).transform.position.z));
 		Assert.Contains(level.rewardSegments, s => s.name == "BalloonSegment");
 	}
@@ -143,9 +143,23 @@ public class HazardTests : GameTest
 	}
 
 	[Fact]
-	public void GroundWaveBouncesOnlyGroundedPlayers()
+	public void GroundWaveBouncesOnlyGroundedPlayersInItsSweep()
 	{
 		Run();
+		// Carried above the course until the 200 m segment is laid, then set down on the floor 40 m behind
+		// it: its waves' first sweep starts where the course lays them.
+		var level = UIManager.main.gameRoot.GetComponentInChildren<LevelGenerator>();
+		p.enabled = false;
+		while (!level.currentSegments.Any(s => s != null && s.name == "ShockwaveSegment(Clone)"))
+		{
+			p.transform.position = new Vector3(p.transform.position.x + 0.5f, 100f, -3.5f);
+			Host.Frame();
+		}
+		p.transform.position = new Vector3(176f, 0f, -3.5f);
+		p.enabled = true;
+		Host.Wait(0.05f);
+		Assert.False(p.dead);
+
 		WaitUntil(() => p.transform.position.y > 1.5f);
 		Spawn("Shockwave1", p.transform.position - new Vector3(0.5f, p.transform.position.y, 0f));
 		Host.Wait(0.2f);
