@@ -290,13 +290,15 @@ public static class MainScene
 		target.anim = Anim(target.gameObject, "Anim");
 		var helmet = Engine.Prefab("KidHelmet");
 		helmet.AddComponent<HelmetEffect>();
+		var ninjaMask = Engine.Prefab("KidNinjaMask");
+		ninjaMask.AddComponent<FaceSwapEffect>().texture = Tex("NinjaMaskFace");
 		foreach (var c in ui.playerChars)
 		{
 			var p = c.prefab.GetComponent<Player>();
 			p.bouncePower = 1.5f;
 			p.minimumSpeed = 0.5f;
 			p.bounceEffect = 1;
-			p.kidAttachment = helmet;
+			p.kidAttachment = c.maleName == "Ninja" ? ninjaMask : helmet;
 			var tap = Obj("TapMarker", c.prefab.transform, false);
 			Particles("TapPFX", tap.transform);
 			p.tapPrefab = tap.transform;
@@ -1181,6 +1183,7 @@ public static class MainScene
 		var head = Obj("Head", body.transform);
 		head.transform.localPosition = new Vector3(0f, 1.2f, 0f);
 		var mesh = Renderer<SkinnedMeshRenderer>(body, Mat(name + "Skin", color));
+		mesh.sharedMaterial.mainTexture = name.Contains("Kid") ? kidSkin : Tex(name + "Skin");
 		mesh.sharedMesh = new Mesh { name = name + "Mesh" };
 		p.pivotNode = pivot.transform;
 		p.bodyNode = body.transform;
@@ -1219,7 +1222,7 @@ public static class MainScene
 		{
 			var c = Character(names[i], true, colors[i]);
 			var p = c.GetComponent<Player>();
-			p.killEffect = Effect(names[i] + "KillEffect");
+			p.killEffect = CharKillEffect(names[i]);
 			p.slamHitEffects = new[] { Effect("SlamHit"), Effect("BigSlamHit") };
 			p.failSounds = new List<AudioClip> { Sound("Fail") };
 			list.Add(new UIManager.CharData {
@@ -1229,6 +1232,24 @@ public static class MainScene
 			});
 		}
 		return list;
+	}
+
+	// The kids share one skin; Cactus's knocked-off kids turn prickly, Ninja's shrink away (and its kids wear its mask).
+	static readonly Texture2D kidSkin = Tex("KidSkin");
+	static GameObject CharKillEffect(string name)
+	{
+		if (name == "Cactus")
+		{
+			var swap = Engine.Prefab("CactusKillEffect").AddComponent<TextureSwapEffect>();
+			swap.baseTextures.Add(kidSkin);
+			swap.replacementTextures.Add(Tex("KidPricklySkin"));
+			return swap.gameObject;
+		}
+		if (name != "Ninja") return Effect(name + "KillEffect");
+		var shrink = Engine.Prefab("NinjaKillEffect").AddComponent<ShrinkEffect>();
+		shrink.scaleCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.5f, 0f));
+		shrink.gameObject.AddComponent<Destroyer>().lifetime = 1f;
+		return shrink.gameObject;
 	}
 
 	// A plain effect prefab that removes itself.

@@ -15,9 +15,9 @@ public class VisualTests : GameTest
 	static UIManager UI => UIManager.main;
 	static Transform Castle => UI.enviroNode.GetComponentInChildren<BouncyCastle>().transform.parent;
 
-	Player Run()
+	Player Run(string prefs = "")
 	{
-		Boot(Prefs);
+		Boot(dir => File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "shownIntro=1\ndoneTutorial=1\n" + prefs));
 		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
 		Host.Wait(1f);
 		return Player.mainPlayer;
@@ -246,27 +246,36 @@ public class VisualTests : GameTest
 	}
 
 	[Fact]
-	public void EffectsRemoveThemselvesAndDeathEffectsClearUp()
+	public void CactussKnockedOffKidsTurnPricklyAndDeathEffectsClearUp()
 	{
-		var p = Run();
+		var p = Run("selectedChar=Cactus\n");
 		var burst = Object.Instantiate(p.slamHitEffects[1]);
-		var kid = Object.Instantiate(Character("Swapped", false, Color.white)).GetComponent<Player>();
+		var kid = WalkOnKid();
 		var mat = kid.renderers[0].material;
-		var skin = mat.mainTexture = new Texture2D(4, 4) { name = "Skin" };
-		var swap = new GameObject("Swap").AddComponent<TextureSwapEffect>();
-		swap.baseTextures.Add(skin);
-		swap.replacementTextures.Add(new Texture2D(4, 4));
-		Host.Frame();
-		swap.Activate(kid.transform);
-		Assert.Same(swap.replacementTextures[0], mat.mainTexture);
+		var skin = mat.mainTexture;
+		p.BouncePlayer(kid);
+		Assert.Same(UI.playerChars[1].killEffect.GetComponent<TextureSwapEffect>().replacementTextures[0], mat.mainTexture);
 		// As UIManager.UpdateCurrentChar calls it, within a frame.
 		p.gameObject.AddComponent<OnUpdate>().run = DeathEffect.ClearAllEffects;
 		Host.Frame();
 		Assert.Same(skin, mat.mainTexture);
-		Assert.True(swap == null);
 		Assert.Empty(DeathEffect.all);
 		Host.Wait(0.2f);
 		Assert.True(burst == null);
+	}
+
+	[Fact]
+	public void NinjasKidsWearItsMaskAndShrinkAwayWhenKnockedOff()
+	{
+		var p = Run("character_Ninja=1\nselectedChar=Ninja\n");
+		var kid = WalkOnKid();
+		Host.Wait(0.5f);
+		Assert.Same(UI.playerChars[2].prefab.GetComponent<Player>().kidAttachment.GetComponent<FaceSwapEffect>().texture, Skin(kid.headNode.gameObject).mainTexture);
+		p.BouncePlayer(kid);
+		Host.Wait(0.25f);
+		Assert.InRange(kid.transform.localScale.x, 0.4f, 0.6f);
+		Host.Wait(0.3f);
+		Assert.True(kid == null);
 	}
 	class OnUpdate : MonoBehaviour { public System.Action run; void Update() { run?.Invoke(); run = null; } }
 
