@@ -755,6 +755,10 @@ public static class MainScene
 		var dailyGift = gift.gameObject.AddComponent<DailyGift>();
 		gift.onClick.AddListener(dailyGift.GiveReward);
 		dailyGift.rewardObject = CandyRewardObj("GiftReward", g.transform, new Vector2(10, 30), false);
+		// The offer to double it: the doubled gift's label, below it the reward an advert opens (a tenth of the gift, 10 candy each).
+		var doubleText = Label("DoubleGiftCountText", dailyGift.rewardObject.transform);
+		var doubleGift = CandyRewardObj("DoubleGiftReward", doubleText.transform, Vector2.zero, false, 10).AddComponent<ShowAdThenActivate>();
+		ButtonOn("DoubleGiftButton", doubleText.transform, doubleGift.Show);
 		screen.dailyGiftButton = gift.gameObject;
 		// The double-candy offer and the quest bonus show while the screen's Animator bools are on; the offer
 		// holds the rest of the screen's buttons until it is closed.
@@ -847,12 +851,13 @@ public static class MainScene
 	}
 
 	// A candy reward: candy flying to the counter and a "+N" label.
-	static GameObject CandyRewardObj(string name, Transform parent, Vector2 range, bool active)
+	static GameObject CandyRewardObj(string name, Transform parent, Vector2 range, bool active, int candyMultiplier = 1)
 	{
 		var r = parent == null ? Engine.Prefab(name) : UI(name, parent, active);
 		var reward = r.AddComponent<CandyReward>();
 		reward.candyRange = range;
-		reward.pfx = new List<ParticleSystem> { CandyFlow("CandyPFX", r.transform, 1) };
+		reward.candyMultiplier = candyMultiplier;
+		reward.pfx = new List<ParticleSystem> { CandyFlow("CandyPFX", r.transform, candyMultiplier) };
 		reward.text = AdvLabel("Text", r.transform);
 		return r;
 	}

@@ -176,6 +176,25 @@ public class GameOverTests : GameTest
 		Assert.InRange(Minutes() - PlayerPrefs.GetFloat("lastGift", 0), 1434f, 1436f);
 	}
 
+	// Job 18: the gift's label shows it doubled; its button runs the advert, which opens the double reward
+	// (a tenth of the gift, 10 candy each) that pays what its label says.
+	[Fact]
+	public void DailyGiftDoubledByAdvert()
+	{
+		StartRun();
+		Die();
+		Host.Wait(2.5f);
+		Assert.True(Host.Press("Canvas/GameOverUI/DailyGiftButton"));
+		Host.Wait(2.5f);
+		const string Double = "Canvas/GameOverUI/GiftReward/DoubleGiftCountText";
+		Assert.Equal("50", Host.FindPath(Double).GetComponent<UnityEngine.UI.Text>().text);
+		int coins = UIManager.Coins;
+		Assert.True(Host.Press(Double + "/DoubleGiftButton"));
+		Host.Wait(2.5f);
+		Assert.Equal("+20", Host.FindPath(Double + "/DoubleGiftReward/Text").GetComponent<UnityEngine.UI.Text>().text);
+		Assert.Equal(coins + 20, UIManager.Coins);
+	}
+
 	// The stored total is locked during a run; session candy counts gains only; saved on each call.
 	// The gift shows when a day has passed since its stamp.
 	[Fact]
