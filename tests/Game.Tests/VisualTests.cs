@@ -17,7 +17,7 @@ public class VisualTests : GameTest
 
 	Player Run(string prefs = "")
 	{
-		Boot(dir => File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "shownIntro=1\ndoneTutorial=1\n" + prefs));
+		Boot(dir => { Prefs(dir); File.AppendAllText(Path.Combine(dir, "playerprefs.txt"), prefs); });
 		Assert.True(Host.Press("Canvas/StartUI/PlayButton"));
 		Host.Wait(1f);
 		return Player.mainPlayer;
