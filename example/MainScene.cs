@@ -348,9 +348,9 @@ public static class MainScene
 		rider.transform.SetParent(ride.transform, false);
 		rider.GetComponent<Player>().enabled = false;
 
-		// Distance markers on the course.
+		// Distance markers on the course (world x = distance + the run's referenceDistance, -6).
 		var marker = Obj("DistanceMarker", gameRoot.transform);
-		marker.transform.position = new Vector3(106f, 0f, -2f);
+		marker.transform.position = new Vector3(94f, 0f, -2f);
 		marker.AddComponent<DistanceMarker>().text = marker.AddComponent<TextMesh>();
 		marker.GetComponent<TextMesh>().text = "100<size=26>m</size>";
 		var best = Obj("BestDistanceMarker", gameRoot.transform).AddComponent<BestDistanceMarker>();

@@ -19,7 +19,7 @@ public class BestDistanceMarker : MonoBehaviour
             Destroy (gameObject);
         }
         else if (score > 0)
-            transform.position = new Vector3(score - UIManager.main.referenceDistance, transform.position.y, transform.position.z);
+            transform.position = new Vector3(score + UIManager.main.referenceDistance, transform.position.y, transform.position.z);
     }
     
     void OnTriggerEnter (Collider collision)

@@ -15,7 +15,7 @@ public class BouncyBall : MonoBehaviour {
         {
             // Target is the ball position shifted by the rider's pivot offset, so the pivot, not
             // the root, ends up over the ball.
-            Vector3 pos = transform.position + (rider.pivotNode.transform.position - rider.transform.position);
+            Vector3 pos = transform.position - (rider.pivotNode.transform.position - rider.transform.position);
 
             rider.transform.position = Vector3.MoveTowards(rider.transform.position, pos, Time.deltaTime * 9.5f);
 
@@ -121,7 +121,7 @@ public class BouncyBall : MonoBehaviour {
         
         if (rider)
         {
-            rider.transform.parent = null;
+            transform.parent = null;
             rider.transform.localScale = Vector3.one;
             if (rider != null)
                 rider.GetComponent<Player>().enabled = true;

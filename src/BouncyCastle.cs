@@ -214,9 +214,8 @@ public class BouncyCastle : MonoBehaviour {
             // more.
             if(BounceObject.all.Count == 0) {
                 if(deflationAmt < 1f) {
-                    // Uses unscaled time inside FixedUpdate, so the rate depends on the physics
-                    // step count.
-                    deflationAmt = Mathf.MoveTowards(deflationAmt, 0f, Time.unscaledDeltaTime * 0.04f);
+                    // 0.04 per second of game time, one fixed step at a time.
+                    deflationAmt = Mathf.MoveTowards(deflationAmt, 0f, Time.fixedDeltaTime * 0.04f);
                     UIManager.UpdateInflation();
                 }
             }

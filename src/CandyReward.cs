@@ -72,6 +72,7 @@ public class CandyReward : MonoBehaviour
 		// Integer division. The last system emits whatever is left, e.g. 10 over 3 systems gives
 		// 3, 3, 4.
 		int candyPerRibbon = totalCandy/pfx.Count;
+		int candyLeft = totalCandy;
 
 		if( text )
 		{
@@ -94,14 +95,14 @@ public class CandyReward : MonoBehaviour
 		{
 			if( i == pfx.Count-1 )
 			{
-				pfx[i].Emit( totalCandy );
+				pfx[i].Emit( candyLeft );
 			}
 			else
 			{
 				pfx[i].Emit( candyPerRibbon );
 			}
 			
-			totalCandy -= candyPerRibbon;
+			candyLeft -= candyPerRibbon;
 		}
 	}
 	

@@ -88,7 +88,7 @@ public class CastleMaster : MonoBehaviour {
 				anim.CrossFade("Shock", 0.2f);
 
 				CinematicCamera camera = Camera.main.GetComponent<CinematicCamera>();
-				camera.Shake(0.4f, 9, .1f, 1f);
+				camera.Shake(cameraShakeDuration, cameraShakeIntensity, .1f, 1f);
 				camera.target.position += new Vector3(0, 0, cameraShakeOffset);
 			}
 			
@@ -153,7 +153,7 @@ public class CastleMaster : MonoBehaviour {
 					foreach(GameObject o in chaseObjects) {
 						o.SetActive(true);
 					}
-					faceAnimation.GetComponent<Face>().stateChangeEnabled = true;
+					if (faceAnimation) faceAnimation.GetComponent<Face>().stateChangeEnabled = true;
 					anim.CrossFade("RunningLookForwardNet", 0.4f);
 
 					chasedPlayer = Player.mainPlayer;

@@ -57,7 +57,7 @@ public class CharacterSelection : MonoBehaviour {
 
 	public static Player SelectedCharacter {
 		get {
-			if (charID > 0 && charID < UIManager.PlayerChars.Count) {
+			if (charID >= 0 && charID < UIManager.PlayerChars.Count) {
 				return UIManager.PlayerChars [charID].prefab.GetComponent<Player> ();
 			}
 			return null;

@@ -29,6 +29,7 @@ public class CinematicCamera : MonoBehaviour {
 
     public void Shake(float duration=0.5f, float intensity=10f, float shakeDelay=0.1f, float rotation=1f, Vector3 translation = new Vector3()) {
         shakeIntensity = intensity;
+        this.shakeDelay = shakeDelay;
         shaking = duration;
         shakeDuration = duration;
         shakeTranslation = translation;

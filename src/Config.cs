@@ -2,6 +2,7 @@ using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 
 public class Config
@@ -52,7 +53,7 @@ public class Config
 
 		public float AsFloat()
 		{
-			return float.Parse( value );
+			return float.Parse( value, CultureInfo.InvariantCulture );
 		}
 
 		public Vector3 AsVector3()
@@ -60,7 +61,7 @@ public class Config
 			return StringToVector3 ( value );
 		}
 
-        public Vector3 AsVector4()
+        public Vector4 AsVector4()
         {
             return StringToVector4(value);
         }
@@ -109,7 +110,7 @@ public class Config
 
 		if( !configValues.ContainsKey(valueName) )
 		{
-			configValues[valueName] = new ConfigParam( valueName, defaultValue.ToString() );
+			configValues[valueName] = new ConfigParam( valueName, Convert.ToString( defaultValue, CultureInfo.InvariantCulture ) );
 		}
 
 		return configValues[valueName];
@@ -119,9 +120,9 @@ public class Config
 	{
         rString = rString.Trim(new char[] { '\'', '"', '(', ')' });
 		string[] temp = rString.Split(',');
-		float x = float.Parse(temp[0].Trim());
-		float y = float.Parse(temp[1].Trim());
-		float z = float.Parse(temp[2].Trim());
+		float x = float.Parse(temp[0].Trim(), CultureInfo.InvariantCulture);
+		float y = float.Parse(temp[1].Trim(), CultureInfo.InvariantCulture);
+		float z = float.Parse(temp[2].Trim(), CultureInfo.InvariantCulture);
 		Vector3 rValue = new Vector3(x, y, z);
 		return rValue;
 	}
@@ -130,10 +131,10 @@ public class Config
     {
         rString = rString.Trim(new char[] { '\'', '"', '(', ')' });
         string[] temp = rString.Split(',');
-        float x = float.Parse(temp[0].Trim());
-        float y = float.Parse(temp[1].Trim());
-        float z = float.Parse(temp[2].Trim());
-        float w = float.Parse(temp[3].Trim());
+        float x = float.Parse(temp[0].Trim(), CultureInfo.InvariantCulture);
+        float y = float.Parse(temp[1].Trim(), CultureInfo.InvariantCulture);
+        float z = float.Parse(temp[2].Trim(), CultureInfo.InvariantCulture);
+        float w = float.Parse(temp[3].Trim(), CultureInfo.InvariantCulture);
         Vector4 rValue = new Vector4(x, y, z, w);
         return rValue;
     }
@@ -142,10 +143,10 @@ public class Config
     {
         rString = rString.Trim(new char[] { '\'', '"', '(', ')' });
         string[] temp = rString.Split(',');
-        float x = float.Parse(temp[0].Trim());
-        float y = float.Parse(temp[1].Trim());
-        float z = float.Parse(temp[2].Trim());
-        float w = float.Parse(temp[3].Trim());
+        float x = float.Parse(temp[0].Trim(), CultureInfo.InvariantCulture);
+        float y = float.Parse(temp[1].Trim(), CultureInfo.InvariantCulture);
+        float z = float.Parse(temp[2].Trim(), CultureInfo.InvariantCulture);
+        float w = float.Parse(temp[3].Trim(), CultureInfo.InvariantCulture);
         Quaternion rValue = new Quaternion(x, y, z, w);
         return rValue;
     }
@@ -161,16 +162,16 @@ public class Config
 		if( temp.Length > 1 )
 		{
 			if( temp.Length>0)
-				color.r = float.Parse (temp[0].Trim());
+				color.r = float.Parse (temp[0].Trim(), CultureInfo.InvariantCulture);
 			
 			if( temp.Length>1)
-				color.g = float.Parse (temp[1].Trim());
+				color.g = float.Parse (temp[1].Trim(), CultureInfo.InvariantCulture);
 			
 			if( temp.Length>2)
-				color.b = float.Parse (temp[2].Trim());
+				color.b = float.Parse (temp[2].Trim(), CultureInfo.InvariantCulture);
 
 			if( temp.Length>3)
-				color.a = float.Parse (temp[3].Trim());
+				color.a = float.Parse (temp[3].Trim(), CultureInfo.InvariantCulture);
 		}
 		else
 		{
@@ -189,10 +190,10 @@ public class Config
 		rString = rString.Replace ("height", "");
 		rString = rString.Trim(new char[] {'\'', '"', '(', ')'});
         string[] temp = rString.Split(',');
-		float x = float.Parse(temp[0].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}));
-		float y = float.Parse(temp[1].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}));
-		float z = float.Parse(temp[2].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}));
-		float w = float.Parse(temp[3].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}));
+		float x = float.Parse(temp[0].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}), CultureInfo.InvariantCulture);
+		float y = float.Parse(temp[1].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}), CultureInfo.InvariantCulture);
+		float z = float.Parse(temp[2].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}), CultureInfo.InvariantCulture);
+		float w = float.Parse(temp[3].Trim(new char[]{':', 'x', 'y', 'w', 'h', ' '}), CultureInfo.InvariantCulture);
 		return new Rect(x, y, z, w);
 	}
 
@@ -296,6 +297,9 @@ public class Config
 					newFileText += "\r\n";
 				}
 			}
+
+			foreach( ConfigParam configParam in newParams.Values )
+				newFileText += configParam.ToString() + "\r\n";
 
 			StreamWriter writer;
 

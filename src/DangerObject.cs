@@ -493,6 +493,7 @@ public class DangerObject : MonoBehaviour {
             }
 
             bouncePosition[p] = col.transform.position;
+            bouncingPlayers[p] = bounceTime;
             bounceVelocity = p.actualVelocity;
 
             if(!dead)

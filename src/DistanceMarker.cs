@@ -16,19 +16,20 @@ public class DistanceMarker : MonoBehaviour {
                     Destroy(gameObject);
                 }
                 int nextPos = 100;
-                if(Player.mainPlayer.transform.position.x > 100f) {
-                    if(Player.mainPlayer.transform.position.x < 200f) {
+                float dist = Player.mainPlayer.transform.position.x - UIManager.main.referenceDistance;
+                if(dist > 100f) {
+                    if(dist < 200f) {
                         nextPos = 250;
                     }
                     else {
-                        // Example: at x = 730, the marker moves to (1 + 1) * 500 = 1000.
-                        nextPos = ((int)(Player.mainPlayer.transform.position.x / 500f) + 1) * 500;
+                        // Example: at 730 m, the marker moves to (1 + 1) * 500 = 1000.
+                        nextPos = ((int)(dist / 500f) + 1) * 500;
                     }
                 }
                 print("Moving distance marker to: " + nextPos);
                 text.text = nextPos + "<size=26>m</size>";
                 // Distances are offset by referenceDistance to get world x.
-                transform.position = new Vector3(nextPos - UIManager.main.referenceDistance, transform.position.y, transform.position.z);
+                transform.position = new Vector3(nextPos + UIManager.main.referenceDistance, transform.position.y, transform.position.z);
             }
         }
     }

@@ -68,7 +68,7 @@ public class GameOverScreen : MonoBehaviour {
 
         int count = 0;
 
-        if (UIManager.Coins > ShakerMaker.cost) {
+        if (UIManager.Coins >= ShakerMaker.cost) {
             foreach (GameObject g in goodieBagNodes) {
                 g.SetActive(true);
             }

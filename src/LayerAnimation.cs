@@ -24,14 +24,17 @@ public class LayerAnimation : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		// When the clip ends, the callback fires and then the object is destroyed, whatever
-		// destroyOnCompletion says.
+		// When the clip ends, the callback fires once and then the object is destroyed if
+		// destroyOnCompletion says so.
 		if (!anim.IsPlaying (animationName))
 		{
 			if(completionCallback != null )
 				completionCallback.Invoke();
 
-			Destroy (gameObject);
+			if (destroyOnCompletion)
+				Destroy (gameObject);
+			else
+				enabled = false;
 		}	
 	}
 }

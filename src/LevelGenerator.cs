@@ -91,9 +91,8 @@ public class LevelGenerator : MonoBehaviour
 	{
 		if (tiers[currentTier].count <= 0)
 		{
-			// Integer Random.Range excludes the max, so countMax is never picked unless it equals
-			// countMin.
-			tiers[currentTier].count = Random.Range(tiers[currentTier].countMin, tiers[currentTier].countMax);
+			// Integer Random.Range excludes the max, so 1 is added to let countMax be picked.
+			tiers[currentTier].count = Random.Range(tiers[currentTier].countMin, tiers[currentTier].countMax + 1);
 		}
 
 		int newSegment = lastID;

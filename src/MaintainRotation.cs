@@ -49,7 +49,7 @@ public class MaintainRotation : MonoBehaviour
 		{
 			transform.position = new Vector3( transform.position.x, height, transform.position.z );
 
-			if( scaleFactor>0 )
+			if( scaleFactor>0 && transform.parent )
 			{
 				// This is the distance below the parent. E.g. 2 units with factors of 0.1 scales
 				// by 1.2 and alpha by 0.8.

@@ -557,8 +557,8 @@ public class Player : MonoBehaviour
 				Face f= p.GetComponentInChildren<Face>();
 				if (f)
 					f.Die();
-				if (trail != null)
-					trail.gameObject.AddComponent<DisableTrailOnStop>();
+				if (p.trail != null)
+					p.trail.gameObject.AddComponent<DisableTrailOnStop>();
 				
 			}
 			p.dead = true;
@@ -1948,6 +1948,8 @@ public class Player : MonoBehaviour
 			// Wall push ramps with height, from 0 at y=0.1 up to 1.1 at y=5.1 and above. It is
 			// then multiplied by how far the player is past the inner 0.5 margin.
 			float amt= 1.1f * Mathf.Clamp(transform.position.y - 0.1f, 0,5)/5;
+			wallSprining= true;
+			wallSpringTime= 0;
 			 
 			if (transform.position.x < BouncyCastle.main.widthLimit.x + 0.5f)
 			{

@@ -133,7 +133,7 @@ public class Player2 : MonoBehaviour {
 
 			float t1 = springTime / springDuration;
 			float t2 = springAmt * Mathf.Sin(t1 * Mathf.PI * 2) / (t1 * 5 + 1);
-			t2 *= Mathf.Abs (velocity.y) * t2 / 3;
+			t2 *= Mathf.Abs (velocity.y) * Mathf.Abs (t2) / 3;
 
 			foreach (var n in bounceNodes) 
 			{

@@ -16,7 +16,7 @@ public class Projectile : MonoBehaviour
 
     void FixedUpdate()
     {
-        transform.position += velocity * speed * Time.fixedDeltaTime;
+        transform.position += velocity * Time.fixedDeltaTime;
         velocity.y -= gravity * Time.fixedDeltaTime;
     }
 

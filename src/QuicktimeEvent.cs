@@ -135,6 +135,7 @@ public class QuicktimeEvent : MonoBehaviour
         {
             active = false;
 
+            Destroy(cam.target.gameObject);
             cam.target = oldCameraTarget;
 
 			foreach(var r in GetComponentsInChildren<Renderer>())
@@ -202,7 +203,7 @@ public class QuicktimeEvent : MonoBehaviour
 
 			if (mainPlayer != null && !mainPlayer.dead)
 			{
-				if(animationList.Count > 0)
+				if(animationList.Exists(a => mainPlayer.anim[a] != null))
 				{
 					foreach(var a in animationList.ToArray())
 					{

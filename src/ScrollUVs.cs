@@ -15,7 +15,7 @@ public class ScrollUVs : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		r = GetComponent<Renderer>();
-		uvPos = r.material.mainTextureOffset;
+		uvPos = (useSharedMaterial ? r.sharedMaterial : r.material).mainTextureOffset;
 	}
 	
 	void FixedUpdate () {

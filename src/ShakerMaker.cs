@@ -42,8 +42,8 @@ class ShakerMaker : MonoBehaviour
 
 	public void Feed()
 	{
-		// Needs strictly more coins than cost, while the again button is shown at cost or above.
-		if (UIManager.Coins > cost)
+		// Needs at least cost coins, as the again button is shown at cost or above.
+		if (UIManager.Coins >= cost)
 		{
 			shakerMakerAnim.Play("FeedCandy");
 			if(!candyPFX.gameObject.activeSelf){
@@ -75,6 +75,7 @@ class ShakerMaker : MonoBehaviour
         yield return 0;
 
         byte[] bytes = texture.EncodeToPNG();
+        Destroy(texture);
 
         string path = Path.Combine(Application.persistentDataPath,
                                     "screenshot.jpg");

@@ -3,8 +3,8 @@ using System;
 
 public class Share {
 
-	#if UNITY_ANDROID
 	public static void ShareImage(string subject, string title, string body, string path){
+		#if UNITY_ANDROID
 		Logger.Log("Shared 1");
 		try {
 			AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
@@ -26,8 +26,8 @@ public class Share {
 			Logger.Log(e.ToString());
 		}
 		Logger.Log("Shared 2");
+		#endif
 	}
-	#endif
 
 
 }

@@ -114,8 +114,6 @@ class Shockwave : MonoBehaviour {
 								player.BouncePlayer(player, 1f, true, 1);
 							}
 						}
-
-						lastPos = transform.position;
 					} else {
 						// Lunges only at a player within jumpRadius, ahead of the motion, and
 						// within 65 degrees of the velocity direction.
@@ -134,15 +132,17 @@ class Shockwave : MonoBehaviour {
 								tacklePlayer = jumpTarget;
 								tacklePlayer.transform.parent = tackleNode;
 								jumpTarget = null;
-								// A tackle ends the round, and the huge chargeFrequency keeps any
-								// further charge from starting.
-								UIManager.GameOver("Charged");
+								// Tackling the player ends the round, and the huge chargeFrequency
+								// keeps any further charge from starting.
+								if(tacklePlayer.isPlayer)
+									UIManager.GameOver("Charged");
 								chargeFrequency = 999999f;
 							}
 						}
 					}
 				
 			}
+			lastPos = transform.position;
 		} else {
 			if(glow) {
 				// Glow builds with the charge wait; past 90 percent the cosine makes it flash

@@ -18,7 +18,7 @@ public class TranslationTarget : MonoBehaviour {
 	public bool unParent = false;
 
 	private Quaternion addedRotation;
-	private Vector3 lastCameraPos = Vector3.zero;
+	private Vector3? lastCameraPos;
 	public float destructionDistance = 0.0f;
 	public GameManager.AudioID initialAudio;
 	private float age;
@@ -67,12 +67,11 @@ public class TranslationTarget : MonoBehaviour {
 				finalBlendSpeed = dt*blendSpeed;
 			}
 			if (addCameraMovement){
-				// A zero x means no camera position is stored yet, so the first frame adds no
-				// jump.
-				if (lastCameraPos.x != 0){
+				// No camera position is stored yet on the first frame, so it adds no jump.
+				if (lastCameraPos != null){
 					// Adds the camera's movement so the object keeps its place on screen as the
 					// camera moves.
-					transform.position += Camera.main.transform.position - lastCameraPos;
+					transform.position += Camera.main.transform.position - lastCameraPos.Value;
 				}
 				lastCameraPos = Camera.main.transform.position;
 			}

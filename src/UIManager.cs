@@ -693,8 +693,8 @@ public class UIManager : MonoBehaviour {
 			// pose carries over.
 			MapTransforms( p0.pivotNode.transform.GetChild(0), p1.pivotNode.transform.GetChild(0) );
 
-			// The active castle is taken from the new character's environment prefab.
-			BouncyCastle.main = playerChars[charID].environment.GetComponentInChildren<BouncyCastle>();
+			// The active castle is the scene's castle, not the one in the new character's environment prefab.
+			BouncyCastle.main = enviroNode.GetComponentInChildren<BouncyCastle>();
 			
 			Destroy( p0.gameObject );
 		}

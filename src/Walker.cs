@@ -33,7 +33,7 @@ public class Walker : MonoBehaviour {
 
 		if (pivotNode == null) pivotNode = transform;
 
-		// Up to ten tries at a target; taken is never set, so the first try is always used.
+		// Up to ten tries at a target that no character stands within 1 unit of.
 		for (int i=0; i<10; i++){
 			GenerateTargetPos();
 			// Keeps at least 1 unit from the last walker's target.
@@ -43,7 +43,7 @@ public class Walker : MonoBehaviour {
 			bool taken = false;
 			foreach(Player player in Player.all){
 				if (Mathf.Abs(player.transform.position.x - targetPos.x) < 1){
-					continue;
+					taken = true;
 				}
 			}
 			if (!taken){

@@ -51,7 +51,7 @@ public class WaveSpawner : MonoBehaviour
 			// reseeds the shared UnityEngine.Random state for later draws.
 			UnityEngine.Random.InitState (id);
 
-			int type = UnityEngine.Random.Range (0, 1);
+			int type = UnityEngine.Random.Range (0, 2);
 
 			int count = 1;
 			int dir = 0;
@@ -63,7 +63,7 @@ public class WaveSpawner : MonoBehaviour
 				
 				// The integer Range excludes its maximum, so this gives 2 to 4 objects.
 				count = UnityEngine.Random.Range (2, 5);
-				dir = UnityEngine.Random.Range (0, 1);
+				dir = UnityEngine.Random.Range (0, 2);
 
 				for (int i = 0; i < count; i++) 
 				{
@@ -99,7 +99,7 @@ public class WaveSpawner : MonoBehaviour
 			case 1:
 
 				count = UnityEngine.Random.Range (2, 4);
-				dir = UnityEngine.Random.Range (0, 1);
+				dir = UnityEngine.Random.Range (0, 2);
 
 				for (int i = 0; i < count * 2; i++) 
 				{

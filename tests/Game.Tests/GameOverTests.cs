@@ -265,21 +265,27 @@ public class GameOverTests : GameTest
 		CharacterSelection.charID = 0;
 	}
 
-	// Feeding needs more than the cost; a character won again is a duplicate that gives candy instead.
+	// Feeding needs the cost, and the game-over screen shows the bag ready from the cost on; a character won
+	// again is a duplicate that gives candy instead.
 	[Fact]
 	public void GoodieBagFeedCostAndDuplicate()
 	{
 		StartRun("numCoins=500", "character_Ninja=1");
-		OpenBag();
+		Die();
+		Assert.NotNull(Host.FindPath("Canvas/GameOverUI/GoodieBagReady"));
+		Host.Wait(0.5f);
+		Assert.True(Host.Press("Canvas/GameOverUI/GoodieBagButton"));
+		Host.Wait(0.2f);
+		UIManager.AddCoin(-1);
 		Assert.True(Host.Press(Bag + "FeedButton"));
 		Host.Wait(1f);
 		Assert.Null(Host.FindPath(Bag + "Pinata"));
-		Assert.Equal(500, UIManager.Coins);
-		UIManager.AddCoin(100);
+		Assert.Equal(499, UIManager.Coins);
+		UIManager.AddCoin(1);
 		WinPrize();
 		Assert.Equal("You got Ninja again!", Host.FindPath(Bag + "UnlockText").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.Equal(2, PlayerPrefs.GetInt("character_Ninja", 0));
 		Host.Wait(3f);
-		Assert.InRange(UIManager.Coins, 100 + 20, 100 + 40);
+		Assert.InRange(UIManager.Coins, 20, 40);
 	}
 }

@@ -165,9 +165,12 @@ public class HazardTests : GameTest
 		Host.Wait(0.2f);
 		Assert.False(p.dead);
 		WaitUntil(() => p.transform.position.y < 0.1f);
+		// A kid on the floor in the same sweep is bounced too.
+		var kid = ((GameObject)UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(p.transform.position.x + 0.5f, 0f, -3.5f), Quaternion.identity)).GetComponent<Player>();
 		Spawn("Shockwave1", p.transform.position - new Vector3(0.2f, p.transform.position.y, 0f));
 		Host.Wait(0.05f);
 		Assert.True(p.dead && UIManager.isGameOver);
+		Assert.True(kid.dead);
 	}
 
 	[Fact]
@@ -181,6 +184,12 @@ public class HazardTests : GameTest
 		UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x + 3.5f, 0f, -3.5f), Quaternion.identity);
 		Host.Wait(0.1f);
 		Assert.True(wave.transform.position.y > 0f);
+		Assert.False(p.dead || UIManager.isGameOver);
+		// A kid it reaches far ahead is tackled, and the run goes on.
+		var kid = ((GameObject)UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x + 15f, 0f, -3.5f), Quaternion.identity)).GetComponent<Player>();
+		Spawn("Shockwave0", kid.transform.position + new Vector3(0.8f, 0f, 0f));
+		Host.Frame();
+		Assert.True(kid.dead);
 		Assert.False(p.dead || UIManager.isGameOver);
 
 		WaitUntil(() => p.transform.position.y < 0.1f);

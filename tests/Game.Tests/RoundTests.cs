@@ -47,6 +47,9 @@ public class RoundTests : GameTest
 		for (int i = 0; i < 60 * 60 && GameObject.Find("RoundReward(Clone)") == null; i++) { candy = UIManager.main.sessionCoins; Host.Frame(); }
 		Host.Wait(3f);
 		Assert.True(UIManager.main.sessionCoins > candy);
+		// Generated waves come from the right-hand tubes too.
+		var tubes = Enumerable.Range(1, 20).SelectMany(id => new WaveSpawner.Wave(id).objects).Select(o => o.spawnlocation);
+		Assert.Contains(tubes, t => t == WaveSpawner.SpawnLocation.TopRight || t == WaveSpawner.SpawnLocation.BottomRight);
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using GooglePlayGames;
@@ -210,9 +211,10 @@ public class RunTests : GameTest
 		Assert.True(Shown(distance) > first);
 		Assert.NotNull(level.currentSegments[0].GetComponentInChildren<Player>());
 		var best = FindActive<BestDistanceMarker>();
-		Assert.Equal(56f, best.transform.position.x);
+		// Markers stand where the distance shown reaches their value: world x = distance + referenceDistance (-6).
+		Assert.Equal(44f, best.transform.position.x);
 		WaitUntil(() => p.transform.position.y > 1f);
-		p.SetPosition(new Vector3(55.8f, p.transform.position.y, -3.5f));
+		p.SetPosition(new Vector3(43.8f, p.transform.position.y, -3.5f));
 		Host.Wait(0.1f);
 		Assert.True(best.passEffect.activeSelf);
 		var gpgs = PlayGamesPlatform.Instance;
@@ -227,7 +229,7 @@ public class RunTests : GameTest
 		Assert.InRange(Shown(distance), 306, 310);
 		Assert.All(level.currentSegments, s => Assert.True(s.bounds.max.x + 20f > p.transform.position.x));
 		Assert.True(level.currentSegments.Last().bounds.max.x > p.transform.position.x + 25f);
-		Assert.Equal(506f, FindActive<DistanceMarker>().transform.position.x);
+		Assert.Equal(494f, FindActive<DistanceMarker>().transform.position.x);
 		Assert.Contains(SocialManager.achievement_reach_250m, gpgs.unlockedAchievements);
 		Assert.DoesNotContain(SocialManager.achievement_reach_500m, gpgs.unlockedAchievements);
 	}
@@ -263,18 +265,26 @@ public class RunTests : GameTest
 	[Fact]
 	public void ConfigSetsMixerKeepsDefaultsSavesAndReloadsOnItsHotkey()
 	{
-		Launch("shownIntro=1\n", "# levels\naudio.mixer.SFX=-9\n  # x=1\nhotkeyReloadConfig=Space\nspeed = 2=3\n");
+		// On a device whose numbers take a decimal comma, config.txt's decimal points still read as such.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator = ".";
+		Launch("shownIntro=1\n", "# levels\naudio.mixer.SFX=-9.5\n  # x=1\nhotkeyReloadConfig=Space\nspeed = 2=3\n");
 		float sfx;
 		GameManager.main.mainAudioMixer.GetFloat("SFX", out sfx);
-		Assert.Equal(-9f, sfx);
+		Assert.Equal(-9.5f, sfx);
+		Assert.Equal(new Vector4(1f, 2f, 3f, 4.5f), Config.GetConfigValue("tint", "1,2,3,4.5").AsVector4());
+		CultureInfo.CurrentCulture = culture;
 		Assert.False(Config.configValues.ContainsKey("# x") || Config.configValues.ContainsKey("# levels"));
 		Assert.Equal("2=3", Config.GetConfigValue("speed", 1).AsString());
 		Assert.Equal(7, Config.GetConfigValue("lives", 7).AsInt());
+		Assert.Equal("", Config.GetConfigValue("absent").AsString());
 		Config.configValues["audio.mixer.SFX"].value = "-3";
 		Config.SaveConfig();
 		string saved = File.ReadAllText(Path.Combine(dataDir, "config.txt"));
 		Assert.Contains("# levels\r\naudio.mixer.SFX=-3\r\n", saved);
-		Assert.DoesNotContain("lives", saved);
+		Assert.Contains("\r\nlives=7\r\n", saved);
 		File.WriteAllText(Path.Combine(dataDir, "config.txt"), "audio.mixer.SFX=-5\nhotkeyReloadConfig=Space\n");
 		Host.Key(KeyCode.R);
 		Assert.Equal(-3f, Config.GetConfigValue("audio.mixer.SFX").AsFloat());

@@ -27,12 +27,18 @@ public class TutorialQuestTests : GameTest
 	}
 
 	// Plays on until the tutorial reaches the state, slamming 6 units ahead at each fall from
-	// the top of a bounce (not past stopTapsAtX).
+	// the top of a bounce (not past stopTapsAtX) and tapping a boss it bounced on until it is beaten.
 	static void PlayTo(int state, float stopTapsAtX = float.MaxValue)
 	{
 		for (int i = 0; i < 60 * 60 && Tutorial.State < state; i++)
 		{
-			if (P != null && P.transform.position.y > 3.2f && !P.slamming && P.velocity.y < 0 && Time.timeScale > 0 && P.transform.position.x < stopTapsAtX)
+			var boss = QuicktimeEvent.all.Find(q => q.enabled && q.active && q.hp > 0);
+			if (boss != null && i % 10 == 0)
+			{
+				var vp = Camera.main.WorldToViewportPoint(boss.transform.position + Vector3.up);
+				Host.Tap(vp.x * Screen.width, vp.y * Screen.height);
+			}
+			else if (P != null && P.transform.position.y > 3.2f && !P.slamming && P.velocity.y < 0 && Time.timeScale > 0 && P.transform.position.x < stopTapsAtX)
 				TapAt(P.transform.position.x + 6);
 			else
 				Host.Frame();

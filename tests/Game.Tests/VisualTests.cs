@@ -60,6 +60,8 @@ public class VisualTests : GameTest
 		Assert.True(Quaternion.Angle(cam.transform.rotation, cam.target.rotation) > 0.1f);
 		Host.Wait(1.5f);
 		Assert.True(Quaternion.Angle(cam.transform.rotation, cam.target.rotation) < 0.1f);
+		// The first character's kids wear its kid attachment too.
+		Assert.NotNull(WalkOnKid().headNode.GetComponentInChildren<HelmetEffect>());
 	}
 
 	[Fact]
