@@ -114,7 +114,7 @@ class Shockwave : MonoBehaviour {
 								player.BouncePlayer(player, 1f, true, 1);
 							}
 						}
-					} else {
+					} else if(tacklePlayer == null) {
 						// Lunges only at a player within jumpRadius, ahead of the motion, and
 						// within 65 degrees of the velocity direction.
 						if(Vector3.Distance(transform.position, player.transform.position) < jumpRadius && Vector3.Dot(velocity, transform.position - player.transform.position) < 0 && Vector3.Angle(-velocity, transform.position - player.transform.position) < 65f) {

@@ -197,6 +197,11 @@ public class HazardTests : GameTest
 		Host.Frame();
 		Assert.True(p.dead && UIManager.isGameOver);
 		Assert.Equal(wave.transform.Find("TackleNode"), p.transform.parent);
+		// It tackles once: the game-over screen's Play returns to the menu.
+		Host.Wait(3f);
+		Assert.True(Host.Press("Canvas/GameOverUI/PlayButton"));
+		Host.Wait(1f);
+		Assert.StartsWith("screen: menu", Host.Show());
 	}
 
 	[Fact]
