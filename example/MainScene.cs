@@ -277,7 +277,7 @@ public static class MainScene
 		BuildVisualsPart(canvas);
 	}
 
-	// ---------- jobs 3-6, 26, 27: the run ----------
+	// ---------- the run ----------
 	static void BuildRunPart(GameObject gameRoot)
 	{
 		// The camera keeps its height and distance and follows the player along x.
@@ -363,7 +363,7 @@ public static class MainScene
 		trigger.size = new Vector3(0.5f, 20f, 2f);
 	}
 
-	// ---------- jobs 7, 10, 11, 13: danger blocks, hazards, balloons, deflation ----------
+	// ---------- danger blocks, hazards, balloons, deflation ----------
 	static void BuildHazardsPart(GameObject gameRoot)
 	{
 		// The player characters: the root on layer 11 (what a projectile hits) with the drag the
@@ -389,7 +389,7 @@ public static class MainScene
 		castle.widthLimit = new Vector2(-6f, 100000f);
 		castle.blockedWidthLimit = new Vector2(-100000f, 100000f);
 
-		// Job 7: a course piece holding a danger block (under a "Piece" the explosive swap replaces),
+		// A course piece holding a danger block (under a "Piece" the explosive swap replaces),
 		// the neighbour it knocks off and a fire, all in the player's lane; the explosive block a block
 		// may become past 80 m.
 		var explosive = Engine.Prefab("ExplosiveBlock");
@@ -430,7 +430,7 @@ public static class MainScene
 		var hazards = new LevelGenerator.LevelTier { countMin = 1000, countMax = 1000 };
 		hazards.segments.AddRange(new[] { level.tiers[0].segments[0], blocks });
 
-		// Job 10: charger, shockwaves (type 1 ground wave, type 0 lunging bull), missile, shooter, each
+		// Charger, shockwaves (type 1 ground wave, type 0 lunging bull), missile, shooter, each
 		// on a piece of the course in the player's lane.
 		var charger = Obj("Charger", Hazard(hazards, "ChargerSegment", 10f, 0f));
 		var ca = charger.AddComponent<ChargerAI>();
@@ -473,7 +473,7 @@ public static class MainScene
 		projectile.AddComponent<Projectile>();
 		shooter.AddComponent<Shooter>().projectile = projectile;
 
-		// Job 11: a balloon baby (popping its balloon sends the baby flying) and a balloon that
+		// A balloon baby (popping its balloon sends the baby flying) and a balloon that
 		// pops on touch, on a piece of the course; the reward segments (every 500 m) hold the same.
 		var balloons = Segment("BalloonSegment", 20f);
 		hazards.segments.Add(balloons);
@@ -506,7 +506,7 @@ public static class MainScene
 		at.destroyOnTrigger = true;
 		at.destructionEffect = Effect("BalloonPop");
 
-		// Job 13: a leak in the castle, mended by touching it (its SideSlamTarget calls
+		// A leak in the castle, mended by touching it (its SideSlamTarget calls
 		// OnPlayerBounce), and a kid holding a leak, still until touched, who then bounces off.
 		// They deflate the castle from when their piece is laid, slowly enough for the player to come.
 		var leaks = Segment("LeakSegment", 20f);
@@ -554,7 +554,7 @@ public static class MainScene
 		return g.AddComponent<DangerObject>();
 	}
 
-	// ---------- jobs 8, 9, 12: rounds, spawners and walkers, boss ----------
+	// ---------- rounds, spawners and walkers, boss ----------
 	static void BuildRoundsPart(GameObject gameRoot, GameManager gm)
 	{
 		// The castle keeper at the menu with its queue of kids; it chases the player once a run starts.
@@ -691,7 +691,7 @@ public static class MainScene
 		return cm;
 	}
 
-	// ---------- jobs 14, 15: tutorial and quests ----------
+	// ---------- tutorial and quests ----------
 	static void BuildTutorialAndQuestsPart(GameObject gameRoot)
 	{
 		var canvas = ui.transform;
@@ -743,7 +743,7 @@ public static class MainScene
 		trigger.AddComponent<TutorialTrigger>().state = state;
 	}
 
-	// ---------- jobs 16-19: game over, continue, candy, goodie bag ----------
+	// ---------- game over, continue, candy, goodie bag ----------
 	static void BuildGameOverPart(Transform canvas)
 	{
 		// Game-over screen: goodie-bag slide-in, daily gift, double-candy offer, quest bonus, challenge timer, candy rain.
@@ -879,7 +879,7 @@ public static class MainScene
 		return r;
 	}
 
-	// ---------- jobs 1, 2, 20-25: boot, first launch, characters, settings, language, replays, social, pause ----------
+	// ---------- boot, first launch, characters, settings, language, replays, social, pause ----------
 	static void BuildMenusPart(Transform canvas)
 	{
 		// Character select: its buttons and toggles, the buy button on the price, a locked hat (Ninja's own).
@@ -958,7 +958,7 @@ public static class MainScene
 		button.AddComponent<BackButton>();
 	}
 
-	// ---------- job 28: visual behaviours and helpers ----------
+	// ---------- visual behaviours and helpers ----------
 	static void BuildVisualsPart(Transform canvas)
 	{
 		// Each player character's face: a quad on the head showing one cell of a 4x4 face sheet, with the

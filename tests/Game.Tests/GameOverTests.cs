@@ -11,7 +11,7 @@ using Assets.SimpleAndroidNotifications;
 using GooglePlayGames;
 using Xunit;
 
-// Jobs 16-19: game over, continue, candy, goodie bag.
+// Game over, continue, candy, goodie bag.
 public class GameOverTests : GameTest
 {
 	const string Bag = "Main Camera/GoodieBagNode/GoodieBag(Clone)/";
@@ -39,7 +39,7 @@ public class GameOverTests : GameTest
 
 	static int Steps(string id) { return PlayGamesPlatform.Instance.achievementSteps.TryGetValue(id, out int n) ? n : 0; }
 
-	// Job 16, as a player gets there: a run ended by the course with the continue offer declined; final score,
+	// As a player gets there: a run ended by the course with the continue offer declined; final score,
 	// best, leaderboard, game-over screen, play again and the menu's best.
 	[Fact]
 	public void GameOverShowsScoreAndPlayAgainReloads()
@@ -101,7 +101,7 @@ public class GameOverTests : GameTest
 		Assert.NotSame(ui, UIManager.main);
 	}
 
-	// Job 17: the continue screen opens on death; a watched ad revives, a skipped one does not; continue is
+	// The continue screen opens on death; a watched ad revives, a skipped one does not; continue is
 	// offered once a run.
 	[Fact]
 	public void ContinueByAdRevivesOncePerRun()
@@ -156,7 +156,7 @@ public class GameOverTests : GameTest
 		Assert.True(UIManager.main.gameOverUI.activeSelf);
 	}
 
-	// Job 18: session candy rains into the counter at game over; the first daily gift gives 25.
+	// Session candy rains into the counter at game over; the first daily gift gives 25.
 	[Fact]
 	public void CandyRainAndDailyGift()
 	{
@@ -176,7 +176,7 @@ public class GameOverTests : GameTest
 		Assert.InRange(Minutes() - PlayerPrefs.GetFloat("lastGift", 0), 1434f, 1436f);
 	}
 
-	// Job 18: the gift's label shows it doubled; its button runs the advert, which opens the double reward
+	// The gift's label shows it doubled; its button runs the advert, which opens the double reward
 	// (a tenth of the gift, 10 candy each) that pays what its label says.
 	[Fact]
 	public void DailyGiftDoubledByAdvert()
@@ -234,7 +234,7 @@ public class GameOverTests : GameTest
 		Host.Wait(0.5f);
 	}
 
-	// Job 19: feed, pinata, a new character unlocked, share the screenshot, select it.
+	// Feed, pinata, a new character unlocked, share the screenshot, select it.
 	[Fact]
 	public void GoodieBagUnlocksSharesAndSelects()
 	{

@@ -6,7 +6,7 @@ using UnityEngine.Analytics;
 using GooglePlayGames;
 using Xunit;
 
-// Jobs 7, 10, 11, 13: danger blocks, hazard AIs, balloons and props, deflation by leaks. The hazards
+// Danger blocks, hazard AIs, balloons and props, deflation by leaks. The hazards
 // are the pieces of the scene's course segments (the level's tiers), put into a run where the test needs them.
 public class HazardTests : GameTest
 {

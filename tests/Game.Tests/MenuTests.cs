@@ -8,7 +8,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 1, 2, 20-25: boot and menu, first launch, characters & hats, settings, language, replays, social, pause.
+// Boot and menu, first launch, characters & hats, settings, language, replays, social, pause.
 public class MenuTests : GameTest
 {
 	const string Menu = "shownIntro=1\ndoneTutorial=1\n", CS = "Canvas/CharSelectUI/", SS = "Canvas/SettingsUI/";

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 8, 9, 12: rounds of waves, spawners and walkers, the boss fight.
+// Rounds of waves, spawners and walkers, the boss fight.
 public class RoundTests : GameTest
 {
 	// A returning player at the menu.
@@ -24,7 +24,7 @@ public class RoundTests : GameTest
 	static WaveSpawner Waves { get { return UIManager.main.gameRoot.GetComponentInChildren<WaveSpawner>(true); } }
 
 	[Fact]
-	public void Job8_WavesComeFromTheTubesAndRaiseTheRound()
+	public void WavesComeFromTheTubesAndRaiseTheRound()
 	{
 		Run();
 		Host.Wait(3f);
@@ -53,7 +53,7 @@ public class RoundTests : GameTest
 	}
 
 	[Fact]
-	public void Job9_TheKeeperWavesKidsOnThenChasesAndKidsWalkOn()
+	public void TheKeeperWavesKidsOnThenChasesAndKidsWalkOn()
 	{
 		Menu();
 		var queue = UIManager.main.castleMaster.kidQueue.spawnedObjects.Select(k => k.GetComponent<Walker>()).ToList();
@@ -78,7 +78,7 @@ public class RoundTests : GameTest
 	}
 
 	[Fact]
-	public void Job12_TheBossSpawnsAndQuicktimeTapsBeatIt()
+	public void TheBossSpawnsAndQuicktimeTapsBeatIt()
 	{
 		Run();
 		UIManager.ToggleBossStatus();

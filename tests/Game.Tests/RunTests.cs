@@ -6,7 +6,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// Jobs 3-6, 26, 27: a run from the main menu's Play button (intro and tutorial done).
+// A run from the main menu's Play button (intro and tutorial done).
 public class RunTests : GameTest
 {
 	static UIManager UI { get { return MainScene.ui; } }

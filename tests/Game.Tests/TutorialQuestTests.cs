@@ -4,7 +4,7 @@ using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 using Xunit;
 
-// Jobs 14 (tutorial) and 15 (quests), played in the example's scene.
+// The tutorial and quests, played in the example's scene.
 public class TutorialQuestTests : GameTest
 {
 	static Player P { get { return Player.mainPlayer; } }

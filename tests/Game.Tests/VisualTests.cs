@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static MainScene;
 
-// Job 28: the small visual behaviours and helpers, taken from the objects the scene puts them on.
+// The small visual behaviours and helpers, taken from the objects the scene puts them on.
 public class VisualTests : GameTest
 {
 	static void Near(Vector3 want, Vector3 got, float within = 0.01f) { Assert.True(Vector3.Distance(want, got) < within, got.ToString()); }
