@@ -600,7 +600,7 @@ public static class MainScene
 			Anim(tube, "PopIn", "PopOut", "Anim");
 			Particles("Steam", tube.transform);
 			waves.tubes.Add(tube);
-			var obj = (GameObject)UnityEngine.Object.Instantiate(bomb, standby);
+			var obj = UnityEngine.Object.Instantiate(bomb, standby);
 			obj.name = bomb.name;
 			obj.transform.position = new Vector3(ahead.position.x + 17f + pos.x, pos.y, pos.z);
 			waves.spawnObjects.Add(obj);

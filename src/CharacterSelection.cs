@@ -156,7 +156,7 @@ public class CharacterSelection : MonoBehaviour {
 				charObject = CharacterSelection.GenerateCharacter (i).transform;
 				Player p = charObject.GetComponent<Player> ();
 				if (shadow) {
-					GameObject go = (GameObject)Instantiate (shadow);
+					GameObject go = Instantiate (shadow);
 					go.transform.SetParent (charObject, false);
 					go.transform.position -= new Vector3 (0,.03f,0);
 				}
@@ -191,7 +191,7 @@ public class CharacterSelection : MonoBehaviour {
 			if (hats.Count <= i) {
 				Transform hatTransform = null;
 				if (UIManager.Accessories [i] != null) {
-					hatTransform = ((GameObject)GameObject.Instantiate (UIManager.Accessories [i])).transform;
+					hatTransform = GameObject.Instantiate (UIManager.Accessories [i]).transform;
 					hatTransform.transform.SetLayer (5);
 					hatTransform.parent = hatListNode;
 					hatTransform.localRotation = Quaternion.Euler (0, 180, 0);
@@ -210,7 +210,7 @@ public class CharacterSelection : MonoBehaviour {
 	public static GameObject GenerateCharacter(int i, Transform t = null, GameObject face = null){
 		UIManager.CharData c = UIManager.PlayerChars [i];
 		if (t == null) {
-			t = ((GameObject)Instantiate (c.prefab)).transform;
+			t = Instantiate (c.prefab).transform;
 		} 
 		Player p = t.GetComponent<Player> ();
 		p.EnableAnimation (true);
@@ -252,7 +252,7 @@ public class CharacterSelection : MonoBehaviour {
 			if (face != null) {
 				AttachHeadObject (p, face);
 			} else if (c.femaleFace != null && p.headNode != null) {
-				AttachHeadObject (p, (GameObject)Instantiate (c.femaleFace));
+				AttachHeadObject (p, Instantiate (c.femaleFace));
 			}
 		} else {
 			if (c.maleMesh != null) {
@@ -273,7 +273,7 @@ public class CharacterSelection : MonoBehaviour {
 			if (face != null) {
 				AttachHeadObject (p, face);
 			} else if (c.maleFace != null && p.headNode != null) {
-				AttachHeadObject (p, (GameObject)Instantiate (c.maleFace));
+				AttachHeadObject (p, Instantiate (c.maleFace));
 			}
 		}
 
@@ -282,11 +282,11 @@ public class CharacterSelection : MonoBehaviour {
 		if (!hatFound) {
 			if (charHats.ContainsKey (i) && charHats [i] >= -1) {
 				if (charHats [i] >= 0) {
-					AttachHeadObject (p, (GameObject)Instantiate (UIManager.Accessories [charHats [i]]));
+					AttachHeadObject (p, Instantiate (UIManager.Accessories [charHats [i]]));
 				}
 			} else {
 				if (UIManager.PlayerChars [i].hat > 0) {
-					AttachHeadObject (p, (GameObject)Instantiate (UIManager.Accessories [UIManager.PlayerChars [i].hat]));
+					AttachHeadObject (p, Instantiate (UIManager.Accessories [UIManager.PlayerChars [i].hat]));
 				}
 			}
 		}
@@ -347,7 +347,7 @@ public class CharacterSelection : MonoBehaviour {
 				// The shared hat instance is detached and a copy is put on the head. The original
 				// stays in the hat row for the next visit.
 				RemoveHeadObject (p, hats [charHats [charID]].gameObject);
-				AttachHeadObject (p, (GameObject)Instantiate (hats [charHats [charID]].gameObject));
+				AttachHeadObject (p, Instantiate (hats [charHats [charID]].gameObject));
 			}
 		}
 		// Leaving hat mode without saving only returns to the character row. In character mode,

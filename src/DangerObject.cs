@@ -475,7 +475,7 @@ public class DangerObject : MonoBehaviour {
             if (explosionEffect)
             {
                 Vector3 pos = collider.bounds.center;
-                GameObject eff = (GameObject)Instantiate(explosionEffect, pos, Quaternion.identity);
+                GameObject eff = Instantiate(explosionEffect, pos, Quaternion.identity);
 				
 				if( col.player.isPlayer )
 				{
@@ -614,10 +614,10 @@ public class DangerObject : MonoBehaviour {
         Vector3 lhs = vector2;
         if (magnitude > 1E-06f)
         {
-            lhs = (Vector3)(lhs / magnitude);
+            lhs = lhs / magnitude;
         }
         // Clamped so the projection stays on the segment; a near-zero segment returns lineStart.
         float num2 = Mathf.Clamp(Vector3.Dot(lhs, rhs), 0f, magnitude);
-        return (lineStart + ((Vector3)(lhs * num2)));
+        return lineStart + lhs * num2;
     }
 }

@@ -119,24 +119,24 @@ public class LevelGenerator : MonoBehaviour
 		{
 			if (generateBlank)
 			{
-				prefab = Instantiate(blankSegment) as GameObject;
+				prefab = Instantiate(blankSegment);
 
 				generateBlank = false;
 			}
 			else if (tutorialSegment1 != null)
 			{
-				prefab = Instantiate(tutorialSegment1.gameObject) as GameObject;
+				prefab = Instantiate(tutorialSegment1.gameObject);
 				tutorialSegment1 = null;
 			}
 			else
 			{
 				if (Tutorial.TutorialState == 0)
 				{
-					prefab = Instantiate(tutorialSegments[Random.Range(0, tutorialSegments.Count)].gameObject) as GameObject;
+					prefab = Instantiate(tutorialSegments[Random.Range(0, tutorialSegments.Count)].gameObject);
 				}
 				else
 				{
-					prefab = Instantiate(tutorialSegment2.gameObject) as GameObject;
+					prefab = Instantiate(tutorialSegment2.gameObject);
 					tutorialSegment2 = null;
 				}
 			}
@@ -147,11 +147,11 @@ public class LevelGenerator : MonoBehaviour
 
 			lastRewardDist += rewardInterval;
 
-			prefab = Instantiate(rewardSegments[Random.Range(0, rewardSegments.Count)].gameObject) as GameObject;
+			prefab = Instantiate(rewardSegments[Random.Range(0, rewardSegments.Count)].gameObject);
 		}
 		else
 		{
-			prefab = Instantiate(tiers[currentTier].segments[newSegment].gameObject) as GameObject;
+			prefab = Instantiate(tiers[currentTier].segments[newSegment].gameObject);
 
 			tiers[currentTier].count--;
 

@@ -87,7 +87,7 @@ public class ParticleTarget : MonoBehaviour
 			// like 14.
 			if( index > 10 )
 			{
-				index = 10 + Mathf.Sqrt( (float)index - 10) ;
+				index = 10 + Mathf.Sqrt( index - 10) ;
 			}
 			float incTime = incrementalAmt * index;
 			float curTime = m_Particles[i].startLifetime - m_Particles[i].remainingLifetime - incTime;

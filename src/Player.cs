@@ -286,7 +286,7 @@ public class Player : MonoBehaviour
 		{
 			if(playerChar.kidAttachmentChance>=1 || Random.Range(0.0f,1)<playerChar.kidAttachmentChance)
 			{
-				GameObject obj= Instantiate(playerChar.kidAttachment) as GameObject;
+				GameObject obj= Instantiate(playerChar.kidAttachment);
 				obj.transform.SetParent(transform,false);
 				if(obj.GetComponent<DeathEffect>())
 				{
@@ -613,7 +613,7 @@ public class Player : MonoBehaviour
 			
 			if (explosion && p.explosionEffect!=null)
 			{
-				GameObject obj= Instantiate(p.explosionEffect, p.pivotNode.position, Quaternion.identity) as GameObject;
+				GameObject obj= Instantiate(p.explosionEffect, p.pivotNode.position, Quaternion.identity);
 				obj.transform.parent= p.pivotNode;
 			}
 			
@@ -640,7 +640,7 @@ public class Player : MonoBehaviour
 				}
 				else
 				{
-					GameObject obj= Instantiate(p.killEffect, p.transform.position, p.transform.rotation) as GameObject;
+					GameObject obj= Instantiate(p.killEffect, p.transform.position, p.transform.rotation);
 					
 					if (p.attachKillEffect)
 						obj.transform.parent= p.transform;
@@ -692,7 +692,7 @@ public class Player : MonoBehaviour
 		{
 			if (UIManager.KillEffect!=null)
 			{
-				GameObject kill = Instantiate(UIManager.KillEffect, p.transform.position, p.transform.rotation) as GameObject;
+				GameObject kill = Instantiate(UIManager.KillEffect, p.transform.position, p.transform.rotation);
 
 				if (kill.GetComponent<DeathEffect>()) {
 					kill.GetComponent<DeathEffect>().Activate(p.transform);
@@ -847,7 +847,7 @@ public class Player : MonoBehaviour
 			Vector3 pos= transform.position;
 			pos.y= 0;
 			Quaternion rot= Quaternion.identity;
-			GameObject hit = Instantiate(slamHitEffects[0], pos, rot) as GameObject;
+			GameObject hit = Instantiate(slamHitEffects[0], pos, rot);
 			if (transform.position.x<0)
 			{
 				if (hit.GetComponentInChildren<ParticleSystem>())
@@ -902,7 +902,7 @@ public class Player : MonoBehaviour
 		
 		if (killEffect!=null)
 		{
-			GameObject obj= Instantiate(killEffect, pivotNode.position, Quaternion.identity) as GameObject;
+			GameObject obj= Instantiate(killEffect, pivotNode.position, Quaternion.identity);
 			DangerObject d= gameObject.GetComponentInChildren<DangerObject>();
 			if (d)
 			{

@@ -228,7 +228,7 @@ public class QuicktimeEvent : MonoBehaviour
 				}
 			}
 			
-		    var fx = (GameObject.Instantiate(hitEffect, transform.position + hitEffectOffset, transform.rotation) as GameObject);
+		    var fx = GameObject.Instantiate(hitEffect, transform.position + hitEffectOffset, transform.rotation);
 			if(gameObject.layer == 5)
 				fx.transform.SetLayer(5);
 			pfx.AddRange(fx.GetComponentsInChildren<ParticleSystem>());

@@ -71,7 +71,7 @@ class RandomObjectReward : MonoBehaviour
 				return;
 			}
 
-			var reward = GameObject.Instantiate(duplicateReward, transform.position, Quaternion.identity) as GameObject;
+			var reward = GameObject.Instantiate(duplicateReward, transform.position, Quaternion.identity);
             reward.transform.parent = obj.transform;
 
 			this.enabled = false;

@@ -59,7 +59,7 @@ public class SimpleSpawner : MonoBehaviour {
 			}
 			
 			// If spawnObjects is empty, selectedObject stays null and this line throws.
-			GameObject newObj = GameObject.Instantiate(selectedObject.prefab, transform.position, transform.rotation) as GameObject;
+			GameObject newObj = GameObject.Instantiate(selectedObject.prefab, transform.position, transform.rotation);
 			newObj.transform.parent = transform;
 			newObj.transform.localScale = Vector3.one;
 			// Sets the layer on the whole new hierarchy so it matches the spawner.

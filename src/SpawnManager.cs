@@ -44,7 +44,7 @@ public class SpawnManager : MonoBehaviour
 
 		// Each player beyond three adds playerCountFactor to the interval; with the 0.2 default,
 		// six players add 0.6 seconds.
-		if ((float)UnityEngine.Time.time - this.lastSpawnTime > spawnInterval + Mathf.Clamp(Player.all.Count - 3, 0, 50) * playerCountFactor)
+		if (UnityEngine.Time.time - this.lastSpawnTime > spawnInterval + Mathf.Clamp(Player.all.Count - 3, 0, 50) * playerCountFactor)
 		{
 			this.lastSpawnTime = UnityEngine.Time.time;
 

@@ -150,17 +150,17 @@ public class Spawner : MonoBehaviour
 		GameObject attachment = null;
 		// Only from round two on, and only when no attachment from this spawner is still alive.
 		if(UIManager.RoundNumber > 1 && attachments.Count > 0 && this.currentAttachemnt == null && attachmentChance > UnityEngine.Random.Range(0f, 1f)) {
-			attachment = GameObject.Instantiate(attachments[UnityEngine.Random.Range(0, attachments.Count)]) as GameObject;
+			attachment = GameObject.Instantiate(attachments[UnityEngine.Random.Range(0, attachments.Count)]);
 		}
 		try {
 			if (initialTutorialSpawn && UIManager.TutorialEnabled)
 			{
-				go = UnityEngine.Object.Instantiate<GameObject>(initialTutorialSpawn) as GameObject;
+				go = UnityEngine.Object.Instantiate<GameObject>(initialTutorialSpawn);
 			}
 			else
 			{
 
-				go = UnityEngine.Object.Instantiate<GameObject>(this.prefabs[lastSpawnID].gameObject) as GameObject;
+				go = UnityEngine.Object.Instantiate<GameObject>(this.prefabs[lastSpawnID].gameObject);
 			}
 		} catch(Exception e){
 			print(e.ToString());

@@ -138,7 +138,7 @@ public class Tutorial : MonoBehaviour {
 	}
 
 	void DuplicateCharacter () {
-		duplicateChar =	Instantiate(Player.mainPlayer.pivotNode.gameObject) as GameObject;
+		duplicateChar =	Instantiate(Player.mainPlayer.pivotNode.gameObject);
 		duplicateChar.GetComponentInChildren<Animation>().enabled = true;
 		duplicateChar.GetComponentInChildren<Animation>().Play("sideSlamRight");
 	}
@@ -207,7 +207,7 @@ public class Tutorial : MonoBehaviour {
 			timer = Time.time + 0.4f;
 			State++;
 			if (currentEntity == null) {
-				currentEntity = Instantiate(simpleKid) as GameObject;
+				currentEntity = Instantiate(simpleKid);
 				float posx = Player.mainPlayer.targetX;
 				if (posx < 0)
 					posx += 1.7f;

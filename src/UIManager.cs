@@ -854,7 +854,7 @@ public class UIManager : MonoBehaviour {
 			if ( enviroPrefab == null ) {
 				enviroPrefab = playerChars[0].environment;
 			}
-			GameObject enviro = Instantiate( enviroPrefab ) as GameObject;
+			GameObject enviro = Instantiate( enviroPrefab );
 			enviro.transform.parent = enviroNode;
 		}
 	}
@@ -897,7 +897,7 @@ public class UIManager : MonoBehaviour {
 	}
 
 	public void ShowGoodieBagScreen() {
-		GameObject goodieBag = GameObject.Instantiate( goodieBagPrefab ) as GameObject;
+		GameObject goodieBag = GameObject.Instantiate( goodieBagPrefab );
 		goodieBag.transform.SetParent( goodieBagNode, false );
 		goodieBag.GetComponent<ShakerMaker>().Show();
 		shownGoodieBag = true;

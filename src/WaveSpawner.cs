@@ -455,7 +455,7 @@ public class WaveSpawner : MonoBehaviour
 			var objToSpawn = spawnObjects[(int)waveObject.spawnlocation];
 
 			// spawn
-			var go = (GameObject)GameObject.Instantiate (objToSpawn);
+			var go = GameObject.Instantiate (objToSpawn);
 
 			if (spawnPositons.Count > (int)waveObject.spawnlocation)
 				go.transform.position = spawnPositons [(int)waveObject.spawnlocation];

@@ -24,7 +24,7 @@ public class HazardTests : GameTest
 	// A piece where the scene puts it: a course segment of the level's tiers, or a piece on one.
 	static GameObject Spawn(string name, Vector3 pos)
 	{
-		return (GameObject)UnityEngine.Object.Instantiate(Piece(name), pos, Quaternion.identity);
+		return UnityEngine.Object.Instantiate(Piece(name), pos, Quaternion.identity);
 	}
 
 	// Two frames: at least one fixed step, where contacts are found.
@@ -166,7 +166,7 @@ public class HazardTests : GameTest
 		Assert.False(p.dead);
 		WaitUntil(() => p.transform.position.y < 0.1f);
 		// A kid on the floor in the same sweep is bounced too.
-		var kid = ((GameObject)UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(p.transform.position.x + 0.5f, 0f, -3.5f), Quaternion.identity)).GetComponent<Player>();
+		var kid = UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(p.transform.position.x + 0.5f, 0f, -3.5f), Quaternion.identity).GetComponent<Player>();
 		Spawn("Shockwave1", p.transform.position - new Vector3(0.2f, p.transform.position.y, 0f));
 		Host.Wait(0.05f);
 		Assert.True(p.dead && UIManager.isGameOver);
@@ -186,7 +186,7 @@ public class HazardTests : GameTest
 		Assert.True(wave.transform.position.y > 0f);
 		Assert.False(p.dead || UIManager.isGameOver);
 		// A kid it reaches far ahead is tackled, and the run goes on.
-		var kid = ((GameObject)UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x + 15f, 0f, -3.5f), Quaternion.identity)).GetComponent<Player>();
+		var kid = UnityEngine.Object.Instantiate(MainScene.Character("Kid", false, Color.white), new Vector3(x + 15f, 0f, -3.5f), Quaternion.identity).GetComponent<Player>();
 		Spawn("Shockwave0", kid.transform.position + new Vector3(0.8f, 0f, 0f));
 		Host.Frame();
 		Assert.True(kid.dead);
