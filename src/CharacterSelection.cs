@@ -154,7 +154,6 @@ public class CharacterSelection : MonoBehaviour {
 				}
 			} else {
 				charObject = CharacterSelection.GenerateCharacter (i).transform;
-				Player p = charObject.GetComponent<Player> ();
 				if (shadow) {
 					GameObject go = Instantiate (shadow);
 					go.transform.SetParent (charObject, false);

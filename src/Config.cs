@@ -249,7 +249,7 @@ public class Config
 
                     while (!sr.EndOfStream)
                     {
-                        ConfigParam param = ParseConfigLine(sr.ReadLine());
+                        ParseConfigLine(sr.ReadLine());
                     }
                 }
 

@@ -143,8 +143,7 @@ public class GameManager : MonoBehaviour
 
 		// The config value defaults to the mixer's current level, so an absent key leaves it
 		// unchanged.
-		float f2 = Config.GetConfigValue("audio.mixer." + varName, f).AsFloat();
-		mainAudioMixer.SetFloat(varName, f2);
+		mainAudioMixer.SetFloat(varName, Config.GetConfigValue("audio.mixer." + varName, f).AsFloat());
 	}
 
 	private void Awake()

@@ -750,7 +750,6 @@ public class Player : MonoBehaviour
 	
 	void BouncePillars(List<Transform> nodes, float scale, float amt)
 	{
-		float my= transform.position.y;
 		foreach(Transform node in nodes)
 		{
 			Vector3 original= BouncyCastle.main.defaultNodePositions[node];
@@ -1782,8 +1781,6 @@ public class Player : MonoBehaviour
 				return;
 			}
 		}
-		
-		Vector2 widthLimit= BouncyCastle.main.widthLimit;
 		
 		if (isPlayer)
 		{

@@ -965,7 +965,6 @@ public class UIManager : MonoBehaviour {
 	public static void SendContinueStats( int type ) {
 		Logger.Log( "SendContinueStats" );
 		int score = (int)(Player.mainPlayer.transform.position.x-main.referenceDistance);
-		int round = lastRoundNumber;
 		var e = Analytics.CustomEvent("Continue", new Dictionary<string, object> {
 			{ "type", type },
 			{ "time", SessionTime },
