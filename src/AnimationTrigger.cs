@@ -12,8 +12,8 @@ public class AnimationTrigger : MonoBehaviour
 
     void OnTriggerEnter (Collider collision)
     {
-        PlayerCollider player = collision.gameObject.GetComponent<PlayerCollider>();
-        if (player != null && player.player == Player.mainPlayer)
+        PlayerCollider pc = collision.gameObject.GetComponent<PlayerCollider>();
+        if (pc != null && pc.player == Player.mainPlayer)
         {
             // Turning the collider off first keeps a repeat overlap from popping the same balloon
             // or firing the callback twice.

@@ -24,18 +24,18 @@ public class CandyReward : MonoBehaviour
 		{	
 						if( dailyReward )
 						{
-								// This value is in minutes since a fixed epoch, not days.
-								float numDays = (float)(System.DateTime.Now - new System.DateTime(2000,1,1) ).TotalMinutes;
+								// Minutes since a fixed epoch.
+								float currTime = (float)(System.DateTime.Now - new System.DateTime(2000,1,1) ).TotalMinutes;
 
 								// With no stored gift time, the first gift is fixed at 25 and the
 								// stored time moves 1435 minutes back.
 								if( PlayerPrefs.GetFloat("lastGift", 0) <= 0 )
 								{
 									candyRange = new Vector2(25,25);
-									numDays -= 1435;
+									currTime -= 1435;
 								}
 
-								PlayerPrefs.SetFloat("lastGift", numDays);
+								PlayerPrefs.SetFloat("lastGift", currTime);
 						}
 				
 			// With equal bounds, the integer Random.Range returns that bound, so (25,25) gives

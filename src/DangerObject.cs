@@ -209,7 +209,7 @@ public class DangerObject : MonoBehaviour {
 
     void Squash(bool squashIn, float amt = 1, float speed = 17)
     {
-        Vector3 opos = Vector3.one;
+        Vector3 targetScale = Vector3.one;
         Vector3 size = collider.bounds.size;
 
         if (squashIn)
@@ -218,19 +218,19 @@ public class DangerObject : MonoBehaviour {
             {
                 // Ratios are clamped to between 0.2 and 1.2; with size 2 and amt 1, the squashed
                 // axis goes to 0.75 and the other to 1.05.
-                opos.x = Mathf.Max(0.2f, (size.x - amt * 0.5f) / size.x);
-                opos.y = Mathf.Min(1.2f, (size.y + amt * 0.1f) / size.y);
+                targetScale.x = Mathf.Max(0.2f, (size.x - amt * 0.5f) / size.x);
+                targetScale.y = Mathf.Min(1.2f, (size.y + amt * 0.1f) / size.y);
             }
             else
             {
-                opos.x = Mathf.Min(1.2f, (size.x + amt * 0.1f) / size.x);
-                opos.y = Mathf.Max(0.2f, (size.y - amt * 0.5f) / size.y);
+                targetScale.x = Mathf.Min(1.2f, (size.x + amt * 0.1f) / size.x);
+                targetScale.y = Mathf.Max(0.2f, (size.y - amt * 0.5f) / size.y);
             }
         }
 
         // Lerps toward the target each frame; with squashIn false the target is full scale, so
         // this also restores shape.
-        rootTransform.localScale = Vector3.Lerp(rootTransform.localScale, opos, Time.deltaTime * speed);
+        rootTransform.localScale = Vector3.Lerp(rootTransform.localScale, targetScale, Time.deltaTime * speed);
     }
 
     void LateUpdate()
@@ -354,8 +354,8 @@ public class DangerObject : MonoBehaviour {
             {
                 // Bend falls off linearly: a node 1.5 units from the player at full amt moves
                 // halfway, up to one unit along the player's velocity.
-                float node = amt * ((maxDist - dist) / maxDist);
-                n.position = Vector3.Lerp(defaultNodePositions[n], defaultNodePositions[n] + p.actualVelocity.normalized, node);
+                float weight = amt * ((maxDist - dist) / maxDist);
+                n.position = Vector3.Lerp(defaultNodePositions[n], defaultNodePositions[n] + p.actualVelocity.normalized, weight);
                 if (!spriningingNodes.Contains(n))
                     spriningingNodes.Add(n);
             }
@@ -609,15 +609,15 @@ public class DangerObject : MonoBehaviour {
     Vector3 ProjectPointLine(Vector3 point, Vector3 lineStart, Vector3 lineEnd)
     {
         Vector3 rhs = point - lineStart;
-        Vector3 vector2 = lineEnd - lineStart;
-        float magnitude = vector2.magnitude;
-        Vector3 lhs = vector2;
+        Vector3 lineVector = lineEnd - lineStart;
+        float magnitude = lineVector.magnitude;
+        Vector3 lhs = lineVector;
         if (magnitude > 1E-06f)
         {
             lhs = lhs / magnitude;
         }
         // Clamped so the projection stays on the segment; a near-zero segment returns lineStart.
-        float num2 = Mathf.Clamp(Vector3.Dot(lhs, rhs), 0f, magnitude);
-        return lineStart + lhs * num2;
+        float projectedLength = Mathf.Clamp(Vector3.Dot(lhs, rhs), 0f, magnitude);
+        return lineStart + lhs * projectedLength;
     }
 }

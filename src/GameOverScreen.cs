@@ -124,14 +124,14 @@ public class GameOverScreen : MonoBehaviour {
         }
         if (count == 1 && Quest.main == null) {
 
-            float lastQuestTime = PlayerPrefs.GetFloat("NextQuestTime", 0);
-            if (lastQuestTime > 0) {
+            float nextQuestTime = PlayerPrefs.GetFloat("NextQuestTime", 0);
+            if (nextQuestTime > 0) {
                 doubleCandyButton.SetActive(true);
 
                 // Uses a 2010 epoch, unlike the 2000 epoch used for the gift stamp. NextQuestTime
                 // must be written on this same epoch.
                 float currTime2 = (float)(System.DateTime.Now - new System.DateTime(2010, 1, 1)).TotalMinutes;
-                float diffTime = lastQuestTime - currTime2;
+                float diffTime = nextQuestTime - currTime2;
 
                 if (diffTime >= 120) {
                     questTimerText.text = string.Format("Next challenge in {0:0} hours", (int)(diffTime / 60f));

@@ -2283,11 +2283,11 @@ public class Player : MonoBehaviour
 		}
 		else
 		{
-			float ptb= tiltBlendSpeed;
+			float blendSpeed= tiltBlendSpeed;
 			
 			if (wasHit)
 			{
-				ptb*= 5;
+				blendSpeed*= 5;
 			}
 			
 			Quaternion rot= targetRotation;
@@ -2314,7 +2314,7 @@ public class Player : MonoBehaviour
 				pivotNode.localRotation*= Quaternion.Euler(0,0,-Mathf.Sign(velocity.x) * zAmt*9*Time.deltaTime);
 			}
 			else
-				pivotNode.localRotation = Quaternion.Lerp(pivotNode.localRotation, rot, Time.deltaTime * ptb);
+				pivotNode.localRotation = Quaternion.Lerp(pivotNode.localRotation, rot, Time.deltaTime * blendSpeed);
 		}
 		
 		// Measured velocity from the frame's displacement. Slam uses it to lead the aim, and it is
@@ -2348,7 +2348,7 @@ public class Player : MonoBehaviour
 			// Damped sine over one full period. It pushes the nodes one way and then the other as
 			// it decays, and reaches 0 at t=1. For example, t=0.25 gives 0.8*1/2.25 ≈ 0.36 with
 			// springAmt=0.8.
-			float aD= springAmt * Mathf.Sin(t * Mathf.PI * 2)/(t*5 + 1);
+			float springOffset= springAmt * Mathf.Sin(t * Mathf.PI * 2)/(t*5 + 1);
 			
 			foreach(Transform node in bounceNodes)
 			{
@@ -2365,17 +2365,17 @@ public class Player : MonoBehaviour
 				// collected into bounceNodes must be registered there.
 				Vector3 defaultPos= BouncyGround.defaultNodePositions[node];
 	
-				if (aD >= 0)
+				if (springOffset >= 0)
 				{
 					Vector3 pos= defaultPos+ Vector3.forward * castleSquashAmt;
 					
-					node.localPosition= Vector3.Lerp(defaultPos, pos, r*aD);
+					node.localPosition= Vector3.Lerp(defaultPos, pos, r*springOffset);
 				}
 				else
 				{
 					Vector3 pos= defaultPos+ Vector3.back * castleSquashAmt;
 					
-					node.localPosition= Vector3.Lerp(defaultPos, pos, r*-aD);
+					node.localPosition= Vector3.Lerp(defaultPos, pos, r*-springOffset);
 				}
 			}
 		}

@@ -184,17 +184,17 @@ public class Spawner : MonoBehaviour
 
 		if (this.animationSpeed > 0f && go.GetComponent<Animation>())
 		{
-			Animation componentInChildren = go.GetComponent<Animation>();
-			componentInChildren[componentInChildren.clip.name].speed = this.animationSpeed;
+			Animation anim = go.GetComponent<Animation>();
+			anim[anim.clip.name].speed = this.animationSpeed;
 		}
 
 
-		Vector3 vector = base.transform.position;
+		Vector3 spawnPos = base.transform.position;
 		if (this.posVariation.magnitude > 0f)
 		{
-			vector += new Vector3(UnityEngine.Random.Range(-this.posVariation.x, this.posVariation.x), UnityEngine.Random.Range(-this.posVariation.y, this.posVariation.y), UnityEngine.Random.Range(-this.posVariation.z, this.posVariation.z));
+			spawnPos += new Vector3(UnityEngine.Random.Range(-this.posVariation.x, this.posVariation.x), UnityEngine.Random.Range(-this.posVariation.y, this.posVariation.y), UnityEngine.Random.Range(-this.posVariation.z, this.posVariation.z));
 		}
-		go.transform.position = vector;
+		go.transform.position = spawnPos;
 
 		go.transform.rotation = base.transform.rotation;
 		if(player) {

@@ -730,8 +730,8 @@ public class UIManager : MonoBehaviour {
 			// sampling every 0.35 s of game time; moving less than 0.8 units between two samples
 			// counts as stopped. Clearing deathTime stops further sampling.
 			if ( deathTime > 0f && Time.time-lastFinalScoreCheckTime > 0.35f && Time.unscaledTime-deathTime > 1.75f ) {
-				float scr = Vector3.Distance( Player.mainPlayer.transform.position, lastFinalScorePos );
-				if ( scr < 0.8f ) {
+				float movedDistance = Vector3.Distance( Player.mainPlayer.transform.position, lastFinalScorePos );
+				if ( movedDistance < 0.8f ) {
 					deathTime = -1f;
 					GameOverScreen.playerHasStopped = true;
 				}
