@@ -91,7 +91,7 @@ namespace UnityEngine
 
 		public Vector2 mainTextureOffset
 		{
-			get { Vector2 v; return offsets.TryGetValue("_MainTex", out v) ? v : new Vector2(0f, 0f); }
+			get { Vector2 v; return offsets.TryGetValue("_MainTex", out v) ? v : Vector2.zero; }
 			set { offsets["_MainTex"] = value; }
 		}
 
@@ -105,7 +105,7 @@ namespace UnityEngine
 		public Color GetColor(string name)
 		{
 			Color c;
-			return colors.TryGetValue(name, out c) ? c : new Color(1f, 1f, 1f, 1f);
+			return colors.TryGetValue(name, out c) ? c : Color.white;
 		}
 
 		public void SetColor(string name, Color value) { colors[name] = value; }
